@@ -1,0 +1,143 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using System.Collections;
+using System.Collections.Generic;
+using System;
+
+using CodeStage.AntiCheat.ObscuredTypes;
+
+using System.Net;
+
+public class CLoading : MonoBehaviour
+{
+    public LoginManager m_LoginManager;
+
+    public GameObject LockScreenPanel;
+
+    private float MinCurrentTimeoutDelayGameSpark;
+    private float CurrentTimeoutDelayGameSpark;
+    public float MinTimeoutDelayGameSpark = 2.0f;
+    public float TimeoutDelayGameSpark = 20.0f;
+
+    public int DefaultCredits = 1000;
+
+    private bool RunTimeoutDelayGameSpark;
+
+    void Start()
+    {
+        RunTimeoutDelayGameSpark = false;
+
+        QualitySettings.vSyncCount = 0;
+        Application.targetFrameRate = 10;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
+
+        ObscuredPrefs.CryptoKey = CSlotMachineBase.AntiCheatCryptoKey;
+        GameObject.Find("MainCamera").GetComponent<Camera>().aspect = CSlotMachineBase.DisplayAspect;
+
+        Debug.Log("DEFAULT CREDITS");
+        if (!ObscuredPrefs.HasKey("Credits"))
+        {
+            ObscuredPrefs.SetInt("Credits", DefaultCredits);
+            ObscuredPrefs.Save();
+            Debug.Log("SAVE DEFAULT CREDITS: " + DefaultCredits.ToString());
+        }
+        else
+        {
+            Debug.Log("Key Credits exists:" + ObscuredPrefs.GetInt("Credits"));
+        }
+
+        StartLoading();
+    }
+
+    //---------------------------------------------
+    private void StartLoading()
+    {
+        ShowWaitingPanel();
+        
+        UserManager.Instance.CheckInternetConnection();
+
+        if (UserManager.Instance.InternetExists)
+        {
+            RunTimeoutDelayGameSpark = true;
+        }
+        else
+        {
+            Init(false);
+        }
+    }
+
+    //-------------------------------------------------------------------
+    void Update()
+    {
+    }
+
+    //---------------------------------------------
+    private void StartConnect()
+    {
+        bool FBLoggedSaved = ObscuredPrefs.GetBool("FacebookLoged", false);
+        Debug.Log("FacebookLoged=" + FBLoggedSaved.ToString());
+        
+        m_LoginManager.CallFBInit((bool IsFBLoggedIn) =>
+                            {
+                                if (IsFBLoggedIn)
+                                {
+                                    Init(IsFBLoggedIn);
+                                }
+                                else
+                                {
+                                    m_LoginManager.GuestAutorization((bool IsGuestLoggedIn) =>
+                                                                        {
+                                                                            Init(IsGuestLoggedIn);
+                                                                        });
+                                }
+                            }, 
+                            FBLoggedSaved);
+    }
+
+    //---------------------------------------------
+    private void ShowWaitingPanel()
+    {
+        LockScreenPanel.SetActive(true);
+    }
+
+    //---------------------------------------------
+    public void Init(bool _IsInternetAvaible)
+    {
+        UserManager.Instance.SetLoggedIn(_IsInternetAvaible);
+
+        if (_IsInternetAvaible)
+        {
+            SetServerProperties((bool IsGameSparkParseOK) =>
+                                {
+                                    if (IsGameSparkParseOK)
+                                    {
+                                        LoadAndroidFile();
+                                    }
+
+                                    SceneManager.LoadScene("Lobby");
+                                });
+        }
+        else
+        {
+            SceneManager.LoadScene("Lobby");
+        }
+    }
+
+    //-------------------------------------------------------------------
+    public void SetServerProperties(Action<bool> _Callback)
+    {
+    }
+
+    private void LoadAndroidFile()
+    {
+        string AssetBundleStoreURL = ObscuredPrefs.GetString("AssetBundleStore") + "/Android/Android";
+        WebClient client = new WebClient();
+        client.DownloadFile(AssetBundleStoreURL, Application.persistentDataPath + "/Android");
+    }
+
+    IEnumerator DelayAction(float _DeltaTime, Action _Callback)
+    {
+        yield return new WaitForSeconds(_DeltaTime);
+        _Callback();
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class CLineColorsSimba : MonoBehaviour
+{
+    public Color ScatterColor;
+    public Color[] LineColors;
+}

@@ -1,0 +1,44 @@
+using UnityEngine;
+
+public class CSingleton<T> : MonoBehaviour where T: MonoBehaviour
+{
+    private static T _instance;
+    private static object _lock = new object();
+    private static bool applicationIsQuitting = false;
+ 
+     public static T Instance
+     {
+         get
+         {
+             if (applicationIsQuitting)
+                 return null;
+ 
+             lock (_lock)
+             {
+                 if (_instance == null)
+                 {
+                     _instance = (T)FindObjectOfType(typeof(T));
+ 
+                     if (FindObjectsOfType(typeof(T)).Length > 1)
+                     {
+                         return _instance;
+                     }
+ 
+                     if (_instance == null)
+                     {
+                         GameObject singleton = new GameObject();
+                         _instance = singleton.AddComponent<T>();
+                         singleton.name = "(singleton) " + typeof(T).ToString();
+                         DontDestroyOnLoad(singleton);
+                     }
+                 }
+                 return _instance;
+             }
+         }
+     }
+ 
+     public void OnApplicationQuitting()
+     {
+         applicationIsQuitting = true;
+     }
+}

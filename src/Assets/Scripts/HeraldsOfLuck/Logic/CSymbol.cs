@@ -1,0 +1,321 @@
+using UnityEngine;
+
+public class CSymbolGryphonTreasuresDeluxe : CSymbolBase
+{
+	public string Prefix;
+	// Every symbol shooses it's own material by itself.
+	public Material DefaultMaterial;
+	public Material GrayScaleMaterial;
+	public ESymbolTypeGryphonTreasuresDeluxe Type;
+	public CPayData [] PayData;
+	public Sprite BonusIconOnReeel;
+	public Sprite BonusIconOnHUD;
+	public GameObject LastCadr;
+
+	private const float BaseOrder = 1000f;
+
+	private float m_ScrollSpeed;
+	private float m_MaxScrollTime;
+	private float m_ScrollTime;
+	private float m_ScrollDelay;
+
+	enum ScrollType
+	{
+		SCROLL_DOWN,
+		SCROLL_UP,
+	}
+
+	private bool m_IsScrollingActive = false;
+	private ScrollType m_ScrollType;
+	private float m_ReversScrollSpeed = 2.5f;
+
+	private float m_CellHeight;
+	private float m_TargetCellPosY;
+
+	private CSlotMachineGryphonTreasuresDeluxe m_SlotMachine;
+	private int m_ReelIndex;
+	private float m_StartPositionY;
+	private float m_FinishPositionY;
+
+	private Animator m_Animator;
+	private RuntimeAnimatorController m_BaseAnimatorController;
+
+	private float m_ShiftedDistance;
+	private int m_ShiftedCellsToRamdomized = 20;
+	private int m_RandomIndex;
+	private bool m_CanRandomize = false;
+
+	private string m_StateName = "Base";
+
+
+	private Color m_BaseColor;
+	private SpriteRenderer m_LastCadrSpriteRenderer;
+
+	private bool m_IsVisible;
+
+	public void Init(CSlotMachineGryphonTreasuresDeluxe _SlotMachine, int _ReelIndex, float _StartPositionY, float _FinishPositionY)
+	{
+		m_SlotMachine = _SlotMachine;
+		m_ReelIndex = _ReelIndex;
+
+		m_Animator = GetComponent<Animator>();
+		m_BaseAnimatorController = m_Animator.runtimeAnimatorController;
+		m_CellHeight = m_SlotMachine.GetCellSize().y;
+
+		m_StartPositionY = _StartPositionY;
+		m_FinishPositionY = _FinishPositionY;
+
+		m_BaseColor = GetComponent<SpriteRenderer>().color;
+
+		m_LastCadrSpriteRenderer = LastCadr.GetComponent<SpriteRenderer>();
+
+		gameObject.SetActive(true);
+	}
+
+	public void StartSpin(float _MaxScrollTime, float _ScrollSpeed, float _ScrollDelay, int _RandomIndex)
+	{
+		HideWonEffect();
+
+		m_IsScrollingActive = true;
+		m_MaxScrollTime = _MaxScrollTime;
+		m_ScrollDelay = _ScrollDelay;
+		m_ScrollSpeed = _ScrollSpeed;
+		m_ScrollTime = 0f;
+		m_ScrollType = ScrollType.SCROLL_DOWN;
+		m_RandomIndex = _RandomIndex;
+		m_ShiftedDistance = 0f;
+		m_CanRandomize = true;
+	}
+
+	public void СontinueSpin(float _ScrollTime, float _ScrollSpeed)
+	{
+		if (m_ScrollType != ScrollType.SCROLL_DOWN)
+			return;
+
+		m_MaxScrollTime += _ScrollTime;
+		m_ScrollSpeed = _ScrollSpeed;
+	}
+
+	public void StopSpin()
+	{
+		if (m_ScrollType == ScrollType.SCROLL_DOWN)
+		{
+			m_ScrollTime = m_MaxScrollTime * 0.9f;
+		}
+	}
+
+	public void MoveOn(int _Index)
+	{	
+		float deviation = -_Index * m_CellHeight % (m_StartPositionY - m_FinishPositionY);
+		float newPositionY = transform.position.y + deviation;
+		if (newPositionY <= m_FinishPositionY)
+		{
+			newPositionY = m_StartPositionY + newPositionY - m_FinishPositionY;
+		}
+		else if (newPositionY >= m_StartPositionY)
+		{
+			newPositionY = m_FinishPositionY + newPositionY - m_StartPositionY;
+		}
+		transform.position = new Vector3(transform.position.x, newPositionY, transform.position.z);
+		CheckVisibleState();
+
+		SetDefaultMode();
+		SetBaseAnimatorController();
+		m_StateName = "Base";
+		HideWonEffect();
+	}
+
+	public void SetPosition(Vector2 _Position)
+	{
+		transform.position = new Vector3(_Position.x, _Position.y, BaseOrder);
+		CheckVisibleState();
+	}
+
+	public void ShowWonEffect(EWonType _WonType)
+	{
+		SetDefaultMode();
+		string StateName = "BaseWon";
+		m_Animator.PlayInFixedTime(StateName);
+	}
+
+	public void HideWonEffect()
+	{
+		m_Animator.PlayInFixedTime(m_StateName);
+	}
+
+	public ESymbolTypeGryphonTreasuresDeluxe GetSymbolType()
+	{
+		return Type;
+	}
+
+	public int GetIndexOnReel()
+	{
+		return Mathf.CeilToInt(transform.position.y / m_CellHeight) + 1;
+	}
+
+	public RuntimeAnimatorController GetAnimatorController()
+	{
+		return m_BaseAnimatorController;
+	}
+
+	public void SetBonusAnimatorController(RuntimeAnimatorController _BonusAnimatorController)
+	{
+		m_Animator.runtimeAnimatorController = _BonusAnimatorController;
+		m_StateName = "Bonus";
+		HideWonEffect();
+	}
+
+	public void SetBaseAnimatorController()
+	{
+		m_Animator.runtimeAnimatorController = m_BaseAnimatorController;
+		HideWonEffect();
+	}
+
+	public Sprite GetBonusIconOnReeel()
+	{
+		return BonusIconOnReeel;
+	}
+
+	public Sprite GetBonusIconOnHUD()
+	{
+		return BonusIconOnHUD;
+	}
+
+	override public CPayData[] GetPayData()
+	{
+		return PayData;
+	}
+
+	public int GetCost(int _Count)
+	{
+		int Cost = -1;
+		foreach (CPayData Data in PayData)
+		{
+			if (Data.Count == _Count)
+			{
+				return Data.Cost;
+			}
+		}
+
+		return Cost;
+	}
+
+	public int GetMinSize()
+	{
+		int MinSize = m_SlotMachine.GetReelsCount();
+		foreach (CPayData Data in PayData)
+		{
+			if (Data.Count < MinSize)
+			{
+				MinSize = Data.Count;
+			}
+		}
+
+		return MinSize;
+	}
+
+	public void SetBaseColor()
+	{
+		GetComponent<SpriteRenderer>().color = m_BaseColor;
+		m_LastCadrSpriteRenderer.color = m_BaseColor;
+	}
+
+	public void SetDarkColor()
+	{
+		Color Color = m_BaseColor;
+		Color.r /= 2;
+		Color.g /= 2;
+		Color.b /= 2;
+
+		GetComponent<SpriteRenderer>().color = Color;
+		m_LastCadrSpriteRenderer.color = Color;
+	}
+
+	public void SetGrayScaleMode()
+	{
+		GetComponent<SpriteRenderer>().material = GrayScaleMaterial;
+	}
+
+	public void SetDefaultMode()
+	{
+		GetComponent<SpriteRenderer>().material = DefaultMaterial;
+	}
+
+	void Update()
+	{
+		if (!m_IsScrollingActive)
+			return;
+
+		switch (m_ScrollType)
+		{
+			case ScrollType.SCROLL_DOWN:
+				m_ScrollDelay -= Time.deltaTime;
+				if (m_ScrollDelay > 0)
+					break;
+				m_ScrollTime += Time.deltaTime;
+				if (m_ScrollTime < m_MaxScrollTime)
+				{
+					float Radians = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI);
+					float Distance = Radians * m_ScrollSpeed;
+					transform.position += Vector3.down * Distance;
+
+					float Offset = transform.position.y - m_FinishPositionY;
+					if (Offset < 0)
+					{
+						transform.position = new Vector3(transform.position.x, m_StartPositionY + Offset, transform.position.z);
+					}
+
+					m_ShiftedDistance += Distance;
+					if (m_CanRandomize && Mathf.CeilToInt(m_ShiftedDistance / m_CellHeight) == m_ShiftedCellsToRamdomized)
+					{
+						MoveOn(m_RandomIndex);
+						m_CanRandomize = false;
+					}
+				}
+				else
+				{
+					m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
+					m_ScrollType = ScrollType.SCROLL_UP;
+					int Index = Mathf.CeilToInt(m_TargetCellPosY / m_CellHeight) + 1;
+					m_SlotMachine.OnSymbolFinished(m_ReelIndex, Index, this);
+				}
+				break;
+			case ScrollType.SCROLL_UP:
+				if (transform.position.y < m_TargetCellPosY)
+				{
+					transform.position += Vector3.up * m_ReversScrollSpeed * Time.deltaTime;
+				}
+				else
+				{
+					transform.position = new Vector3(transform.position.x, m_TargetCellPosY, transform.position.z);
+					m_IsScrollingActive = false;
+					int Index = Mathf.CeilToInt(m_TargetCellPosY / m_CellHeight) + 1;
+					m_SlotMachine.OnSymbolStopped(m_ReelIndex, Index, this);
+				}
+				break;
+		}
+
+		CheckVisibleState();
+	}
+
+	private void CheckVisibleState()
+	{
+		float MaxPositionY = (CSlotMachineBase.SymbolsCount + 1) * m_CellHeight / 2;
+		float MinPositionY = -(CSlotMachineBase.SymbolsCount + 1) * m_CellHeight / 2;
+		m_IsVisible = (transform.position.y <= MaxPositionY) && (transform.position.y  >= MinPositionY);
+
+		GetComponent<SpriteRenderer>().enabled = m_IsVisible;
+		m_LastCadrSpriteRenderer.enabled = m_IsVisible;
+		GetComponent<Animator>().enabled = m_IsVisible;
+	}
+
+	override public bool IsWild()
+	{
+		return Type == ESymbolTypeGryphonTreasuresDeluxe.ST_WILD;
+	}
+
+	override public bool IsScatter()
+	{
+		return Type == ESymbolTypeGryphonTreasuresDeluxe.ST_SCATTER;
+	}
+}

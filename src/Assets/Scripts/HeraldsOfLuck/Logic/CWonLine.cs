@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class CWonLineHeraldsOfLuck
+{
+	private const float MinShowingTime = 0.7f;
+	private const int MinBonusScatterCount = 3; // only 3 scatters affect on bonus
+
+	private int m_ScoreValue;
+	private CPayLine m_PayLine;
+	private List<int> m_OutLineCells;
+	private List<CSymbolHeraldsOfLuck> m_Symbols;
+	private float m_ShowTime;
+	private EWonType m_WonType;
+
+	private AudioSource m_Audio;
+	private AudioClip m_WonClip;
+
+	public CWonLineHeraldsOfLuck(int _ScoreValue, CPayLine _PayLine, List<int> _OutLineCells, List<CSymbolHeraldsOfLuck> _Symbols, float _ShowTime, EWonType _WonType, AudioSource _Audio, AudioClip _WonClip)
+	{
+		m_ScoreValue = _ScoreValue;
+		m_PayLine = _PayLine;
+		m_OutLineCells = _OutLineCells;
+		m_Symbols = _Symbols;
+		m_WonType = _WonType;
+		m_Audio = _Audio;
+		m_ShowTime = (m_WonType == EWonType.WT_WIN) ? Mathf.Max(_WonClip.length, MinShowingTime) : _WonClip.length;
+		m_WonClip = _WonClip;
+	}
+
+	public void ShowWonEffect(bool _IsFirstTime)
+	{	
+		foreach (var Symbol in m_Symbols)
+		{
+			Symbol.SetBaseColor();
+			if (m_WonType == EWonType.WT_SCATTER)
+			{
+				Symbol.ShowWonEffect(m_WonType);
+			}
+		}
+		m_PayLine.ShowOutLine(m_ScoreValue, m_OutLineCells, true);
+		m_PayLine.SetLabelBaseColor();
+		if (_IsFirstTime || (m_WonType == EWonType.WT_BONUS))
+		{
+			m_Audio.PlayOneShot(m_WonClip);
+		}
+	}
+
+	public void HideWonEffect(bool _IsFirstTime)
+	{
+		if ((m_WonType == EWonType.WT_SCATTER) || _IsFirstTime)
+		{
+			foreach (var Symbol in m_Symbols)
+			{
+				Symbol.HideWonEffect();
+			}
+		}
+		m_PayLine.HideOutLines();
+	}
+
+	public float GetShowTime()
+	{
+		return m_ShowTime;
+	}
+
+	public bool IsScatter()
+	{
+		return (m_WonType == EWonType.WT_SCATTER) && (m_Symbols.Count >= MinBonusScatterCount);
+	}
+}

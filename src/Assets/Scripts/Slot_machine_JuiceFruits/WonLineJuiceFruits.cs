@@ -1,0 +1,73 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class CWonLineJuiceFruits
+{
+    int m_ScoreValue;
+    CPayLine m_PayLine;
+    List<int> m_OutLineCells;
+    List<CSymbolJuiceFruits> m_Symbols;
+    float m_ShowTime;
+    EWonType m_WonType;
+    AudioSource m_Audio;
+    AudioClip m_WonClip;
+
+    int MinBonusScatterCount = 3;
+    float MinShowingTime = 0.7f;
+
+
+    public CWonLineJuiceFruits(int _ScoreValue, CPayLine _PayLine, List<int> _OutLineCells, List<CSymbolJuiceFruits> _Symbols, float _ShowTime, EWonType _WonType, AudioSource _Audio, AudioClip _WonClip)
+    {
+        m_ScoreValue = _ScoreValue;
+        m_PayLine = _PayLine;
+        m_OutLineCells = _OutLineCells;
+        m_Symbols = _Symbols;
+        m_WonType = _WonType;
+        m_Audio = _Audio;
+        m_ShowTime = (_WonType== EWonType.WT_BONUS)? Mathf.Max(_WonClip.length, MinShowingTime) : _WonClip.length;
+        m_WonClip = _WonClip;
+    }
+
+    public void ShowWonEffect(bool _IsFirstTime)
+    {
+        foreach (CSymbolJuiceFruits Symbol in m_Symbols)
+        {
+            Symbol.SetBaseColor();
+            if (m_WonType == EWonType.WT_SCATTER)
+            {
+                Symbol.ShowWonEffect(m_WonType);
+            }
+        }
+
+        m_PayLine.ShowOutLine(m_ScoreValue, m_OutLineCells, true);
+        m_PayLine.SetLabelBaseColor();
+        if (_IsFirstTime || m_WonType == EWonType.WT_BONUS)
+            m_Audio.PlayOneShot(m_WonClip);
+
+    }
+
+    public void HideWonEffect(bool _IsFirstTime)
+    {
+        if (m_WonType == EWonType.WT_SCATTER || _IsFirstTime)
+        {
+            foreach (CSymbolJuiceFruits Symbol in m_Symbols)
+            {
+                Symbol.HideWonEffect();
+            }
+        }
+        m_PayLine.HideOutLines();
+    }
+
+    public float GetShowTime()
+    {
+        return m_ShowTime;
+    }
+    public bool IsScatter()
+    {
+        if (m_WonType != EWonType.WT_SCATTER)
+            return false;
+        if (m_Symbols.Count < MinBonusScatterCount)
+            return false;
+        return true;
+    }
+};

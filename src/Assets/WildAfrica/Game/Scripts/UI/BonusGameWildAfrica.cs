@@ -1,0 +1,298 @@
+using UnityEngine;
+using UnityEngine.UI;
+using System.Collections;
+using TMPro;
+
+public class CBonusGameWildAfrica : MonoBehaviour
+{
+    public GameObject       BaseBackgroundGroup;
+    public GameObject       BaseUIGroup;
+    public GameObject       BonusBackgroundGroup;
+    public GameObject       BonusUIGroup;
+    public GameObject       Panel;
+
+    public GameObject       FreeGamesText;
+    public GameObject       FreeGamesMultipleText;
+    public GameObject       FeatureWinText;
+    public GameObject       MoreFreeGamesText;
+
+    public Sprite           PanelSelect;
+    public Sprite           PanelEnd;
+    public TextMeshProUGUI  SpinCountText;
+    public TextMeshProUGUI  WinText;
+    public TextMeshProUGUI  FeatureWinValueText;
+    public GameObject       AnimObjectBonus;
+
+    public AudioClip        MovePanel;
+    public AudioClip        Finish;
+    public AudioClip        RunBonusSound; 
+
+    private ETransType      m_TransType;
+
+    private CSlotMachineWildAfrica m_SlotMachine;
+    private bool            m_IsNeedShowWinText;            // Вывод выйгрыша при бонусе
+    private float           m_ShowWinTextTime;           // время вывода слайда бонусного выйгрыша
+
+
+    public float MovePanelSpeed     = 7;
+    public int SpinCount            = 15;
+    public float ShowWinTextTimeout = 7; 
+    public float HideBonusPanelDelay = 4;
+
+    private Vector3         PanelHidePosition = new Vector3(0, 4.5f, 1);
+    private Vector3         PanelShowPosition = new Vector3(0, 0, 1);
+    private float           MinTransformOffset = 0.0005f;
+    private float           ShowPanelTime = 3;
+
+    private int             m_SelectedIconIndex = -1;
+    private bool            m_IsActive;
+    private bool            m_IsFinish;
+
+    private AudioSource     m_Audio;
+
+    private int             m_TotalWinSum;
+
+    // -------------------------------------------------------------------------------------
+    // Общие методы
+    // -------------------------------------------------------------------------------------
+
+    public void Init(CSlotMachineWildAfrica _SlotMachine)
+    {
+        m_SlotMachine   = _SlotMachine;
+        m_TransType     = ETransType.PTT_INACTIVE;
+        m_Audio         = GetComponent<AudioSource>();
+    }
+
+    public void ShowPanel(bool _IsActive, bool _IsFinish)
+    {
+        m_IsActive = _IsActive;
+        m_IsFinish = _IsFinish;
+        BonusBackgroundGroup.SetActive(true);
+        BonusUIGroup.SetActive(true);
+
+        HideUI();
+        FreeGamesText.SetActive(!m_IsFinish && !m_IsActive);
+        MoreFreeGamesText.SetActive(!m_IsFinish && m_IsActive);
+        FreeGamesMultipleText.SetActive(!m_IsFinish);
+        FeatureWinText.SetActive(m_IsFinish);
+        AnimObjectBonus.SetActive(!m_IsFinish);
+        if(!m_IsActive)
+        {
+            AnimObjectBonus.GetComponent<Animator>().PlayInFixedTime("RunAnimBase");
+        }
+
+        SetSpinCountText(m_SlotMachine.GetBonusSpinCount());
+        SetWinText(m_SlotMachine.GetWinSum());
+        ShowPanel();
+
+        if(m_IsActive && m_IsFinish)
+        {
+            BonusBackgroundGroup.GetComponent<AudioSource>().Stop();
+        }
+    }
+
+    public void LoadGame()
+    {
+        BaseUIGroup.GetComponent<Animator>().PlayInFixedTime("BaseUIAnimInvisible");
+        BonusBackgroundGroup.SetActive(true);
+        BonusUIGroup.SetActive(true);
+ 
+        HideUI();
+        SetSpinCountText(m_SlotMachine.GetBonusSpinCount());
+        SetWinText(m_SlotMachine.GetWinSum());
+        BonusBackgroundGroup.GetComponent<AudioSource>().Play();
+    }
+
+    public void SetSpinCountText(int _SpinCount)
+    {
+        SpinCountText.text = _SpinCount.ToString();
+    }
+
+    public void SetWinText(int _WinSum)
+    {
+        WinText.text = _WinSum.ToString();
+    }
+
+    private void Update()
+    {
+        if (m_IsNeedShowWinText)
+        {
+            m_ShowWinTextTime += Time.deltaTime;
+            if (m_ShowWinTextTime > ShowWinTextTimeout)
+            {
+                OnShowedFeatureWinText();
+            }
+        }
+
+        if (m_TransType == ETransType.PTT_INACTIVE)
+        {
+            return;
+        }
+
+        Vector3 EndPosition = m_TransType == ETransType.PTT_SHOW ? PanelShowPosition : PanelHidePosition;
+        Panel.transform.position = Vector3.Lerp(Panel.transform.position, EndPosition, Mathf.Min(MovePanelSpeed * Time.deltaTime, 1.0f));
+        if (Vector3.SqrMagnitude(Panel.transform.position - EndPosition) >= MinTransformOffset)
+        {
+            return;
+        }
+
+        Panel.transform.position = EndPosition;
+        if (m_TransType == ETransType.PTT_SHOW)
+        {
+            OnPanelShowed();
+        }
+        else if (m_TransType == ETransType.PTT_HIDE)
+        {
+            OnPanelHided();
+        }
+
+        m_TransType = ETransType.PTT_INACTIVE;
+    }
+
+
+    // -------------------------------------------------------------------------------------
+    // Приватные методы
+    // -------------------------------------------------------------------------------------
+
+    private void ShowPanel()
+    {
+        Panel.transform.position = PanelHidePosition;
+        Panel.SetActive(true);
+
+        Sprite MainTitleSprite = PanelSelect;
+        if (m_IsFinish || m_IsActive)
+        {
+            MainTitleSprite = PanelEnd;
+        }
+
+        Panel.GetComponent<SpriteRenderer>().sprite = MainTitleSprite;
+
+        m_TransType = ETransType.PTT_SHOW;
+        m_Audio.PlayOneShot(MovePanel);
+        if (!m_IsActive)
+        {
+            BonusBackgroundGroup.GetComponent<Animator>().PlayInFixedTime("BackgroungFadeIn");
+            BonusUIGroup.GetComponent<Animator>().PlayInFixedTime("BonusUIAnimFadeIn");
+            BaseUIGroup.GetComponent<Animator>().PlayInFixedTime("BaseUIAnimFadeOut");
+            StartCoroutine(DelayAction(1, () =>
+            {
+                m_SlotMachine.SetCurrentReel(true);
+                StartAnimObjectBonus();
+            }));
+        }
+    }
+
+    private void StartAnimObjectBonus()
+    {
+        AnimObjectBonus.GetComponent<Animator>().PlayInFixedTime("RunAnim");
+        m_Audio.PlayOneShot(RunBonusSound);
+        StartCoroutine(DelayAction(6.5f, () =>
+        {
+            HidePanel();
+        }));
+    }
+
+    private void HidePanel()
+    {
+        HideUI();
+        m_TransType = ETransType.PTT_HIDE;
+        m_Audio.PlayOneShot(MovePanel);
+    }
+
+    private void ShowFeatureWinText()
+    {
+        m_Audio.PlayOneShot(Finish);
+        m_IsNeedShowWinText = true;
+        m_ShowWinTextTime = 0;
+
+        FeatureWinValueText.gameObject.SetActive(true);
+        m_TotalWinSum = m_SlotMachine.GetWinSum();
+        SetFeatureWinText(0);
+    }
+
+    private void SetFeatureWinText(float _WinSum)
+    {
+        if(_WinSum >= m_TotalWinSum)
+        {
+            FeatureWinValueText.text = m_TotalWinSum.ToString();
+            return;
+        }
+
+        string Sum = ((int)_WinSum).ToString();
+        
+        FeatureWinValueText.text = Sum;
+
+        float Timeout = ShowWinTextTimeout / 200;
+        StartCoroutine(DelayAction(Timeout, () =>
+        {
+            SetFeatureWinText(_WinSum + m_TotalWinSum / 100f);
+        }));
+    }
+    private void OnPanelShowed()
+    {
+        if (m_IsFinish)
+        {
+            ShowFeatureWinText();
+            StartCoroutine(DelayAction(HideBonusPanelDelay, () =>
+            {
+                StartCoroutine(DelayAction(2, () =>
+                {
+                    m_SlotMachine.SetCurrentReel(false);
+                }));
+                BaseUIGroup.SetActive(true);
+                BonusBackgroundGroup.GetComponent<Animator>().PlayInFixedTime("BackgroungFadeOut");
+                BonusUIGroup.GetComponent<Animator>().PlayInFixedTime("BonusUIAnimFadeOut");
+                BaseUIGroup.GetComponent<Animator>().PlayInFixedTime("BaseUIAnimFadeIn");
+                if (m_SlotMachine.m_IsTournamentActive)
+                {
+                    m_SlotMachine.m_TournamentGame.SetUIVisible(true, true);
+                }
+            }));
+        }
+        else if (m_IsActive)
+        {
+            StartCoroutine(DelayAction(ShowPanelTime, () =>
+          {
+               HidePanel();
+          }));
+        }
+    }
+
+    private void OnPanelHided()
+    {
+        if (!m_IsActive && !m_IsFinish)
+        {
+            BonusBackgroundGroup.GetComponent<AudioSource>().Play();
+        }
+        m_SlotMachine.OnHidedBonusPanel(m_IsActive, m_IsFinish);
+        if (m_IsFinish)
+        {
+            BonusUIGroup.SetActive(false);
+        }
+    }
+
+    private void OnShowedFeatureWinText()
+    {
+        m_IsNeedShowWinText = false;
+        m_ShowWinTextTime = 0;
+        HidePanel();
+    }
+
+    private void HideUI()
+    {
+        FeatureWinValueText.gameObject.SetActive(false);
+    }
+
+    private IEnumerator DelayAction(float _DeltaTime, System.Action _Callback)
+    {
+        yield return new WaitForSeconds(_DeltaTime);
+        _Callback();
+    }
+
+    private enum ETransType
+    {
+        PTT_INACTIVE,
+        PTT_SHOW,
+        PTT_HIDE
+    }
+}

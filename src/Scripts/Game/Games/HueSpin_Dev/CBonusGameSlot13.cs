@@ -1,0 +1,305 @@
+using System;
+using System.Collections;
+using UnityEngine;
+using TMPro;
+
+public class CBonusGameSlot13 : MonoBehaviour
+{
+    // PRIVATE DATA
+
+    enum ETransType
+    {
+        PTT_INACTIVE,
+        PTT_SHOW,
+        PTT_HIDE,
+    }
+
+    private ETransType m_TransType;
+
+    private CSlotMachineSlot13 m_SlotMachine;
+
+    private bool m_IsNeedShowWinText;
+    private float m_ShowWinTextTime;
+
+    private Vector3 PanelHidePosition = new Vector3(0.0f, 4.5f, 1.0f);
+    private Vector3 PanelShowPosition = new Vector3(0.0f, 0.0f, 1.0f);
+    private float MinTransformOffset = 0.0005f;
+
+    private float ShowPanelTime = 3.0f;
+
+    private int m_SelectedIconIndex = -1;
+
+    private bool m_IsActive;
+    private bool m_IsFinish;
+
+    private AudioSource m_Audio;
+    private int m_TotalWinSum;
+
+    // PUBLIC DATA
+
+    public float MovePanelSpeed = 7.0f;
+    public int SpinCount = 15;
+    public float ShowWinTextTimeout = 7.0f;
+    public float HideBonusPanelDelay = 4.0f;
+
+    public GameObject BaseBackgroundGroup = null;
+    public GameObject BaseUIGroup = null;
+    public GameObject BonusBackgroundGroup = null;
+    public GameObject BonusUIGroup = null;
+    public GameObject Panel = null;
+    public GameObject FreeGamesText = null;
+    public GameObject FreeGamesMultipleText = null;
+    public GameObject FeatureWinText = null;
+    public GameObject MoreFreeGamesText = null;
+
+    public Sprite PanelSelect = null;
+    public Sprite PanelEnd = null;
+
+    public TextMeshProUGUI SpinCountText = null;
+    public TextMeshProUGUI WinText = null;
+
+    public TextMeshProUGUI FeatureWinValueText = null;
+
+    public AudioClip MovePanel = null;
+    public AudioClip Finish = null;    
+
+    // PUBLIC FUNCTION
+
+    public void Init(CSlotMachineSlot13 _SlotMachine)
+    {
+        m_SlotMachine = _SlotMachine;
+        m_TransType = ETransType.PTT_INACTIVE;
+
+        m_Audio = GetComponent<AudioSource>();
+    }
+
+    public void ShowPanel(bool _IsActive, bool _IsFinish)
+    {
+        m_IsActive = _IsActive;
+        m_IsFinish = _IsFinish;
+
+        BonusBackgroundGroup.SetActive(true);
+        BonusUIGroup.SetActive(true);
+        HideUI();
+
+        FreeGamesText.SetActive(!m_IsFinish && !m_IsActive);
+        MoreFreeGamesText.SetActive(!m_IsFinish && m_IsActive);
+        FreeGamesMultipleText.SetActive(!m_IsFinish);
+        FeatureWinText.SetActive(m_IsFinish);
+
+        SetSpinCountText(m_SlotMachine.GetBonusSpinCount());
+        SetWinText(m_SlotMachine.GetWinSum());
+        ShowPanel();
+
+        if (m_IsActive && m_IsFinish)
+        {
+            BonusBackgroundGroup.GetComponent<AudioSource>().Stop();
+        }
+    }
+
+    public void LoadGame()
+    {
+        BaseUIGroup.GetComponent<Animator>().PlayInFixedTime("BaseUIAnimInvisible");
+        BonusBackgroundGroup.SetActive(true);
+        BonusUIGroup.SetActive(true);
+        HideUI();
+
+        SetSpinCountText(m_SlotMachine.GetBonusSpinCount());
+        SetWinText(m_SlotMachine.GetWinSum());        
+
+        BonusBackgroundGroup.GetComponent<AudioSource>().Play();
+    }
+
+    public void SetSpinCountText(int _SpinCount)
+    {
+        SpinCountText.text = _SpinCount.ToString();
+    }
+
+    public void SetWinText(int _WinSum)
+    {
+        WinText.text = _WinSum.ToString();
+    }
+
+    // MONO BEHAVIOUR FUNCTION
+
+    void Update()
+    {
+        if (m_IsNeedShowWinText)
+        {
+            m_ShowWinTextTime += Time.deltaTime;
+
+            if (m_ShowWinTextTime > ShowWinTextTimeout)
+            {
+                OnShowedFeatureWinText();
+            }
+        }
+
+        if (m_TransType == ETransType.PTT_INACTIVE)
+            return;
+
+        Vector3 TargetPosition = m_TransType == ETransType.PTT_SHOW ? PanelShowPosition : PanelHidePosition;
+
+        Panel.transform.position = Vector3.Lerp(Panel.transform.position,
+                                                TargetPosition,
+                                                Mathf.Min(MovePanelSpeed * Time.deltaTime, 1.0f));
+
+        if (Vector3.SqrMagnitude(Panel.transform.position - TargetPosition) < MinTransformOffset)
+        {
+            Panel.transform.position = TargetPosition;
+
+            if (m_TransType == ETransType.PTT_SHOW)
+            {
+                OnPanelShowed();
+            }
+            else if (m_TransType == ETransType.PTT_HIDE)
+            {
+                OnPanelHided();
+            }
+
+            m_TransType = ETransType.PTT_INACTIVE;
+        }
+    }
+
+    private void ShowPanel()
+    {
+        Panel.transform.position = PanelHidePosition;
+        Panel.SetActive(true);
+
+        Sprite PanelSprite = PanelSelect;
+        if (m_IsFinish || m_IsActive)
+        {
+            PanelSprite = PanelEnd;
+        }
+
+        Panel.GetComponent<SpriteRenderer>().sprite = PanelSprite;
+
+        m_TransType = ETransType.PTT_SHOW;
+
+        m_Audio.PlayOneShot(MovePanel);
+
+        if (!m_IsActive)
+        {
+            BonusBackgroundGroup.GetComponent<Animator>().PlayInFixedTime("BackgroungFadeIn");
+            BonusUIGroup.GetComponent<Animator>().PlayInFixedTime("BonusUIAnimFadeIn");
+            BaseUIGroup.GetComponent<Animator>().PlayInFixedTime("BaseUIAnimFadeOut");
+
+            StartCoroutine(DelayAction(ShowPanelTime, () => 
+            {
+                m_SlotMachine.SetCurrentReel(true);
+                HidePanel();
+            }));
+        }
+    }
+
+    private void HidePanel()
+    {
+        HideUI();
+
+        m_TransType = ETransType.PTT_HIDE;
+
+        m_Audio.PlayOneShot(MovePanel);
+    }
+
+    private void ShowFeatureWinText()
+    {
+        m_Audio.PlayOneShot(Finish);
+        m_IsNeedShowWinText = true;
+        m_ShowWinTextTime = 0.0f;
+        FeatureWinValueText.gameObject.SetActive(true);
+
+        m_TotalWinSum = m_SlotMachine.GetWinSum();
+        SetFeatureWinText(0.0f);
+    }
+
+    private void SetFeatureWinText(float _WinSum)
+    {
+        if (_WinSum > m_TotalWinSum)
+        {
+            FeatureWinValueText.text = m_TotalWinSum.ToString();
+            return;
+        }
+
+        string Text = ((int)_WinSum).ToString();
+
+        FeatureWinValueText.text = Text;
+
+        float SpeedTick = ShowWinTextTimeout / 200.0f;
+
+        StartCoroutine(DelayAction(SpeedTick, () =>
+        {
+            SetFeatureWinText(_WinSum + m_TotalWinSum / 100.0f);
+        }));
+    }
+
+    private void OnPanelShowed()
+    {        
+        if (m_IsFinish)
+        {
+            ShowFeatureWinText();
+
+            StartCoroutine(DelayAction(HideBonusPanelDelay, () => 
+            {
+                StartCoroutine(DelayAction(2.0f, () =>
+                {
+                    m_SlotMachine.SetCurrentReel(false);
+                    m_SlotMachine.RestoreWildTypeInSymbols();
+                    m_SlotMachine.DeleteRunningWildAnimSymbol();
+                    m_SlotMachine.ClearWildCopyList(true);
+                }));
+                
+                BaseUIGroup.SetActive(true);
+                BonusBackgroundGroup.GetComponent<Animator>().PlayInFixedTime("BackgroungFadeOut");
+                BonusUIGroup.GetComponent<Animator>().PlayInFixedTime("BonusUIAnimFadeOut");
+                BaseUIGroup.GetComponent<Animator>().PlayInFixedTime("BaseUIAnimFadeIn");
+
+                if (m_SlotMachine.m_IsTournamentActive)
+                {
+                    m_SlotMachine.m_TournamentGame.SetUIVisible(true, true);                        
+                }
+            }));
+        }
+        else if (m_IsActive)
+        {
+            StartCoroutine(DelayAction(ShowPanelTime, () => 
+            {
+                HidePanel();
+            }));
+        }
+    }
+
+    private void OnPanelHided()
+    {
+        if (!m_IsActive && !m_IsFinish)
+        {
+            BonusBackgroundGroup.GetComponent<AudioSource>().Play();
+        }
+
+        m_SlotMachine.OnHidedBonusPanel(m_IsActive, m_IsFinish);
+
+        if (m_IsFinish)
+        {
+            BonusUIGroup.SetActive(false);
+        }
+    }
+
+    private void OnShowedFeatureWinText()
+    {
+        m_IsNeedShowWinText = false;
+        m_ShowWinTextTime = 0.0f;
+
+        HidePanel();
+    }
+
+    private void HideUI()
+    {
+        FeatureWinValueText.gameObject.SetActive(false);
+    }
+
+    private IEnumerator DelayAction(float _DeltaTime, Action _Callback)
+    {
+        yield return new WaitForSeconds(_DeltaTime);
+
+        _Callback();
+    }
+
+}  // End of CBonusGameSlot13

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class CBonusSymbolAnimPoseidonsTreasures : MonoBehaviour
+{
+    public CBonusGamePoseidonsTreasures BonusGameController;
+
+    public void PlaySelectIconsSound()
+    {
+        if (BonusGameController != null)
+        {
+            BonusGameController.PlaySelectIconsSound();
+        }
+    }
+}

@@ -1,0 +1,331 @@
+using System.Linq;
+using UnityEngine;
+
+public class CSymbolPoseidonsTreasures : CSymbolBase
+{
+    public string Prefix;
+    public ESymbolTypePoseidonsTreasures Type;
+    public CPayData[] PayData;
+    public Sprite BonusIconOnReeel;
+    public Sprite BonusIconOnHUD;
+
+    public Material DefaultMaterial;
+    public Material GrayScaleMaterial;
+
+    public GameObject LastCadr;
+
+    private float m_ScrollSpeed;
+    private float m_ReversScrollSpeed = 2.5f;
+    private float m_MaxScrollTime;
+    private float m_ScrollTime;
+    private float m_ScrollDelay;
+    private bool m_IsScrollingActive;
+    private ScrollType m_ScrollType;
+    private float m_CellHeight;
+    private float m_TargetCellPosY;
+    private string m_StateName = "Base";
+    private CSlotMachinePoseidonsTreasures m_SlotMachine;
+    private int m_ReelIndex;
+    private float m_StartPositionY;
+    private float m_FinishPositionY;
+    private Animator m_Animator;
+    private RuntimeAnimatorController m_BaseAnimatorController;
+    private float m_ShiftedDistance;
+    private int m_ShiftedCellsToRamdomized = 20;
+
+    private int m_RandomIndex;
+    private bool m_CanRandomize;
+    private Color m_BaseColor;
+    private bool m_IsVisible;
+
+    private float BaseOrder = 1000;
+    private SpriteRenderer m_LastCadrSpriteRenderer;
+
+    private enum ScrollType
+    {
+        SCROLL_DOWN = 0,
+        SCROLL_UP = 1,
+    }
+
+    public void Init(CSlotMachinePoseidonsTreasures _SlotMachine, int _ReelIndex, float _StartPositionY, float _FinishPositionY)
+    {
+        m_SlotMachine = _SlotMachine;
+        m_ReelIndex = _ReelIndex;
+        m_Animator = GetComponent<Animator>();
+        m_BaseAnimatorController = m_Animator.runtimeAnimatorController;
+        m_CellHeight = m_SlotMachine.GetCellSize().y;
+
+        m_StartPositionY = _StartPositionY;
+        m_FinishPositionY = _FinishPositionY;
+
+        m_BaseColor = GetComponent<SpriteRenderer>().color;
+        m_LastCadrSpriteRenderer = LastCadr.GetComponent<SpriteRenderer>();
+        gameObject.SetActive(true);
+    }
+
+    public void StartSpin(float _MaxScrollTime, float _ScrollSpeed, float _ScrollDelay, int _RandomIndex)
+    {
+        HideWonEffect();
+        m_IsScrollingActive = true;
+        m_MaxScrollTime = _MaxScrollTime;
+        m_ScrollDelay = _ScrollDelay;
+        m_ScrollSpeed = _ScrollSpeed;
+        m_ScrollTime = 0;
+        m_ScrollType = ScrollType.SCROLL_DOWN;
+        m_RandomIndex = _RandomIndex;
+        m_ShiftedDistance = 0;
+        m_CanRandomize = true;
+    }
+
+    public void СontinueSpin(float _ScrollTime, float _ScrollSpeed)
+    {
+        if (m_ScrollType != ScrollType.SCROLL_DOWN)
+        {
+            return;
+        }
+        m_MaxScrollTime += _ScrollTime;
+        m_ScrollSpeed = _ScrollSpeed;
+    }
+
+    public void StopSpin()
+    {
+        if (m_ScrollType == ScrollType.SCROLL_DOWN)
+        {
+            m_ScrollTime = m_MaxScrollTime * 0.9f;
+        }
+        SetDefaultMode();
+        SetBaseAnimatorController();
+        m_StateName = "Base";
+        HideWonEffect();
+    }
+
+    public void MoveOn(int _Index)
+    {
+        m_CanRandomize = false;
+        float moveDistance = -_Index * m_CellHeight % (m_StartPositionY - m_FinishPositionY);
+        float curPosition = transform.position.y + moveDistance;
+        if (curPosition <= m_FinishPositionY)
+        {
+            curPosition = m_StartPositionY + curPosition - m_FinishPositionY;
+        }
+        else if (curPosition >= m_StartPositionY)
+        {
+            curPosition = m_FinishPositionY + curPosition - m_StartPositionY;
+        }
+        transform.position = new Vector3(transform.position.x, curPosition, transform.position.z);
+        CheckVisibleState();
+        SetDefaultMode();
+        SetBaseAnimatorController();
+        m_StateName = "Base";
+        if (m_SlotMachine.IsBonusGameActive() && m_SlotMachine.GetBonusIconType() == Type || m_Animator.runtimeAnimatorController != m_BaseAnimatorController)
+        {
+            m_StateName = "Bonus";
+        }
+        HideWonEffect();
+    }
+
+    public void SetPosition(Vector2 _Position)
+    {
+        transform.position = new Vector3(_Position.x, _Position.y, BaseOrder);
+        CheckVisibleState();
+    }
+
+    public void ShowWonEffect(EWonType _WonType)
+    {
+        SetDefaultMode();
+        string stateName = "BaseWon";
+        if (m_Animator.runtimeAnimatorController != m_BaseAnimatorController)
+        {
+            stateName = "BonusWon";
+        }
+        else if (m_SlotMachine.IsBonusGameActive() && m_SlotMachine.GetBonusIconType() == Type && _WonType == EWonType.WT_BONUS)
+        {
+            stateName = "BonusWon";
+        }
+        else if (_WonType == EWonType.WT_EXTRA)
+        {
+            stateName = "ExtraWon";
+        }
+        else if (_WonType == EWonType.WT_SCATTER && Type == ESymbolTypePoseidonsTreasures.ST_WILD)
+        {
+            stateName = "BonusWon";
+        }
+        m_Animator.PlayInFixedTime(stateName);
+    }
+
+    public void HideWonEffect()
+    {
+        m_Animator.PlayInFixedTime(m_StateName);
+    }
+
+    public ESymbolTypePoseidonsTreasures GetSymbolType()
+    {
+        return Type;
+    }
+
+    public int GetIndexOnReel()
+    {
+        return Mathf.CeilToInt(transform.position.y / m_CellHeight) + 1;
+    }
+
+    public RuntimeAnimatorController GetAnimatorController()
+    {
+        return m_BaseAnimatorController;
+    }
+
+    public void SetBonusAnimatorController(RuntimeAnimatorController _BonusAnimatorController)
+    {
+        m_Animator.runtimeAnimatorController = _BonusAnimatorController;
+        m_StateName = "Bonus";
+        HideWonEffect();
+    }
+
+    public void SetBaseAnimatorController()
+    {
+        m_Animator.runtimeAnimatorController = m_BaseAnimatorController;
+        HideWonEffect();
+    }
+
+    public Sprite GetBonusIconOnReeel()
+    {
+        return BonusIconOnReeel;
+    }
+
+    public Sprite GetBonusIconOnHUD()
+    {
+        return BonusIconOnHUD;
+    }
+
+    public override CPayData[] GetPayData()
+    {
+        return PayData;
+    }
+
+    public int GetCost(int _Count)
+    {
+        int result = -1;
+        foreach (CPayData data in PayData)
+        {
+            if (data.Count == _Count)
+            {
+                return data.Cost;
+            }
+        }
+        return result;
+    }
+
+    public int GetMinSize()
+    {
+        int min = m_SlotMachine.GetReelsCount();
+        foreach (CPayData data in PayData)
+        {
+            if (data.Count < min)
+            {
+                min = data.Count;
+            }
+        }
+        return min;
+    }
+
+    public void SetBaseColor()
+    {
+        GetComponent<SpriteRenderer>().color = m_BaseColor;
+        m_LastCadrSpriteRenderer.color = m_BaseColor;
+    }
+
+    public void SetDarkColor()
+    {
+        Color color = m_BaseColor;
+        color.r /= 2;
+        color.g /= 2;
+        color.b /= 2;
+        GetComponent<SpriteRenderer>().color = color;
+        m_LastCadrSpriteRenderer.color = color;
+    }
+
+    public void SetGrayScaleMode()
+    {
+        GetComponent<SpriteRenderer>().material = GrayScaleMaterial;
+    }
+
+    public void SetDefaultMode()
+    {
+        GetComponent<SpriteRenderer>().material = DefaultMaterial;
+    }
+
+    void Update()
+    {
+        if (!m_IsScrollingActive)
+        {
+            return;
+        }
+        switch (m_ScrollType)
+        {
+            case ScrollType.SCROLL_DOWN:
+                {
+                    m_ScrollDelay -= Time.deltaTime;
+                    if (m_ScrollDelay <= 0)
+                    {
+                        m_ScrollTime += Time.deltaTime;
+                        if (m_ScrollTime < m_MaxScrollTime)
+                        {
+                            float speed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                            transform.position += Vector3.down * speed;
+                            float offseteDistance = transform.position.y - m_FinishPositionY;
+                            if (offseteDistance < 0)
+                            {
+                                transform.position = new Vector3(transform.position.x, m_StartPositionY + offseteDistance, transform.position.z);
+                            }
+                            m_ShiftedDistance += speed;
+                            if (m_CanRandomize && Mathf.CeilToInt(m_ShiftedDistance / m_CellHeight) == m_ShiftedCellsToRamdomized)
+                            {
+                                MoveOn(m_RandomIndex);
+                            }
+                        }
+                        else
+                        {
+                            m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
+                            m_ScrollType = ScrollType.SCROLL_UP;
+                            int index = Mathf.CeilToInt(m_TargetCellPosY / m_CellHeight) + 1;
+                            m_SlotMachine.OnSymbolFinished(m_ReelIndex, index, this);
+                        }
+                    }
+                } break;
+            case ScrollType.SCROLL_UP:
+                {
+                    if (transform.position.y < m_TargetCellPosY)
+                    {
+                        transform.position += Vector3.up * m_ReversScrollSpeed * Time.deltaTime;
+                    }
+                    else
+                    {
+                        transform.position = new Vector3(transform.position.x, m_TargetCellPosY, transform.position.z);
+                        m_IsScrollingActive = false;
+                        int index = Mathf.CeilToInt(m_TargetCellPosY / m_CellHeight) + 1;
+                        m_SlotMachine.OnSymbolStopped(m_ReelIndex, index, this);
+                    }
+                } break;
+        }
+        CheckVisibleState();
+    }
+
+    private void CheckVisibleState()
+    {
+        float difY = (CSlotMachineBase.SymbolsCount + 1) * m_CellHeight / 2;
+        float deadDifY = -(CSlotMachineBase.SymbolsCount + 1) * m_CellHeight / 2;
+        m_IsVisible = transform.position.y <= difY && transform.position.y >= deadDifY;
+        GetComponent<SpriteRenderer>().enabled = m_IsVisible;
+        m_LastCadrSpriteRenderer.enabled = m_IsVisible;
+        GetComponent<Animator>().enabled = m_IsVisible;
+    }
+
+    public override bool IsWild()
+    {
+        return Type == ESymbolTypePoseidonsTreasures.ST_WILD;
+    }
+
+    public override bool IsScatter()
+    {
+        return Type == ESymbolTypePoseidonsTreasures.ST_WILD;
+    }
+}

@@ -1,0 +1,12 @@
+namespace AudienceNetwork
+{
+	public delegate void FBNativeAdBridgeCallback ();
+
+	public delegate void FBNativeAdBridgeErrorCallback (string error);
+
+	internal delegate void FBNativeAdBridgeErrorExternalCallback (int uniqueId, string error);
+
+	internal delegate void FBNativeAdBridgeExternalCallback (int uniqueId);
+
+	public delegate void FBNativeAdHandlerValidationCallback (bool success);
+}
