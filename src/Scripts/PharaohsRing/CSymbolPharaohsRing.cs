@@ -1,18 +1,5 @@
 using UnityEngine;
 
-public enum ESymbolTypePharaohsRing : int
-{
-    ST_SPECIAL = 1,
-    ST_HP1 = 2,
-    ST_HP2 = 3,
-    ST_LP1 = 4,
-    ST_LP2 = 5,
-    ST_LP3 = 6,
-    ST_LP4 = 7,
-    ST_WILD = 8,
-    ST_RINGOFF = 9
-};
-
 public class CSymbolPharaohsRing : CSymbolBase
 {
 

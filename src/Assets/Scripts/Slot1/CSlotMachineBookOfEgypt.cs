@@ -6,12 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
-public enum ECheckPayLinesType
-{
-	CT_BASE,
-	CT_REVERSE
-};
-
 [RequireComponent(typeof(AudioSource))]
 public class CSlotMachineBookOfEgypt : CSlotMachineBase
 {

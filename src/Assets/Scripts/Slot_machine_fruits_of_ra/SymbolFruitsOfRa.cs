@@ -1,14 +1,6 @@
 using UnityEngine;
 
 
-public enum ESymbolTypeFruitsOfRa
-{
-    ST_NONE,
-    ST_WILD,
-    ST_SCATTER,
-    ST_NORMAL
-}
-
 public class CSymbolFruitsOfRa : CSymbolBase
 {
     public string        Prefix;

@@ -1,12 +1,5 @@
 using UnityEngine;
 
-public enum ESymbolTypeKefa {
-	ST_NORMALE,
-	ST_SCATTER,
-	ST_WILD,
-	ST_COUNT,
-}
-
 public class CSymbolKefa : CSymbolBase
 {
 	public string Prefix;

@@ -1,28 +1,5 @@
 using UnityEngine;
 
-public enum ESymbolTypeTreasuresOfCleopatra
-{
-	ST_WILD,
-	ST_SCATTER,
-	ST_BONUS_ONE,
-	ST_BONUS_TWO,
-	ST_WIN_ONE,
-	ST_WIN_TWO,
-	ST_WIN_THREE,
-	ST_WIN_FOUR,
-	ST_WIN_FIVE,
-	ST_WIN_SIX,
-	ST_WIN_SEVEN,
-	ST_WIN_EIGHT,
-	ST_WIN_NINE,
-	ST_WIN_TEN,
-	ST_WIN_ELEVEN,
-	ST_WIN_TWELVE,
-	ST_WIN_THIRTEEN,
-	ST_WIN_FOURTEEN,
-	ST_WIN_FIFTEEN
-}
-
 public class CSymbolTreasuresOfCleopatra : CSymbolBase
 {
 	private enum ScrollType 

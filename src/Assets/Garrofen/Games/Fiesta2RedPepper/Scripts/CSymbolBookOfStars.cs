@@ -1,22 +1,5 @@
 using UnityEngine;
 
-public enum ESymbolTypeBookOfStars
-{
-	ST_GOLD_MAN,
-	ST_BOOK_OF_STARS,
-	ST_A,
-	ST_10,
-	ST_J,
-	ST_Q,
-	ST_K,
-	ST_WILD,
-	ST_RINGON,
-	ST_RINGOFF,
-
-	ST_TOTAL,
-	ST_NONE,
-}
-
 public class CSymbolBookOfStars : CSymbolBase
 {
 	public string Prefix;

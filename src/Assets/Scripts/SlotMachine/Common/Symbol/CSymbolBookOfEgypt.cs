@@ -1,6 +1,4 @@
 using UnityEngine;
-using MathManager;
-using Sirenix.OdinInspector;
 
 public class CSymbolBookOfEgypt : CSymbolBase 
 {

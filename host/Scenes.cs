@@ -1,0 +1,81 @@
+// The scene table: for each scene name the code loads, the objects that scene held, built in code.
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+	public static class Scenes
+	{
+		public static void Register()
+		{
+			SceneManager.SceneBuilders[Player.BootScene] = BuildLoading;
+			SceneManager.SceneBuilders["Lobby"] = () => { };
+		}
+
+		// The boot scene: CLoading with its lock screen, and the main camera it sets the aspect of.
+		static void BuildLoading()
+		{
+			Camera("MainCamera");
+			Controller<CLoading>("Loading");
+		}
+
+		public static Camera Camera(string _Name)
+		{
+			return new GameObject(_Name).AddComponent<Camera>();
+		}
+
+		/// <summary>A scene's controller on an object of its own, its public fields filled as the scene set them.</summary>
+		public static T Controller<T>(string _Name, Transform _Parent = null) where T : Component
+		{
+			GameObject go = new GameObject(_Name);
+			go.transform.SetParent(_Parent, false);
+			T controller = go.AddComponent<T>();
+			Fill(controller);
+			return controller;
+		}
+
+		/// <summary>Gives each public field that the scene would set an object named after the field: components get a
+		/// GameObject of their own under the owner, art and sound get blank placeholders. A field already set is kept.</summary>
+		public static void Fill(Component _Owner, int _Depth = 0)
+		{
+			foreach (FieldInfo f in _Owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
+				if (f.IsDefined(typeof(HideInInspector), true) || f.IsInitOnly) continue;
+				object current = f.GetValue(_Owner);
+				if (current != null && !(current is UnityEngine.Object o && o == null)) continue;
+				object value = Create(f.FieldType, f.Name, _Owner.transform, _Depth);
+				if (value != null) f.SetValue(_Owner, value);
+			}
+		}
+
+		static object Create(Type _Type, string _Name, Transform _Parent, int _Depth)
+		{
+			if (_Type == typeof(GameObject)) return Child(_Name, _Parent);
+			if (_Type == typeof(AudioClip)) return new AudioClip(_Name, 0.5f);
+			if (_Type == typeof(Sprite)) return new Sprite(_Name);
+			if (_Type == typeof(Material)) return new Material(_Name);
+			if (_Type == typeof(RuntimeAnimatorController)) return new RuntimeAnimatorController(_Name);
+			if (typeof(Component).IsAssignableFrom(_Type) && !_Type.IsAbstract && _Type != typeof(Transform) && _Type != typeof(RectTransform))
+			{
+				// A component of the game's own (a panel, a sub-game) is filled in turn, one level deep.
+				if (_Type.Assembly != typeof(GameObject).Assembly && _Depth > 0) return null;
+				GameObject go = Child(_Name, _Parent);
+				Component c = go.AddComponent(_Type);
+				if (_Type == typeof(UnityEngine.UI.Button)) go.AddComponent<UnityEngine.UI.Image>();
+				if (_Type.Assembly != typeof(GameObject).Assembly) Fill(c, _Depth + 1);
+				return c;
+			}
+			return null;
+		}
+
+		public static GameObject Child(string _Name, Transform _Parent)
+		{
+			GameObject go = new GameObject(_Name);
+			go.transform.SetParent(_Parent, false);
+			return go;
+		}
+	}
+}

@@ -1,0 +1,21 @@
+// Stand-in for the Facebook and guest sign-in services, which are not rebuilt here: every sign-in answers "not signed in".
+using System;
+using UnityEngine;
+
+namespace SignIn
+{
+	public static class SignInService
+	{
+		public static void FacebookLogIn(bool _SavedLoggedIn, Action<bool> _Callback)
+		{
+			Debug.Log("Sign-in stand-in: Facebook answers not signed in");
+			_Callback(false);
+		}
+
+		public static void GuestLogIn(Action<bool> _Callback)
+		{
+			Debug.Log("Sign-in stand-in: guest sign-in answers not signed in");
+			_Callback(false);
+		}
+	}
+}
