@@ -13,6 +13,7 @@ namespace Host
 		{
 			SceneManager.SceneBuilders[Player.BootScene] = BuildLoading;
 			SceneManager.SceneBuilders["Lobby"] = () => { };
+			SlotScenes.Register();
 		}
 
 		// The boot scene: CLoading with its lock screen, and the main camera it sets the aspect of.
@@ -49,11 +50,38 @@ namespace Host
 				object value = Create(f.FieldType, f.Name, _Owner.transform, _Depth);
 				if (value != null) f.SetValue(_Owner, value);
 			}
+			WireButtons(_Owner);
 		}
 
-		static object Create(Type _Type, string _Name, Transform _Parent, int _Depth)
+		/// <summary>Wires each button field to the owner's method of that purpose: buttons.txt, else XButton -> OnXButtonClick.</summary>
+		public static void WireButtons(Component _Owner)
 		{
-			if (_Type == typeof(GameObject)) return Child(_Name, _Parent);
+			foreach (FieldInfo f in _Owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => f.FieldType == typeof(UnityEngine.UI.Button)))
+			{
+				UnityEngine.UI.Button button = f.GetValue(_Owner) as UnityEngine.UI.Button;
+				string[] row = SlotScenes.Data("buttons.txt").FirstOrDefault(r => r[0] == f.Name);
+				string method = row != null ? row[1] : "On" + f.Name + "Click";
+				MethodInfo m = _Owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+				if (button != null && m != null) button.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), _Owner, m));
+			}
+		}
+
+		/// <summary>The blank sound, animation and sprite that a scene object's code may ask for.</summary>
+		public static void Placeholders(GameObject _Object)
+		{
+			_Object.AddComponent<AudioSource>();
+			_Object.AddComponent<Animator>();
+			_Object.AddComponent<SpriteRenderer>();
+		}
+
+		public static object Create(Type _Type, string _Name, Transform _Parent, int _Depth)
+		{
+			if (_Type == typeof(GameObject))
+			{
+				GameObject go = Child(_Name, _Parent);
+				Placeholders(go);
+				return go;
+			}
 			if (_Type == typeof(AudioClip)) return new AudioClip(_Name, 0.5f);
 			if (_Type == typeof(Sprite)) return new Sprite(_Name);
 			if (_Type == typeof(Material)) return new Material(_Name);

@@ -114,6 +114,10 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			if (m_Transform != null && typeof(Transform).IsAssignableFrom(type)) return m_Transform;
+			// Like Unity, the components a type requires come first.
+			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+				foreach (Type required in r.m_Types)
+					if (GetComponent(required) == null) AddComponent(required);
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.m_GameObject = this;
 			c.name = name;
@@ -235,5 +239,10 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 	[AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-	public class RequireComponent : Attribute { public RequireComponent(Type type) { } public RequireComponent(Type type, Type type2) { } }
+	public class RequireComponent : Attribute
+	{
+		internal readonly Type[] m_Types;
+		public RequireComponent(Type type) { m_Types = new[] { type }; }
+		public RequireComponent(Type type, Type type2) { m_Types = new[] { type, type2 }; }
+	}
 }
