@@ -97,6 +97,23 @@ namespace Host
 			return null;
 		}
 
+		/// <summary>The symbols a slot machine shows, top row first, by their type name (empty when no slot is shown).</summary>
+		public static string[][] SymbolGrid()
+		{
+			CSlotMachineBase machine = Active<CSlotMachineBase>().FirstOrDefault();
+			if (machine == null) return new string[0][];
+			Vector2 cell = (Vector2)machine.GetType().GetMethod("GetCellSize").Invoke(machine, null);
+			CSymbolBase[] symbols = Active<CSymbolBase>().ToArray();
+			return Enumerable.Range(0, CSlotMachineBase.SymbolsCount).Select(row => Enumerable.Range(0, CSlotMachineBase.ReelsCount).Select(reel =>
+			{
+				Vector2 pos = machine.CoordToPos(new Vector2(reel, CSlotMachineBase.SymbolsCount - 1 - row));
+				CSymbolBase symbol = symbols.FirstOrDefault(s => Mathf.Abs(s.transform.position.x - pos.x) < cell.x / 2 && Mathf.Abs(s.transform.position.y - pos.y) < cell.y / 2);
+				return symbol == null ? "-" : symbol.GetType().GetField("Type").GetValue(symbol).ToString();
+			}).ToArray()).ToArray();
+		}
+
+		static IEnumerable<string> Grid() { return SymbolGrid().Select(r => "| " + string.Join(" ", r.Select(n => n.PadRight(10))) + "|"); }
+
 		/// <summary>What the screen shows: the scene, every active text by object name, the buttons that can be pressed.</summary>
 		public static string Screen()
 		{
@@ -107,6 +124,7 @@ namespace Host
 				string text = c is Text t ? t.text : ((TMP_Text)c).text;
 				if (!string.IsNullOrEmpty(text)) sb.AppendLine("  " + c.name + ": " + text.Replace("\n", " | "));
 			}
+			foreach (string row in Grid()) sb.AppendLine("  " + row);
 			sb.Append("  buttons: " + string.Join(", ", Pressable().Select(b => b.name).Distinct()));
 			return sb.ToString();
 		}

@@ -1,4 +1,4 @@
-// The start: builds the boot scene, runs frames and answers the typed commands with what the screen shows.
+// The start: builds the boot scene (or the scene named by the first argument), runs frames and answers the typed commands with what the screen shows.
 using System;
 
 namespace Host
@@ -7,7 +7,7 @@ namespace Host
 	{
 		public static int Main(string[] args)
 		{
-			Player.Start();
+			Player.Start(args.Length > 0 ? args[0] : Player.BootScene);
 			Console.WriteLine(Player.Screen());
 			string line;
 			while ((line = Console.ReadLine()) != null)
