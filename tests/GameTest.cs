@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using Host;
 using UnityEngine;
 using Xunit;
 
@@ -18,6 +20,19 @@ namespace Tests
 			Application.persistentDataPath = m_DataPath;
 			Engine.Reset();
 			UnityEngine.Random.InitState(1);
+		}
+
+		/// <summary>The text an active object of that name shows, as the host's screen reads it.</summary>
+		protected static string Text(string _Name)
+		{
+			string line = Player.Screen().Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith(_Name + ": "));
+			return line?.Substring(_Name.Length + 2);
+		}
+
+		protected static void Press(string _Button)
+		{
+			string answer = Player.Execute("press " + _Button);
+			Assert.DoesNotContain("no button", answer);
 		}
 
 		public void Dispose()
