@@ -14,6 +14,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public static implicit operator int(ObscuredInt value) { return value.m_Value; }
 		public static ObscuredInt operator ++(ObscuredInt v) { return v.m_Value + 1; }
 		public static ObscuredInt operator --(ObscuredInt v) { return v.m_Value - 1; }
+		public int GetDecrypted() { return m_Value; }
 		public bool Equals(ObscuredInt other) { return m_Value == other.m_Value; }
 		public int CompareTo(ObscuredInt other) { return m_Value.CompareTo(other.m_Value); }
 		public override bool Equals(object o) { return o is ObscuredInt v ? Equals(v) : o is int i && i == m_Value; }

@@ -9,7 +9,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 [RequireComponent(typeof(AudioSource))]
 public class CSlotMachineBookOfRaDeluxe : CSlotMachineBase
 {
-    public ECheckPayLinesType CheckType = ECheckPayLinesType.CT_FROM_LEFT_TO_RIGHT;
+    public ECheckPayLinesType CheckType = ECheckPayLinesType.LeftToRight;
     public int DefaultCredits = 1000;
     public int DefaultBetIndex = 0;
     public CReelBookOfRaDeluxe[] BaseReel = null;
@@ -289,7 +289,7 @@ public class CSlotMachineBookOfRaDeluxe : CSlotMachineBase
         int ReelCount = m_Reels.Length;
         for (int i = 0; i < ReelCount; ++i)
         {
-            int ReelIndex = (CheckType == ECheckPayLinesType.CT_FROM_LEFT_TO_RIGHT) ? i : ReelCount - (i + 1);
+            int ReelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? i : ReelCount - (i + 1);
 
             int SpinOffset = Random.Range(RandMin, RandMax);
 
@@ -1039,7 +1039,7 @@ public class CSlotMachineBookOfRaDeluxe : CSlotMachineBase
             List<int> ExtraWonIconCellsY = new List<int>();
             List<CSymbolBookOfRaDeluxe> ExtraWonIconList = new List<CSymbolBookOfRaDeluxe>();
             Vector2[] Cells = PayLinesConfig.GetLineCells(PayLineIndex);
-            int FirstElementIndex = (CheckType == ECheckPayLinesType.CT_FROM_LEFT_TO_RIGHT) ? 0 : Cells.Length - 1;
+            int FirstElementIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : Cells.Length - 1;
             CSymbolBookOfRaDeluxe BaseSymbol = m_Symbols[(int)Cells[FirstElementIndex].x, (int)Cells[FirstElementIndex].y];
             ESymbolTypeBookOfRaDeluxe BaseType = BaseSymbol.GetSymbolType();
             ESymbolTypeBookOfRaDeluxe CheckedType = (BaseType == ESymbolTypeBookOfRaDeluxe.ST_WILD) ? ESymbolTypeBookOfRaDeluxe.ST_INVALID : BaseType;
@@ -1055,7 +1055,7 @@ public class CSlotMachineBookOfRaDeluxe : CSlotMachineBase
             //---------------------------------------------
             for (int i = 1; i < Cells.Length; ++i)
             {
-                int CellIndex = (CheckType == ECheckPayLinesType.CT_FROM_LEFT_TO_RIGHT) ? i : FirstElementIndex - i;
+                int CellIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? i : FirstElementIndex - i;
                 CSymbolBookOfRaDeluxe CheckSymbol = m_Symbols[(int)Cells[CellIndex].x, (int)Cells[CellIndex].y];
                 ESymbolTypeBookOfRaDeluxe Type = CheckSymbol.GetSymbolType();
 

@@ -297,7 +297,7 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
         int ReelCount = m_Reels.Length;
         for (int ReelIndex = 0; ReelIndex < ReelCount; ++ReelIndex)
         {
-            int CurrentReelIndex = (CheckType == ECheckPayLinesType.CPLT_LeftToRight) ? ReelIndex : ReelCount - 1 - ReelIndex;
+            int CurrentReelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? ReelIndex : ReelCount - 1 - ReelIndex;
             int SpinOffset = UnityEngine.Random.Range(RandMin, RandMax);
             if (m_IsBonusGameActive)
             {
@@ -646,12 +646,12 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
     public void OnCheatBonusButtonClick()
     {
         m_BonusSpinCount = 10;
-        m_BonusGame.ShowPanel(m_IsBonusGameActive);
+        m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
 
         // Tournament
         if(m_IsTournamentActive && !m_IsBonusGameActive)
         {
-            m_TournamentGame.SetUIVisible(false);
+            m_TournamentGame.SetUIVisible(false, true);
         }
 
         m_IsBonusGameActive = true;
@@ -1000,7 +1000,7 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
             List<CSymbolBookOfRa> PayBonusSimbols = new List<CSymbolBookOfRa>();
 
             Vector2[] Cells = PayLinesConfig.GetLineCells(PayLineIndex);
-            int CurrentReelIndex = (CheckType == ECheckPayLinesType.CPLT_LeftToRight) ? 0 : Cells.Length - 1;
+            int CurrentReelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : Cells.Length - 1;
             CSymbolBookOfRa Symbol = m_Symbols[(int)Cells[CurrentReelIndex].x, (int)Cells[CurrentReelIndex].y];
             ESymbolTypeBookOfRa ExtraType = Symbol.GetSymbolType();
             ESymbolTypeBookOfRa BaseType = (ExtraType == ESymbolTypeBookOfRa.ST_WILD) ? ESymbolTypeBookOfRa.ST_INVALID : ExtraType;
@@ -1015,7 +1015,7 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
 
             for (int SymbolIndex = 1; SymbolIndex < Cells.Length; ++SymbolIndex)
             {
-                int CurrentSymbolIndex = (CheckType == ECheckPayLinesType.CPLT_LeftToRight) ? SymbolIndex : (CurrentReelIndex - SymbolIndex);
+                int CurrentSymbolIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? SymbolIndex : (CurrentReelIndex - SymbolIndex);
                 CSymbolBookOfRa FirstSymbol = m_Symbols[(int)Cells[CurrentSymbolIndex].x, (int)Cells[CurrentSymbolIndex].y];
                 ESymbolTypeBookOfRa SymbolType = FirstSymbol.GetSymbolType();
                 if (BaseType != ESymbolTypeBookOfRa.ST_INVALID && BaseType != SymbolType && SymbolType != ESymbolTypeBookOfRa.ST_WILD)
@@ -1245,7 +1245,7 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
     {
         m_WonEffectTime = 0;
         bool WasScatter = m_WonLines[m_WonLinesIndex].IsScatter();
-        m_WonLines[m_WonLinesIndex].HideWonEffect();
+        m_WonLines[m_WonLinesIndex].HideWonEffect(false);
         ++m_WonLinesIndex;
         if (m_WonLinesIndex < m_WonLines.Count)
         {
@@ -1274,12 +1274,12 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
                 m_BonusSpinCount = BonusSpinCount;
             else
                 m_BonusSpinCount += BonusSpinCount;
-            m_BonusGame.ShowPanel(m_IsBonusGameActive);
+            m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
 
             // Tournament
             if (m_IsTournamentActive && !m_IsBonusGameActive)
             {
-                m_TournamentGame.SetUIVisible(false);
+                m_TournamentGame.SetUIVisible(false, true);
             }
 
             m_IsBonusGameActive = true;
@@ -1316,7 +1316,7 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
 
     private void SetDarkColor()
     {
-        if (m_CheatEffectType == EEffectType.ET_Default)
+        if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (CSymbolBookOfRa _Symbol in m_Symbols)
             {
@@ -1475,7 +1475,7 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
             }));
             StartCoroutine(DelayAction(ScriptDelayOffset + BonusPlayEffectTimeout, () =>
             {
-                Line.HideWonEffect();
+                Line.HideWonEffect(false);
             }));
         }
 

@@ -315,7 +315,7 @@ public class CSlotMachineRamses2 : CSlotMachineBase
         int reelsCount = m_Reels.Length;
         for(int i = 0; i < reelsCount; i++)
         {
-            int reelIndex = CheckType == ECheckPayLinesType.CT_LeftToRight ? i : reelsCount - 1 - i;
+            int reelIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : reelsCount - 1 - i;
             int spinSpeed = UnityEngine.Random.Range(RandMin, RandMax);
             if(m_IsBonusGameActive)
             {
@@ -716,7 +716,7 @@ public class CSlotMachineRamses2 : CSlotMachineBase
 
         if(m_IsTournamentActive && !m_IsBonusGameActive)
         {
-            m_TournamentGame.SetUIVisible(false);
+            m_TournamentGame.SetUIVisible(false, true);
         }
 
         m_IsBonusGameActive = true;
@@ -1086,7 +1086,7 @@ public class CSlotMachineRamses2 : CSlotMachineBase
             Vector2[] cells = PayLinesConfig.GetLineCells(pl);
             int reelsCount = cells.Length;
 
-            int firstReelIndex = (CheckType == ECheckPayLinesType.CT_LeftToRight ? 0 : reelsCount - 1);
+            int firstReelIndex = (CheckType == ECheckPayLinesType.LeftToRight ? 0 : reelsCount - 1);
 
             bool bWildSymbolExist = false;
             CSymbolRamses2 firstSymbol = m_Symbols[(int)cells[firstReelIndex].x, (int)cells[firstReelIndex].y];
@@ -1106,7 +1106,7 @@ public class CSlotMachineRamses2 : CSlotMachineBase
 
             for (int iReelIndex = 1 ; iReelIndex < cells.Length ; iReelIndex++)
             {
-                int CurrentReelIndex = CheckType == ECheckPayLinesType.CT_LeftToRight ? iReelIndex : firstReelIndex - iReelIndex;
+                int CurrentReelIndex = CheckType == ECheckPayLinesType.LeftToRight ? iReelIndex : firstReelIndex - iReelIndex;
                 CSymbolRamses2 otherSymbol = m_Symbols[(int)cells[CurrentReelIndex].x, (int)cells[CurrentReelIndex].y];
                 ESymbolTypeRamses2 otherSymbolType = otherSymbol.GetSymbolType();     // тип иконки следующей в линии
                 if (otherSymbolType == ESymbolTypeRamses2.ST_SCATTER || neighborSymbol == ESymbolTypeRamses2.ST_SCATTER)
@@ -1448,7 +1448,7 @@ public class CSlotMachineRamses2 : CSlotMachineBase
 
             if (m_IsTournamentActive && !m_IsBonusGameActive)
             {
-                m_TournamentGame.SetUIVisible(false);
+                m_TournamentGame.SetUIVisible(false, true);
             }
 
             m_IsBonusGameActive = true;
@@ -1491,7 +1491,7 @@ public class CSlotMachineRamses2 : CSlotMachineBase
 
     private void SetDarkColor()
     {
-        if(m_CheatEffectType == EEffectType.ET_DarkColor)
+        if(m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (CSymbolRamses2 item in m_Symbols)
             {

@@ -292,7 +292,7 @@ public class CSlotMachineRedLady : CSlotMachineBase
         m_SpinedSymbolsCount = 0;
         for (int i = 0; i < m_Reels.Length; ++i)
         {
-			int realI = (CheckType == ECheckPayLinesType.CPT_LEFT_TO_RIGHT) ? i : (m_Reels.Length - 1 - i);
+			int realI = (CheckType == ECheckPayLinesType.LeftToRight) ? i : (m_Reels.Length - 1 - i);
 			int randNum = Random.Range(RandMin, RandMax);
 			if (m_IsBonusGameActive && Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
             {
@@ -1038,7 +1038,7 @@ public class CSlotMachineRedLady : CSlotMachineBase
             List<CSymbolRedLady> scatterSymbols = new List<CSymbolRedLady>();
 			Vector2[] cells = PayLinesConfig.GetLineCells(i);
             // индекс того, кто был первым на текущей линии
-			int firstInLineIndex = (CheckType == ECheckPayLinesType.CPT_LEFT_TO_RIGHT)
+			int firstInLineIndex = (CheckType == ECheckPayLinesType.LeftToRight)
 				? 0 : (cells.Length - 1);
             CSymbolRedLady firstSymbol = m_Symbols[(int)cells[firstInLineIndex].x, (int)cells[firstInLineIndex].y];
             ESymbolTypeRedLady firstType = firstSymbol.GetSymbolType();
@@ -1054,7 +1054,7 @@ public class CSlotMachineRedLady : CSlotMachineBase
             // обработка линии начинается со второго символа (левого)
 			for (int j = 1; j < cells.Length; ++j)
             {
-				int realI = (CheckType == ECheckPayLinesType.CPT_LEFT_TO_RIGHT)
+				int realI = (CheckType == ECheckPayLinesType.LeftToRight)
 					? j : (firstInLineIndex - j);
                 CSymbolRedLady symbol = m_Symbols[(int)cells[realI].x, (int)cells[realI].y];
                 ESymbolTypeRedLady symbolType = symbol.GetSymbolType();
@@ -1367,7 +1367,7 @@ public class CSlotMachineRedLady : CSlotMachineBase
     private void SetDarkColor()
     {
         // EFFECT TYPE = SHADOW
-        if (m_CheatEffectType == EEffectType.ET_Shadow)
+        if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (var symbol in m_Symbols)
             {
