@@ -333,7 +333,7 @@ public class CSlotMachineMagicKingdom: CSlotMachineBase
         int ReelsCount = m_Reels.Length;
         for (int i = 0; i < ReelsCount; i++)
         {
-            int index = CheckType == ECheckPayLinesType.CPLT_LTR ? i : ReelsCount - 1 - i;
+            int index = CheckType == ECheckPayLinesType.LeftToRight ? i : ReelsCount - 1 - i;
 
             int SpinOffset = UnityEngine.Random.Range(RandMin, RandMax);
 
@@ -1143,7 +1143,7 @@ public class CSlotMachineMagicKingdom: CSlotMachineBase
             List<CSymbolMagicKingdom> WildWonRow = new List<CSymbolMagicKingdom>();
 
             Vector2[] LineCells = PayLinesConfig.GetLineCells(line);
-            int Index = CheckType == ECheckPayLinesType.CPLT_LTR ? 0 : LineCells.Length - 1;
+            int Index = CheckType == ECheckPayLinesType.LeftToRight ? 0 : LineCells.Length - 1;
             bool IsContainsWild = false;
 
             CSymbolMagicKingdom Symbol = m_Symbols[(int)LineCells[Index].x, (int)LineCells[Index].y];
@@ -1163,7 +1163,7 @@ public class CSlotMachineMagicKingdom: CSlotMachineBase
 
             for (int cell = 1; cell < LineCells.Length; cell++)
             {
-                int Index2 = CheckType == ECheckPayLinesType.CPLT_LTR ? cell : Index - cell;
+                int Index2 = CheckType == ECheckPayLinesType.LeftToRight ? cell : Index - cell;
 
                 CSymbolMagicKingdom Symbol2 = m_Symbols[(int)LineCells[Index2].x, (int)LineCells[Index2].y];
                 ESymbolTypeMagicKingdom CurrentSymType = Symbol2.GetSymbolType();

@@ -1517,7 +1517,7 @@ public class CSlotMachineCashFarm : CSlotMachineBase
 
     private void SetDarkColor()
     {
-        if (m_CheatEffectType == EEffectType.ET_DarknessAll)
+        if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (CSymbolCashFarm symbol in m_Symbols)
             {

@@ -443,7 +443,7 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
 		int count = m_Reels.Length;
 		for (int i = 0; i < count; ++i)
 		{
-			int ReelIndex = CheckType == ECheckPayLinesType.PLT_LeftToRight ? i : count - 1 - i;
+			int ReelIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : count - 1 - i;
 
 			int spinOffset = UnityEngine.Random.Range(RandMin, RandMax);
 			if (m_IsBonusGameActive && UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
@@ -749,7 +749,7 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
 			List<CSymbolBookOfAztec> PayLineWildSymbols = new List<CSymbolBookOfAztec>();
 
 			Vector2[] LineConfig = PayLinesConfig.GetLineCells(i);
-			int startIndex = CheckType == ECheckPayLinesType.PLT_LeftToRight ? 0 : LineConfig.Length - 1;
+			int startIndex = CheckType == ECheckPayLinesType.LeftToRight ? 0 : LineConfig.Length - 1;
 
 			CSymbolBookOfAztec currentSymbol = m_Symbols[(int)LineConfig[startIndex].x, (int)LineConfig[startIndex].y];
 			ESymbolTypeBookOfAztec currentSymbolType = currentSymbol.GetSymbolType();
@@ -766,7 +766,7 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
 
 			for (int j = 1; j < LineConfig.Length; ++j)
             {
-				int CellIndex = CheckType == ECheckPayLinesType.PLT_LeftToRight ? j : startIndex - j;
+				int CellIndex = CheckType == ECheckPayLinesType.LeftToRight ? j : startIndex - j;
 				CSymbolBookOfAztec nextSymbol = m_Symbols[(int)LineConfig[CellIndex].x, (int)LineConfig[CellIndex].y];
 				ESymbolTypeBookOfAztec nextSymbolType = nextSymbol.GetSymbolType();
 

@@ -309,7 +309,7 @@ public class CSlotMachineTheMoneysTimeDeluxe : CSlotMachineBase
 
 		for( int i = 0; i < ReelsCount; i ++ )
 		{
-			int ReelIndex = ( CheckType == ECheckPayLinesType.CPLT_LEFTRIGHT ) ? i : ( ReelsCount - 1 - i );
+			int ReelIndex = ( CheckType == ECheckPayLinesType.LeftToRight ) ? i : ( ReelsCount - 1 - i );
 			int SpinOffset = Random.Range( RandMin, RandMax );
 
 			if( ( m_IsBonusGameActive ) && ( Random.Range( 0, 100 ) >= ChanceGetScatterInBonusGame ) )
@@ -1106,7 +1106,7 @@ public class CSlotMachineTheMoneysTimeDeluxe : CSlotMachineBase
 			List< CSymbolTheMoneysTimeDeluxe > WonSymbolListWild = new List< CSymbolTheMoneysTimeDeluxe >();
 
 			Vector2[] LineCells = PayLinesConfig.GetLineCells( i );
-			int j = ( CheckType == ECheckPayLinesType.CPLT_LEFTRIGHT ) ? 0 : LineCells.Length - 1;
+			int j = ( CheckType == ECheckPayLinesType.LeftToRight ) ? 0 : LineCells.Length - 1;
 			bool WildEnable = false;
 
 			CSymbolTheMoneysTimeDeluxe SymbolEnd = m_Symbols[ ( int )( LineCells[ j ].x ), ( int )( LineCells[ j ].y ) ];
@@ -1126,7 +1126,7 @@ public class CSlotMachineTheMoneysTimeDeluxe : CSlotMachineBase
 
 			for( int k = 1; k < LineCells.Length; k ++ )
 			{
-				int CurrentIndex = ( CheckType == ECheckPayLinesType.CPLT_LEFTRIGHT ) ? k : ( j - k );
+				int CurrentIndex = ( CheckType == ECheckPayLinesType.LeftToRight ) ? k : ( j - k );
 				CSymbolTheMoneysTimeDeluxe Symbol = m_Symbols[ ( int )( LineCells[ CurrentIndex ].x ), ( int )( LineCells[ CurrentIndex ].y ) ];
 
 				ESymbolTypeTheMoneysTimeDeluxe SymbolType = Symbol.GetSymbolType();
@@ -1510,7 +1510,7 @@ public class CSlotMachineTheMoneysTimeDeluxe : CSlotMachineBase
 
 	private void SetDarkColor()
 	{
-		if( m_CheatEffectType == EEffectType.ET_Darkness )
+		if( m_CheatEffectType == EEffectType.ET_Grayscale )
 		{
 			foreach( CSymbolTheMoneysTimeDeluxe Symbol in m_Symbols )
 			{

@@ -282,7 +282,7 @@ public class CSlotMachineKefa : CSlotMachineBase
 		int cReel = m_Reels.Length;
 		for (int i = 0; i < cReel; i++)
 		{
-			int index = (CheckType == ECheckPayLinesType.LTR) ? i : (cReel - 1 - i);
+			int index = (CheckType == ECheckPayLinesType.LeftToRight) ? i : (cReel - 1 - i);
 			int randOffset = Random.Range(RandMin, RandMax);
 			if (m_IsBonusGameActive && Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
 			{
@@ -463,7 +463,7 @@ public class CSlotMachineKefa : CSlotMachineBase
 			List<CSymbolKefa> wildSymbols = new List<CSymbolKefa>();
 
 			Vector2[] cellCoords = PayLinesConfig.GetLineCells(lineIndex);
-			int startIndex = (CheckType == ECheckPayLinesType.LTR) ? 0 : (cellCoords.Length - 1);
+			int startIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : (cellCoords.Length - 1);
 			bool hasWild = false;
 			CSymbolKefa startSymbol = m_Symbols[(int)cellCoords[startIndex].x, (int)cellCoords[startIndex].y];
 			ESymbolTypeKefa firstType = startSymbol.GetSymbolType();
@@ -479,7 +479,7 @@ public class CSlotMachineKefa : CSlotMachineBase
 			
 			for (int cellIndex = 1; cellIndex < cellCoords.Length; cellIndex++)
 			{
-				int index = (CheckType == ECheckPayLinesType.LTR) ? cellIndex : (startIndex - cellIndex);
+				int index = (CheckType == ECheckPayLinesType.LeftToRight) ? cellIndex : (startIndex - cellIndex);
 				CSymbolKefa cellSymbol = m_Symbols[(int)cellCoords[index].x, (int)cellCoords[index].y];
 				ESymbolTypeKefa cellType = cellSymbol.GetSymbolType();
 				if ((cellType == ESymbolTypeKefa.ST_SCATTER) || (symbol == ESymbolTypeKefa.ST_SCATTER))

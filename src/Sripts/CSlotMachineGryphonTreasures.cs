@@ -298,7 +298,7 @@ public class CSlotMachineGryphonTreasures : CSlotMachineBase
 		int ReelsLength = m_Reels.Length;
 		for (int i = 0; i < ReelsLength; i++)
 		{
-			int ReelIndex = (CheckType == ECheckPayLinesType.CPT_LeftToRight) ? i : (ReelsLength - 1 - i);
+			int ReelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? i : (ReelsLength - 1 - i);
 			int SpinOffset = UnityEngine.Random.Range(RandMin, RandMax);
 			if ((m_IsBonusGameActive == true) && (UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame))
 			{
@@ -1029,7 +1029,7 @@ public class CSlotMachineGryphonTreasures : CSlotMachineBase
 			List<CSymbolGryphonTreasures> WildSymbols = new List<CSymbolGryphonTreasures>();
 
 			Vector2[] Cells = PayLinesConfig.GetLineCells(i);
-			int StartReelIndex = (CheckType == ECheckPayLinesType.CPT_LeftToRight) ? 0 : (Cells.Length - 1);
+			int StartReelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : (Cells.Length - 1);
 			bool CheckWildSymbol = false;
 
 			CSymbolGryphonTreasures FirstSymbol = m_Symbols[(int)Cells[StartReelIndex].x, (int)Cells[StartReelIndex].y];
@@ -1045,7 +1045,7 @@ public class CSlotMachineGryphonTreasures : CSlotMachineBase
 			}
 			for (int j = 1; j < Cells.Length; j++)
 			{
-				int ReelIndex = (CheckType == ECheckPayLinesType.CPT_LeftToRight) ? j : (StartReelIndex - j);
+				int ReelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? j : (StartReelIndex - j);
 				CSymbolGryphonTreasures CurSymbol = m_Symbols[(int)Cells[ReelIndex].x, (int)Cells[ReelIndex].y];
 				ESymbolTypeGryphonTreasures SymbolType = CurSymbol.GetSymbolType();
 				if ((SymbolType == ESymbolTypeGryphonTreasures.ST_SCATTER) || (CurType == ESymbolTypeGryphonTreasures.ST_SCATTER))
@@ -1399,7 +1399,7 @@ public class CSlotMachineGryphonTreasures : CSlotMachineBase
 
 	private void SetDarkColor()
 	{
-		if (m_CheatEffectType == EEffectType.ET_DarkColor)
+		if (m_CheatEffectType == EEffectType.ET_Grayscale)
 		{
 			foreach (CSymbolGryphonTreasures Symbol in m_Symbols)
 			{

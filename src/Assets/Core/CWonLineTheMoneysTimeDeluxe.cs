@@ -24,7 +24,7 @@ public class CWonLineTheMoneysTimeDeluxe
         m_Symbols = _Symbols;
         m_WonType = _WonType;
         m_Audio = _Audio;
-        m_ShowTime = (_WonType == EWonType.WT_NONE ? Mathf.Max(_WonClip.length, MinShowingTime) : _WonClip.length);
+        m_ShowTime = (_WonType == EWonType.WT_BASE ? Mathf.Max(_WonClip.length, MinShowingTime) : _WonClip.length);
         m_WonClip = _WonClip;
     }
     public void ShowWonEffect(bool _IsFirstTime)

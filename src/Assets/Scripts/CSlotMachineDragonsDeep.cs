@@ -300,7 +300,7 @@ public class CSlotMachineDragonsDeep : CSlotMachineBase
         int ReelQty = m_Reels.Length;
         for (int i = 0; i < ReelQty; ++i)
         {
-            int ReelIndex = CheckType == ECheckPayLinesType.CPT_BASE ? i : ReelQty - 1 - i;
+            int ReelIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : ReelQty - 1 - i;
 
             int randStep = UnityEngine.Random.Range(RandMin, RandMax);
             if (m_IsBonusGameActive == true)
@@ -1026,7 +1026,7 @@ public class CSlotMachineDragonsDeep : CSlotMachineBase
             Vector2[] LineCells = PayLinesConfig.GetLineCells(i);
             int LineCellsLength = LineCells.Length;
 
-            int k = CheckType == ECheckPayLinesType.CPT_BASE ? 0 : LineCellsLength - 1;
+            int k = CheckType == ECheckPayLinesType.LeftToRight ? 0 : LineCellsLength - 1;
 
             bool IsWithWilds = false;
 
@@ -1047,7 +1047,7 @@ public class CSlotMachineDragonsDeep : CSlotMachineBase
             for (int j = 1; j < LineCellsLength; ++j)
             {
 
-                int CheckIndex = CheckType == ECheckPayLinesType.CPT_BASE ? j : k - j;
+                int CheckIndex = CheckType == ECheckPayLinesType.LeftToRight ? j : k - j;
                 CSymbolDragonsDeep CurrSymbol = m_Symbols[(int)LineCells[CheckIndex].x, (int)LineCells[CheckIndex].y];
                 ESymbolTypeDragonsDeep CurrSymbolType = CurrSymbol.GetSymbolType();
 
@@ -1421,7 +1421,7 @@ public class CSlotMachineDragonsDeep : CSlotMachineBase
 
     private void SetDarkColor()
     {
-        if (m_CheatEffectType == EEffectType.ET_DarkColor)
+        if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             int wi = m_Symbols.GetLength(0);
             int hi = m_Symbols.GetLength(1);

@@ -280,7 +280,7 @@ public class CSlotMachineFruitsAndStars : CSlotMachineBase
 		for (int i = 0; i < ReelsLength; i++)
 		{
 			//  Init spin random offset and combine symbols
-			int ReelIndex = CheckType == ECheckPayLinesType.CPLT_LTR ? i : ReelsLength - 1 - i;
+			int ReelIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : ReelsLength - 1 - i;
 			int SpinOffset = UnityEngine.Random.Range(RandMin, RandMax);
 			// if bonus game active - chanse to get scatter
 			if (m_IsBonusGameActive && UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
@@ -967,7 +967,7 @@ public class CSlotMachineFruitsAndStars : CSlotMachineBase
 			List<CSymbolFruitsAndStars> WildLineSymbols = new List<CSymbolFruitsAndStars>();
 			Vector2[] LineCells = PayLinesConfig.GetLineCells(i);
 			//  Init first symbol on line
-			int LineStartIndex = CheckType == ECheckPayLinesType.CPLT_LTR ? 0 : LineCells.Length - 1;
+			int LineStartIndex = CheckType == ECheckPayLinesType.LeftToRight ? 0 : LineCells.Length - 1;
 			bool IsWildLineCombo = false;
 			CSymbolFruitsAndStars SymbolCurrent = m_Symbols[(int)LineCells[LineStartIndex].x, (int)LineCells[LineStartIndex].y];
 			ESymbolTypeFruitsAndStars SymbolCurrentType = SymbolCurrent.GetSymbolType();
@@ -983,7 +983,7 @@ public class CSlotMachineFruitsAndStars : CSlotMachineBase
 			//  Find rest symbols
 			for (int j = 1; j < LineCells.Length; j++)
 			{
-				int LineIndex = CheckType == ECheckPayLinesType.CPLT_LTR ? j : LineStartIndex - j;
+				int LineIndex = CheckType == ECheckPayLinesType.LeftToRight ? j : LineStartIndex - j;
 				CSymbolFruitsAndStars SymbolNext = m_Symbols[(int)LineCells[LineIndex].x, (int)LineCells[LineIndex].y];
 				ESymbolTypeFruitsAndStars SymbolNextType = SymbolNext.GetSymbolType();
 				//  Scatter can't begin
@@ -1338,7 +1338,7 @@ public class CSlotMachineFruitsAndStars : CSlotMachineBase
 
 	private void SetDarkColor()
 	{
-		if (m_CheatEffectType == EEffectType.ET_DarkColor)
+		if (m_CheatEffectType == EEffectType.ET_Grayscale)
 		{
 			foreach (CSymbolFruitsAndStars Symbol in m_Symbols)
 			{

@@ -312,7 +312,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
         int ReelLength = m_Reels.Length;
         for (int ReelIndex = 0; ReelIndex < ReelLength; ++ReelIndex)
         {
-            int smi = (CheckType == ECheckPayLinesType.ET_HIGH_TO_LOW) ? ReelIndex : ReelLength - 1 - ReelIndex;
+            int smi = (CheckType == ECheckPayLinesType.LeftToRight) ? ReelIndex : ReelLength - 1 - ReelIndex;
 
             int SpinOffset = UnityEngine.Random.Range(RandMin, RandMax);
             if(m_IsBonusGameActive && UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
@@ -1093,7 +1093,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
 
             Vector2[] LineCells = PayLinesConfig.GetLineCells(ActiveLinesIterator);
 
-            int CellIdx = CheckType == ECheckPayLinesType.ET_HIGH_TO_LOW ? 0 : LineCells.Length - 1;
+            int CellIdx = CheckType == ECheckPayLinesType.LeftToRight ? 0 : LineCells.Length - 1;
 
             bool HasWild = false;
             CSymbolPharaohsGold BaseSymbol = m_Symbols[(int)LineCells[CellIdx].x, (int)LineCells[CellIdx].y];
@@ -1112,7 +1112,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
 
             for (int CellIterator = 1; CellIterator < LineCells.Length; ++CellIterator)
             {
-                int CheckIndex = (CheckType == ECheckPayLinesType.ET_HIGH_TO_LOW) ? CellIterator : (CellIdx - CellIterator);
+                int CheckIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? CellIterator : (CellIdx - CellIterator);
                 
                 CSymbolPharaohsGold Symbol = m_Symbols[(int)LineCells[CheckIndex].x, (int)LineCells[CheckIndex].y];
                 ESymbolTypePharaohsGold CurrentSymbolType = Symbol.GetSymbolType();
@@ -1482,7 +1482,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
 
     void SetDarkColor()
     {
-        if (m_CheatEffectType == EEffectType.ET_Darken)
+        if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (CSymbolPharaohsGold Symbol in m_Symbols)
             {

@@ -298,7 +298,7 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
         int ReelCount = m_Reels.Length;
         for (int i = 0; i < ReelCount; ++i)
         {
-            int CurReelIndex = CheckType == ECheckPayLinesType.PT_LEFT ? i : ReelCount - 1 - i;
+            int CurReelIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : ReelCount - 1 - i;
 
             int Offset = UnityEngine.Random.Range(RandMin,RandMax);
             if(m_IsBonusGameActive && UnityEngine.Random.Range(0,100) >= ChanceGetScatterInBonusGame)
@@ -1025,7 +1025,7 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
 
             Vector2[] lCells = PayLinesConfig.GetLineCells(LineIndex);
 
-            int lIndex = CheckType == ECheckPayLinesType.PT_LEFT ? 0 : lCells.Length - 1;
+            int lIndex = CheckType == ECheckPayLinesType.LeftToRight ? 0 : lCells.Length - 1;
             CSymbolPharaohsRing lWonIcon = m_Symbols[(int)lCells[lIndex].x, (int)lCells[lIndex].y];
             ESymbolTypePharaohsRing lFirstIconType = lWonIcon.GetSymbolType();
             ESymbolTypePharaohsRing lIconType = lFirstIconType == ESymbolTypePharaohsRing.ST_WILD ? ESymbolTypePharaohsRing.ST_INVALID : lFirstIconType;
@@ -1040,7 +1040,7 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
 
             for (int i = 1; i < lCells.Length; ++i)
             {
-                int lCurIndex = CheckType == ECheckPayLinesType.PT_LEFT ? i : lIndex - i;
+                int lCurIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : lIndex - i;
 
                 CSymbolPharaohsRing lCurIcon = m_Symbols[(int)lCells[lCurIndex].x, (int)lCells[lCurIndex].y];
                 ESymbolTypePharaohsRing lCurIconType = lCurIcon.GetSymbolType();
@@ -1355,7 +1355,7 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
     private void SetDarkColor()
     {
 
-        if (m_CheatEffectType == EEffectType.ET_Default)
+        if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (CSymbolPharaohsRing lSymbol in m_Symbols)
             {

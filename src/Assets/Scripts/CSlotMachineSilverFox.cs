@@ -296,7 +296,7 @@ public class CSlotMachineSilverFox : CSlotMachineBase
 
 		for(int i = 0, reelNum = m_Reels.Length; i < reelNum; i++)
 		{
-			int reelIndex = (CheckType == ECheckPayLinesType.PLCT_LEFT_TO_RIGHT) ? i : (reelNum - 1 - i);
+			int reelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? i : (reelNum - 1 - i);
 			int reelOffset = UnityEngine.Random.Range(RandMin, RandMax);
 
 			if (m_IsBonusGameActive)
@@ -1081,7 +1081,7 @@ public class CSlotMachineSilverFox : CSlotMachineBase
 			List<CSymbolSilverFox> cellSumbolsWild = new List<CSymbolSilverFox>();
 
 			Vector2[] lineCells = PayLinesConfig.GetLineCells(lineIndex);
-			int iteration = (CheckType == ECheckPayLinesType.PLCT_LEFT_TO_RIGHT) ? 0 : (lineCells.Length - 1);
+			int iteration = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : (lineCells.Length - 1);
 			bool hasWild = false;
 			CSymbolSilverFox symbol = m_Symbols[(int)lineCells[iteration].x, (int)lineCells[iteration].y];
 			ESymbolTypeSilverFox type = symbol.GetSymbolType();
@@ -1102,7 +1102,7 @@ public class CSlotMachineSilverFox : CSlotMachineBase
 
 			for (int i = 1; i < lineCells.Length; i++)
 			{
-				int index = (CheckType == ECheckPayLinesType.PLCT_LEFT_TO_RIGHT) ? i : (iteration - i);
+				int index = (CheckType == ECheckPayLinesType.LeftToRight) ? i : (iteration - i);
 				CSymbolSilverFox nextSymbol = m_Symbols[(int)lineCells[index].x, (int)lineCells[index].y];
 				ESymbolTypeSilverFox nextType = nextSymbol.GetSymbolType();
 
@@ -1551,7 +1551,7 @@ public class CSlotMachineSilverFox : CSlotMachineBase
 
 	private void SetDarkColor()
 	{
-		if(m_CheatEffectType == EEffectType.ET_Darkness)
+		if(m_CheatEffectType == EEffectType.ET_Grayscale)
 		{
 			foreach (CSymbolSilverFox symbol in m_Symbols)
 			{

@@ -9,7 +9,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 [RequireComponent(typeof(AudioSource))]
 public class CSlotMachineSimba : CSlotMachineBase
 {
-	public ECheckPayLinesType CheckType = ECheckPayLinesType.CPLT_FromFirstToLastSymbol;//На линиях выигрышные комбинации будут подчиняться основным правилам – они должны начинаться с крайнего левого барабана и продолжаться подряд, слева направо.
+	public ECheckPayLinesType CheckType = ECheckPayLinesType.LeftToRight;//На линиях выигрышные комбинации будут подчиняться основным правилам – они должны начинаться с крайнего левого барабана и продолжаться подряд, слева направо.
 	public int DefaultCredits = 1000;
 	public int DefaultBetIndex = 0;
 	public int LinesLevel = 5;
@@ -325,7 +325,7 @@ public class CSlotMachineSimba : CSlotMachineBase
 		int _ReelsCount = m_Reels.Length;
 		for(int i = 0; i < _ReelsCount; i++)
 		{
-			int _ReelIndex = (CheckType == ECheckPayLinesType.CPLT_FromFirstToLastSymbol) ? i : _ReelsCount - 1 - i;
+			int _ReelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? i : _ReelsCount - 1 - i;
 			int _Offset = Random.Range(RandMin, RandMax);
 			if(m_IsBonusGameActive && Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
 			{
@@ -1153,7 +1153,7 @@ public class CSlotMachineSimba : CSlotMachineBase
 			List<CSymbolSimba> _LineWildSymbols = new List<CSymbolSimba>();
 
 			Vector2[] _LineCells = PayLinesConfig.GetLineCells(i);
-			int _CurrentIndex = (CheckType == ECheckPayLinesType.CPLT_FromFirstToLastSymbol) ? 0 : _LineCells.Length - 1;//какая каждый раз будет начинаться первой ячейка
+			int _CurrentIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : _LineCells.Length - 1;//какая каждый раз будет начинаться первой ячейка
 			bool _IsPriorytyIndex = false;
 			CSymbolSimba _LastSymbol = m_Symbols[(int)_LineCells[_CurrentIndex].x, (int)_LineCells[_CurrentIndex].y];
 			ESymbolTypeSimba _SymbolType = _LastSymbol.GetSymbolType();
@@ -1168,7 +1168,7 @@ public class CSlotMachineSimba : CSlotMachineBase
 			}
 			for (int j = 1; j < _LineCells.Length; j++)
 			{				
-				int _CurrentIndexAdd = (CheckType == ECheckPayLinesType.CPLT_FromFirstToLastSymbol) ? j : _CurrentIndex - j;
+				int _CurrentIndexAdd = (CheckType == ECheckPayLinesType.LeftToRight) ? j : _CurrentIndex - j;
 				CSymbolSimba _CurrentSymbol = m_Symbols[(int)_LineCells[_CurrentIndexAdd].x, (int)_LineCells[_CurrentIndexAdd].y];
 				ESymbolTypeSimba _CurrentSymbolType = _CurrentSymbol.GetSymbolType();
 				if(_CurrentSymbolType == ESymbolTypeSimba.ST_SCATTER || _CheckingSymbolType == ESymbolTypeSimba.ST_SCATTER)
@@ -1576,7 +1576,7 @@ public class CSlotMachineSimba : CSlotMachineBase
 
 	private void SetDarkColor()
 	{
-		if(m_CheatEffectType == EEffectType.ET_DarkColor)
+		if(m_CheatEffectType == EEffectType.ET_Grayscale)
 		{
 			CSymbolSimba SymbolSimba;
 			CSymbolSimba[,] Mass = m_Symbols;

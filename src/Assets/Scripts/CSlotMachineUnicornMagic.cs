@@ -292,7 +292,7 @@ public class CSlotMachineUnicornMagic : CSlotMachineBase
 		int ReelsLength = m_Reels.Length;
 		for (int i = 0; i < ReelsLength; i++) 
 		{
-			int CurrentReelIndex = (int) CheckType == (int) ECheckPayLinesType.ECPL_LeftSide ?
+			int CurrentReelIndex = (int) CheckType == (int) ECheckPayLinesType.LeftToRight ?
 				i :
 				ReelsLength - 1 - i;
 			int SpinedCount = Random.Range(RandMin, RandMax);
@@ -1006,7 +1006,7 @@ public class CSlotMachineUnicornMagic : CSlotMachineBase
 			List<CSymbolUnicornMagic> SubLineSymbols = new List<CSymbolUnicornMagic>();
 			Vector2[] Cells = PayLinesConfig.GetLineCells(i);
 
-			int Y = (int) CheckType == (int) ECheckPayLinesType.ECPL_LeftSide ?
+			int Y = (int) CheckType == (int) ECheckPayLinesType.LeftToRight ?
 				0 :
 				Cells.Length - 1;
 			bool IsHasWild = false;
@@ -1027,7 +1027,7 @@ public class CSlotMachineUnicornMagic : CSlotMachineBase
 
 			for (int j = 1; j < Cells.Length; j++)
 			{
-				int CurrentY = (int) CheckType == (int) ECheckPayLinesType.ECPL_LeftSide ?
+				int CurrentY = (int) CheckType == (int) ECheckPayLinesType.LeftToRight ?
 					j :
 					Y - j;
 				CSymbolUnicornMagic NextSymbol = m_Symbols[(int)Cells[CurrentY].x, (int)Cells[CurrentY].y];
@@ -1398,7 +1398,7 @@ public class CSlotMachineUnicornMagic : CSlotMachineBase
 	}
 	private void SetDarkColor()
 	{
-		if ((int)m_CheatEffectType==(int)EEffectType.ET_DarkColor) 
+		if ((int)m_CheatEffectType==(int)EEffectType.ET_Grayscale) 
 		{
 			foreach (CSymbolUnicornMagic Symbol in m_Symbols) 
 			{

@@ -291,7 +291,7 @@ public class CSlotMachineWildNightHunter : CSlotMachineBase
         int _Length = m_Reels.Length;
         for (int i = 0; i < _Length; i++)
         {
-            int ReverseIndex = CheckType == ECheckPayLinesType.E_Left ? i : _Length - 1 - i;
+            int ReverseIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : _Length - 1 - i;
             int Offset = Random.Range(RandMin, RandMax);
             if (m_IsBonusGameActive && Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
             {
@@ -999,7 +999,7 @@ public class CSlotMachineWildNightHunter : CSlotMachineBase
 
             Vector2[] _Cells = PayLinesConfig.GetLineCells(i);
 
-            int _StartCheckSymbol = CheckType == ECheckPayLinesType.E_Left ? 0 : _Cells.Length - 1;
+            int _StartCheckSymbol = CheckType == ECheckPayLinesType.LeftToRight ? 0 : _Cells.Length - 1;
             bool _IsContainWild = false;
             CSymbolWildNightHunter _Symbol = m_Symbols[(int)_Cells[_StartCheckSymbol].x, (int)_Cells[_StartCheckSymbol].y];
             ESymbolTypeWildNightHunter _SymbolType = _Symbol.GetSymbolType();
@@ -1016,7 +1016,7 @@ public class CSlotMachineWildNightHunter : CSlotMachineBase
 
             for (int j = 1; j < _Cells.Length; j++)
             {
-                int _CheckSymbol = CheckType == ECheckPayLinesType.E_Left ? j : _StartCheckSymbol - j;
+                int _CheckSymbol = CheckType == ECheckPayLinesType.LeftToRight ? j : _StartCheckSymbol - j;
 
                 CSymbolWildNightHunter _CheckTarget = m_Symbols[(int)_Cells[_CheckSymbol].x, (int)_Cells[_CheckSymbol].y];
                 ESymbolTypeWildNightHunter _CheckSymbolType = _CheckTarget.GetSymbolType();

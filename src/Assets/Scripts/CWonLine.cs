@@ -29,7 +29,7 @@ public class CWonLineCindereela {
         m_WonType = _WonType;
 
         m_Audio = _Audio;
-        m_ShowTime = m_WonType == EWonType.WT_LINE ? Mathf.Max(_WonClip.length, MinShowingTime) : _WonClip.length;
+        m_ShowTime = m_WonType == EWonType.WT_BASE ? Mathf.Max(_WonClip.length, MinShowingTime) : _WonClip.length;
         m_WonClip = _WonClip;
     }
 

@@ -23,7 +23,7 @@ public class CWonLineScrollOfAdventure
         m_WonType = _WonType;
         m_Audio = _Audio;
 
-        m_ShowTime = _WonType == EWonType.WT_REGULAR ? Mathf.Max(_WonClip.length, MinShowingTime) : _WonClip.length;
+        m_ShowTime = _WonType == EWonType.WT_BASE ? Mathf.Max(_WonClip.length, MinShowingTime) : _WonClip.length;
         m_WonClip = _WonClip;
     }
 

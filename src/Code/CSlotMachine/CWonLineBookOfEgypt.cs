@@ -37,7 +37,7 @@ public class CWonLineBookOfEgypt
         m_WonType = _WonType;
         m_Audio = _Audio;
 
-        if (_WonType == EWonType.WT_NORMAL)
+        if (_WonType == EWonType.WT_BASE)
         {
             m_ShowTime = Mathf.Max(_WonClip.length, MinShowingTime);
         }

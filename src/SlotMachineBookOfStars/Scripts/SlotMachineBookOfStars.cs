@@ -347,7 +347,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 		int reelsCount = m_Reels.Length;
 		for (int i = 0; i < reelsCount; i++)
 		{
-			int reelIndex = (CheckType == ECheckPayLinesType.CPLT_LeftToRight ? i : reelsCount - 1 - i);
+			int reelIndex = (CheckType == ECheckPayLinesType.LeftToRight ? i : reelsCount - 1 - i);
 
 			int offset = Random.Range(RandMin, RandMax);
 			if (m_IsBonusGameActive)
@@ -1176,7 +1176,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 			Vector2[] cells = PayLinesConfig.GetLineCells(i);
 
 			// Can start check from left or right, depending on CheckType
-			int FirstIndex = (CheckType == ECheckPayLinesType.CPLT_LeftToRight ? 0 : cells.Length - 1);
+			int FirstIndex = (CheckType == ECheckPayLinesType.LeftToRight ? 0 : cells.Length - 1);
 
 			// Determining the symbol
 			CSymbolBookOfStars symbol = m_Symbols[(int)cells[FirstIndex].x, (int)cells[FirstIndex].y];
@@ -1195,7 +1195,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 
 			for (int index = 1; index < cells.Length; ++index)
 			{
-				int CellIndex = (CheckType == ECheckPayLinesType.CPLT_LeftToRight ? index : FirstIndex - index);
+				int CellIndex = (CheckType == ECheckPayLinesType.LeftToRight ? index : FirstIndex - index);
 
 				CSymbolBookOfStars sym = m_Symbols[(int)cells[CellIndex].x, (int)cells[CellIndex].y];
 				ESymbolTypeBookOfStars sType = sym.GetSymbolType();

@@ -393,7 +393,7 @@ public class CSlotMachineBookOfEgypt : CSlotMachineBase
 		int _ReelsCount = m_Reels.Length;
         for (int i = 0; i < _ReelsCount; i++)
         {
-			int _ReelIndex = CheckType == ECheckPayLinesType.CT_BASE ? i : _ReelsCount - 1 - i;
+			int _ReelIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : _ReelsCount - 1 - i;
 			int _MoveCell = Random.Range(RandMin, RandMax);
 
 			if (m_IsBonusGameActive && Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
@@ -1166,7 +1166,7 @@ public class CSlotMachineBookOfEgypt : CSlotMachineBase
 
 			Vector2[] _Cells = PayLinesConfig.GetLineCells(i);
 
-			int _CellIndex = CheckType == ECheckPayLinesType.CT_BASE ? 0 : _Cells.Length - 1;
+			int _CellIndex = CheckType == ECheckPayLinesType.LeftToRight ? 0 : _Cells.Length - 1;
 			CSymbolBookOfEgypt _TestSymbol = m_Symbols[(int)_Cells[_CellIndex].x, (int)_Cells[_CellIndex].y];
 			ESymbolTypeBookOfEgypt _TestType = _TestSymbol.GetSymbolType();
 			ESymbolTypeBookOfEgypt _WonType = _TestType == ESymbolTypeBookOfEgypt.ST_WILD ? ESymbolTypeBookOfEgypt.ST_INVALID : _TestType;
@@ -1182,7 +1182,7 @@ public class CSlotMachineBookOfEgypt : CSlotMachineBase
 
 			for (int j = 1; j < _Cells.Length; j++)
 			{
-				int _OtherCellIndex = CheckType == ECheckPayLinesType.CT_BASE ? j : _CellIndex - j;
+				int _OtherCellIndex = CheckType == ECheckPayLinesType.LeftToRight ? j : _CellIndex - j;
 				CSymbolBookOfEgypt _NextSymbol = m_Symbols[(int)_Cells[_OtherCellIndex].x, (int)_Cells[_OtherCellIndex].y];
 				ESymbolTypeBookOfEgypt _NextType = _NextSymbol.GetSymbolType();
 
@@ -1527,7 +1527,7 @@ public class CSlotMachineBookOfEgypt : CSlotMachineBase
 
 	private void SetDarkColor()
     {
-		if (m_CheatEffectType == EEffectType.ET_Darkener)
+		if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
 			foreach (var _Symbol in m_Symbols)
 			{

@@ -29,7 +29,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
     public float AutoSpinTimeout = 0.5f;
     public float ExitTimeout = 1.0f;
 
-    public ECheckPayLinesType CheckType = ECheckPayLinesType.CPLT_FromLeftToRight;
+    public ECheckPayLinesType CheckType = ECheckPayLinesType.LeftToRight;
     public int DefaultBetIndex = 0;
     public CReelSlot13[] BaseReel = null;
     public CReelSlot13[] BonusReel = null;
@@ -440,7 +440,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
         int ReelsMaxIndex = m_Reels.Length;
         for (int i = 0; i < ReelsMaxIndex; ++i)
         {
-            int CheckIndex = CheckType == ECheckPayLinesType.CPLT_FromLeftToRight ? i : ReelsMaxIndex - 1 - i;
+            int CheckIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : ReelsMaxIndex - 1 - i;
             int SpinOffset = UnityEngine.Random.Range(RandMin, RandMax);
             if (m_IsBonusGameActive == true && UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
                 SpinOffset = m_Reels[CheckIndex].GetSpinOffsetWithoutScatter(SpinOffset);
@@ -1117,7 +1117,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
             List<CSymbolSlot13> WildSymbolsList = new List<CSymbolSlot13>();
             Vector2[] LineCells = PayLinesConfig.GetLineCells(i);
 
-            int Index = CheckType == ECheckPayLinesType.CPLT_FromLeftToRight ? 0 : LineCells.Length - 1;
+            int Index = CheckType == ECheckPayLinesType.LeftToRight ? 0 : LineCells.Length - 1;
 
             bool IsWildSympolExist = false;
 
@@ -1139,7 +1139,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
 
             for (int j = 1; j < LineCells.Length; ++j)
             {
-                int NextIndex = CheckType == ECheckPayLinesType.CPLT_FromLeftToRight ? j : Index - j;
+                int NextIndex = CheckType == ECheckPayLinesType.LeftToRight ? j : Index - j;
                 CSymbolSlot13 NextSymbol = m_Symbols[(int)LineCells[NextIndex].x, (int)LineCells[NextIndex].y];
                 ESymbolTypeSlot13 NextType = NextSymbol.GetSymbolType();
                 if (NextType == ESymbolTypeSlot13.ST_SCATTER || SuitableTypeCheck == ESymbolTypeSlot13.ST_SCATTER)
@@ -1471,7 +1471,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
 
     private void SetDarkColor()
     {
-        if (m_CheatEffectType == EEffectType.ET_AllIcons)
+        if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (CSymbolSlot13 Symbol in m_Symbols)
                 Symbol.SetDarkColor();

@@ -1576,7 +1576,7 @@ public class CSlotMachineWildAfrica : CSlotMachineBase
 
 	private void SetDarkColor()
 	{
-		if (m_CheatEffectType == EEffectType.ET_Greidient)
+		if (m_CheatEffectType == EEffectType.ET_Grayscale)
 		{
 			foreach (CSymbolWildAfrica symbol in m_Symbols)
 			{

@@ -281,7 +281,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
         int ReelsCount = m_Reels.Length;
         for (int i = 0; i < ReelsCount; i++)
         {
-            int ReelIndex = (CheckType == ECheckPayLinesType.CPLT_LeftToRight) ? i : ReelsCount - 1 - i;
+            int ReelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? i : ReelsCount - 1 - i;
             int spinOffsetIndex = UnityEngine.Random.Range(RandMin, RandMax);
             if (m_IsBonusGameActive && UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
             {
@@ -957,7 +957,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
             List<CSymbolScrollOfAdventure> WildPayLineIcons = new List<CSymbolScrollOfAdventure>();
 
             Vector2[] LineCells = PayLinesConfig.GetLineCells(p);
-            int Cell = (CheckType == ECheckPayLinesType.CPLT_LeftToRight) ? 0 : LineCells.Length - 1;
+            int Cell = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : LineCells.Length - 1;
 
             CSymbolScrollOfAdventure _Symbol = m_Symbols[(int)LineCells[Cell].x, (int)LineCells[Cell].y];
             ESymbolTypeScrollOfAdventure WildCheck = _Symbol.GetSymbolType();
@@ -977,7 +977,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
 
             for (int i = 1; i < LineCells.Length; i++)
             {
-                int _i = (CheckType == ECheckPayLinesType.CPLT_LeftToRight) ? i : (Cell - i);
+                int _i = (CheckType == ECheckPayLinesType.LeftToRight) ? i : (Cell - i);
                 CSymbolScrollOfAdventure _Symbol2 = m_Symbols[(int)LineCells[_i].x, (int)LineCells[_i].y];
                 ESymbolTypeScrollOfAdventure Type2 = _Symbol2.GetSymbolType();
 

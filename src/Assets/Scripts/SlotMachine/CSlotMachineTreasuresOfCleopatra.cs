@@ -318,7 +318,7 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
         int ReelCount = m_Reels.Length;
         for (int i = 0; i < ReelCount; i++)      // 14.07.2022   При проверке комбинации проверять справа налево
         {
-            int j = (CheckType == ECheckPayLinesType.CT_Default) ? i : ReelCount - 1 - i;
+            int j = (CheckType == ECheckPayLinesType.LeftToRight) ? i : ReelCount - 1 - i;
             int offset = UnityEngine.Random.Range(RandMin, RandMax);
 
             // 25.07.2022
@@ -1112,7 +1112,7 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
             ESymbolTypeTreasuresOfCleopatra BaseSymbolType = ESymbolTypeTreasuresOfCleopatra.ST_INVALID;
 
             Vector2[] Cells = PayLinesConfig.GetLineCells(i);
-            int FirstIndex = (CheckType == ECheckPayLinesType.CT_Default) ? 0 : Cells.Length - 1; // 14.07.2022   При проверке комбинации проверять справа налево
+            int FirstIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : Cells.Length - 1; // 14.07.2022   При проверке комбинации проверять справа налево
         
             Symbols.Add(FirstIndex);
             bool HasWild = false;
@@ -1133,7 +1133,7 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
             // Начинаем с 1, так как 0 полученный в BaseSymbol
             for (int j = 1; j < Cells.Length; j++)
             {
-                int NextIndex = (CheckType == ECheckPayLinesType.CT_Default) ? j : FirstIndex - j;  // 14.07.2022   При проверке комбинации проверять справа налево
+                int NextIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? j : FirstIndex - j;  // 14.07.2022   При проверке комбинации проверять справа налево
                 CSymbolTreasuresOfCleopatra Symbol = m_Symbols[(int)Cells[NextIndex].x, (int)Cells[NextIndex].y];
                 ESymbolTypeTreasuresOfCleopatra Type = Symbol.GetSymbolType();
 
@@ -1531,7 +1531,7 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
 
     private void SetDarkColor()
     {
-        if (m_CheatEffectType == EEffectType.ET_DarkColor)
+        if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (CSymbolTreasuresOfCleopatra Symbol in m_Symbols)
             {

@@ -299,7 +299,7 @@ public class CSlotMachineDolphinAndPearls : CSlotMachineBase
         int reelCount = m_Reels.Length;
         for (int i = 0; i < reelCount; i++)
         {
-            int index = (CheckType == ECheckPayLinesType.CPLT_FROM_LEFT) ? i : reelCount - i - 1;
+            int index = (CheckType == ECheckPayLinesType.LeftToRight) ? i : reelCount - i - 1;
             int offset = Random.Range(RandMin, RandMax);
 
             if (m_IsBonusGameActive && Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
@@ -1014,7 +1014,7 @@ public class CSlotMachineDolphinAndPearls : CSlotMachineBase
             List<int> LeftReelWildIndices = new List<int>();
             List<CSymbolDolphinAndPearls> LeftReelWildSymbols = new List<CSymbolDolphinAndPearls>();
             Vector2[] PayLineCells = PayLinesConfig.GetLineCells(i);
-            int StartIndex = (CheckType == ECheckPayLinesType.CPLT_FROM_LEFT) ? 0 : PayLineCells.Length - 1;
+            int StartIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : PayLineCells.Length - 1;
             bool bUsedWild = false;
             //first
             CSymbolDolphinAndPearls SymbolOfSequence = m_Symbols[(int)PayLineCells[StartIndex].x, (int)PayLineCells[StartIndex].y];
@@ -1033,7 +1033,7 @@ public class CSlotMachineDolphinAndPearls : CSlotMachineBase
 
             for (int j = 1; j < PayLineCells.Length; j++)
             {
-                int Index = (CheckType == ECheckPayLinesType.CPLT_FROM_LEFT) ? j : StartIndex - j;
+                int Index = (CheckType == ECheckPayLinesType.LeftToRight) ? j : StartIndex - j;
                 CSymbolDolphinAndPearls Symbol = m_Symbols[(int)PayLineCells[Index].x, (int)PayLineCells[Index].y];
                 ESymbolTypeDolphinAndPearls Type = Symbol.GetSymbolType();
 
@@ -1376,7 +1376,7 @@ public class CSlotMachineDolphinAndPearls : CSlotMachineBase
 
     private void SetDarkColor()
     {
-        if (m_CheatEffectType == EEffectType.ET_DarkColor)
+        if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (CSymbolDolphinAndPearls Item in m_Symbols)
             {

@@ -302,7 +302,7 @@ public class CSlotMachinePoseidonsTreasures : CSlotMachineBase
         int length = m_Reels.Length;
         for (int i = 0; i < length; i++)
         {
-            int i2 = CheckType == ECheckPayLinesType.ECPLT_DIRECT ? i : (length - 1 - i);
+            int i2 = CheckType == ECheckPayLinesType.LeftToRight ? i : (length - 1 - i);
             int Spin = UnityEngine.Random.Range(RandMin, RandMax);
 
             if (m_IsBonusGameActive && UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
@@ -1076,7 +1076,7 @@ public class CSlotMachinePoseidonsTreasures : CSlotMachineBase
             List<CSymbolPoseidonsTreasures> WildSymbols = new List<CSymbolPoseidonsTreasures>();
 
             Vector2[] Cells = PayLinesConfig.GetLineCells(br);
-            int i = CheckType == ECheckPayLinesType.ECPLT_DIRECT ? 0 : Cells.Length - 1;
+            int i = CheckType == ECheckPayLinesType.LeftToRight ? 0 : Cells.Length - 1;
             CSymbolPoseidonsTreasures Symbol = m_Symbols[(int)Cells[i].x, (int)Cells[i].y];
             ESymbolTypePoseidonsTreasures StartSymbolType = Symbol.GetSymbolType();
             ESymbolTypePoseidonsTreasures NextSymbolType = StartSymbolType == ESymbolTypePoseidonsTreasures.ST_WILD ? ESymbolTypePoseidonsTreasures.ST_INVALID : StartSymbolType;
@@ -1092,7 +1092,7 @@ public class CSlotMachinePoseidonsTreasures : CSlotMachineBase
 
             for (int j = 1; j < Cells.Length; j++)
             {
-                int i2 = CheckType == ECheckPayLinesType.ECPLT_DIRECT ? j : (i - j);
+                int i2 = CheckType == ECheckPayLinesType.LeftToRight ? j : (i - j);
                 CSymbolPoseidonsTreasures NextSymbol = m_Symbols[(int)Cells[i2].x, (int)Cells[i2].y];
                 ESymbolTypePoseidonsTreasures SymbolType = NextSymbol.GetSymbolType();
 

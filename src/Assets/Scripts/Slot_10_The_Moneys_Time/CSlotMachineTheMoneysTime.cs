@@ -10,7 +10,7 @@ using System.Collections;
 [RequireComponent(typeof(AudioSource))]
 public class CSlotMachineTheMoneysTime : CSlotMachineBase {
 
-  public ECheckPayLinesType CheckType = ECheckPayLinesType.CPT_FROM_LEFT_TO_RIGHT;
+  public ECheckPayLinesType CheckType = ECheckPayLinesType.LeftToRight;
 
   public int DefaultBetIndex = 0;
   public int DefaultCredits = 1000;
@@ -330,7 +330,7 @@ public class CSlotMachineTheMoneysTime : CSlotMachineBase {
     for(int i=0; i<Length; i++)
     {
       int ReelIndex;
-      if (CheckType == ECheckPayLinesType.CPT_FROM_LEFT_TO_RIGHT)
+      if (CheckType == ECheckPayLinesType.LeftToRight)
         ReelIndex = i;
       else
         ReelIndex = Length-1-i;                  
@@ -1100,7 +1100,7 @@ public class CSlotMachineTheMoneysTime : CSlotMachineBase {
         List<CSymbolTheMoneysTime> SymbolsWild = new List<CSymbolTheMoneysTime>();
 
         Vector2[] Cells = PayLinesConfig.GetLineCells(PayLinesIndex);
-        int Start = CheckType == ECheckPayLinesType.CPT_FROM_LEFT_TO_RIGHT ? 0 : Cells.Length-1; 
+        int Start = CheckType == ECheckPayLinesType.LeftToRight ? 0 : Cells.Length-1; 
         bool WildSymbolsUsed = false;
 
         CSymbolTheMoneysTime DefSymbol = m_Symbols[(int)Cells[Start].x, (int)Cells[Start].y];
@@ -1115,7 +1115,7 @@ public class CSlotMachineTheMoneysTime : CSlotMachineBase {
           WildSymbolsUsed = true;
         }
         for(int i=1; i<Cells.Length; i++) {
-          int Index = CheckType == ECheckPayLinesType.CPT_FROM_LEFT_TO_RIGHT ? i : Start-i;
+          int Index = CheckType == ECheckPayLinesType.LeftToRight ? i : Start-i;
           CSymbolTheMoneysTime Symbol = m_Symbols[(int)Cells[Index].x, (int)Cells[Index].y];
           ESymbolTypeTheMoneysTime CurSymbolType = Symbol.GetSymbolType();
 
@@ -1427,7 +1427,7 @@ public class CSlotMachineTheMoneysTime : CSlotMachineBase {
   }
   
   private void SetDarkColor() {
-    if(m_CheatEffectType == EEffectType.ET_Dark)
+    if(m_CheatEffectType == EEffectType.ET_Grayscale)
     {
       foreach (var Symbol in m_Symbols) {
         Symbol.SetDarkColor();

@@ -13,7 +13,7 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 				public static Vector2 CellSize = new Vector2(1.4f, 1.29f);
 				public static int LabelOnSymbol = 5;
 
-				public ECheckPayLinesType CheckType = ECheckPayLinesType.CPLT_Left;
+				public ECheckPayLinesType CheckType = ECheckPayLinesType.LeftToRight;
 				public int DefaultBetIndex = 0;
 
 				[Header("Game")]
@@ -324,7 +324,7 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 
 								for (int i = 0; i < _ReelCount; i++)
 								{
-												int _ReelIndex = (CheckType == ECheckPayLinesType.CPLT_Left) ? i : _ReelCount - 1 - i;
+												int _ReelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? i : _ReelCount - 1 - i;
 												int _SpinOffset = UnityEngine.Random.Range(RandMin, RandMax);
 												if (m_IsBonusGameActive)
 												{
@@ -1124,7 +1124,7 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 												List<CSymbolDolphinAndPearlsDeluxe> _ExtraSymbols = new List<CSymbolDolphinAndPearlsDeluxe>();
 
 												Vector2[] _PayLineCells = PayLinesConfig.GetLineCells(i);
-												int _CheckIndex = (CheckType == ECheckPayLinesType.CPLT_Left) ? 0 : _PayLineCells.Length - 1;
+												int _CheckIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : _PayLineCells.Length - 1;
 												bool _IsExtraLine = false;
 												CSymbolDolphinAndPearlsDeluxe _StartSymbol = m_Symbols[(int)_PayLineCells[_CheckIndex].x, (int)_PayLineCells[_CheckIndex].y];
 												ESymbolTypeDolphinAndPearlsDeluxe _PrevSymbolType = _StartSymbol.GetSymbolType();
@@ -1141,7 +1141,7 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 
 												for (int j = 1; j < _PayLineCells.Length; j++)
 												{
-																int _CurrentIndex = (CheckType == ECheckPayLinesType.CPLT_Left) ? j : (_CheckIndex - j);
+																int _CurrentIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? j : (_CheckIndex - j);
 																CSymbolDolphinAndPearlsDeluxe _CurrentSymbol = m_Symbols[(int)_PayLineCells[_CurrentIndex].x, (int)_PayLineCells[_CurrentIndex].y];
 																ESymbolTypeDolphinAndPearlsDeluxe _CurrentSymbolType = _CurrentSymbol.GetSymbolType();
 
@@ -1539,7 +1539,7 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 
 				private void SetDarkColor()
 				{
-								if (m_CheatEffectType == EEffectType.ET_Color)
+								if (m_CheatEffectType == EEffectType.ET_Grayscale)
 								{
 												foreach (CSymbolDolphinAndPearlsDeluxe _Symbol in m_Symbols)
 												{

@@ -350,7 +350,7 @@ public class CSlotMachineHeraldsOfLuck : CSlotMachineBase
         var ReelsCount = m_Reels.Length;
         for (int ReelIndex = 0; ReelIndex < ReelsCount; ReelIndex++)
         {
-            int reelIndex = (CheckType == ECheckPayLinesType.FromStartToEnd) ? ReelIndex : ReelsCount - 1 - ReelIndex;
+            int reelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? ReelIndex : ReelsCount - 1 - ReelIndex;
 
             int spinOffset = UnityEngine.Random.Range(RandMin, RandMax);
             if (m_IsBonusGameActive && UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
@@ -1216,7 +1216,7 @@ public class CSlotMachineHeraldsOfLuck : CSlotMachineBase
 
             // Check cells.
             var Cells      = PayLinesConfig.GetLineCells(Index);
-            int ReelIndex  = (CheckType == ECheckPayLinesType.FromStartToEnd) ? 0 : Cells.Length - 1;
+            int ReelIndex  = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : Cells.Length - 1;
 
             bool IsWilds           = false;
             CSymbolHeraldsOfLuck Symbol0 = m_Symbols[(int)Cells[ReelIndex].x, (int)Cells[ReelIndex].y];
@@ -1235,7 +1235,7 @@ public class CSlotMachineHeraldsOfLuck : CSlotMachineBase
 
             for (int i = 1; i < Cells.Length; i++)
             {
-                int index = (CheckType == ECheckPayLinesType.FromStartToEnd) ? i : (ReelIndex - i);
+                int index = (CheckType == ECheckPayLinesType.LeftToRight) ? i : (ReelIndex - i);
                 CSymbolHeraldsOfLuck Symbol = m_Symbols[(int)Cells[index].x, (int)Cells[index].y];
                 ESymbolTypeHeraldsOfLuck SymbolType = Symbol.GetSymbolType();
 
@@ -1656,7 +1656,7 @@ public class CSlotMachineHeraldsOfLuck : CSlotMachineBase
     //--------------------------------------------------------
     private void SetDarkColor()
     {
-        if (m_CheatEffectType == EEffectType.ET_Blink) 
+        if (m_CheatEffectType == EEffectType.ET_Grayscale) 
         {
             foreach (var Symbol in m_Symbols)
             {

@@ -292,7 +292,7 @@ public class CSlotMachineLuckyCoin : CSlotMachineBase
         int reelsCount = m_Reels.Length;
         for (int i =0; i < reelsCount; ++i)
         {
-            int reelIndex = CheckType == ECheckPayLinesType.ECPT_LeftToRight ? i : reelsCount - 1 - i;
+            int reelIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : reelsCount - 1 - i;
 
             int randSpinOffset = UnityEngine.Random.Range(RandMin, RandMax);
             if (m_IsBonusGameActive 
@@ -1061,7 +1061,7 @@ public class CSlotMachineLuckyCoin : CSlotMachineBase
             Vector2[] linesCells = PayLinesConfig.GetLineCells(i);
 
             bool IsAnyIconWild = false;
-            int checkLineIndex = CheckType == ECheckPayLinesType.ECPT_LeftToRight ? 0 : linesCells.Length - 1;
+            int checkLineIndex = CheckType == ECheckPayLinesType.LeftToRight ? 0 : linesCells.Length - 1;
             CSymbolLuckyCoin symbol = m_Symbols[(int)linesCells[checkLineIndex].x, (int)linesCells[checkLineIndex].y];
             ESymbolTypeLuckyCoin symbolType = symbol.GetSymbolType();
             ESymbolTypeLuckyCoin prevSymbolType = symbolType == ESymbolTypeLuckyCoin.ST_WILD ? ESymbolTypeLuckyCoin.ST_INVALID : symbolType;
@@ -1077,7 +1077,7 @@ public class CSlotMachineLuckyCoin : CSlotMachineBase
 
             for (int cellIndex = 1; cellIndex < linesCells.Length; ++cellIndex) 
             {
-                int sourceIndex = CheckType == ECheckPayLinesType.ECPT_LeftToRight ? cellIndex : checkLineIndex - cellIndex;
+                int sourceIndex = CheckType == ECheckPayLinesType.LeftToRight ? cellIndex : checkLineIndex - cellIndex;
                 CSymbolLuckyCoin nextSymbol = m_Symbols[(int)linesCells[sourceIndex].x, (int)linesCells[sourceIndex].y];
                 ESymbolTypeLuckyCoin nextSymbolType = nextSymbol.GetSymbolType();
                 if (nextSymbolType == ESymbolTypeLuckyCoin.ST_SCATTER || prevSymbolType == ESymbolTypeLuckyCoin.ST_SCATTER) 
@@ -1448,7 +1448,7 @@ public class CSlotMachineLuckyCoin : CSlotMachineBase
 
     private void SetDarkColor()
     {
-        if (m_CheatEffectType == EEffectType.ET_Color)
+        if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (CSymbolLuckyCoin symbol in m_Symbols)
             {

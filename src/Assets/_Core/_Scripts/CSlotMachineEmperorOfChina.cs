@@ -311,7 +311,7 @@ public class CSlotMachineEmperorOfChina : CSlotMachineBase
         int ReelsCount = m_Reels.Length;
         for (int i = 0; i < ReelsCount; ++i)
         {
-            int ReelIndex = CheckType == ECheckPayLinesType.CPT_LeftRight ? i : ReelsCount - 1 - i;
+            int ReelIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : ReelsCount - 1 - i;
             int SpinOffset = Random.Range(RandMin, RandMax);
             if(m_IsBonusGameActive && Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
             {
@@ -1101,7 +1101,7 @@ public class CSlotMachineEmperorOfChina : CSlotMachineBase
             List<CSymbolEmperorOfChina> WildChainSymbolList = new List<CSymbolEmperorOfChina>();
 
             Vector2[] Cells = PayLinesConfig.GetLineCells(j);
-            int StartIndex = CheckType == ECheckPayLinesType.CPT_LeftRight ? 0 : Cells.Length - 1;
+            int StartIndex = CheckType == ECheckPayLinesType.LeftToRight ? 0 : Cells.Length - 1;
             bool IsWildMultiply = false;
 
             CSymbolEmperorOfChina TempPrevSymbol = m_Symbols[(int)Cells[StartIndex].x, (int)Cells[StartIndex].y];
@@ -1120,7 +1120,7 @@ public class CSlotMachineEmperorOfChina : CSlotMachineBase
 
             for (int i = 1; i < Cells.Length; ++i)
             {
-                int LastIndex = CheckType == ECheckPayLinesType.CPT_LeftRight ? i : StartIndex - i; 
+                int LastIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : StartIndex - i; 
                 CSymbolEmperorOfChina TempSymbol = m_Symbols[(int)Cells[LastIndex].x, (int)Cells[LastIndex].y];
 
                 ESymbolTypeEmperorOfChina Type = TempSymbol.GetSymbolType();
@@ -1509,7 +1509,7 @@ public class CSlotMachineEmperorOfChina : CSlotMachineBase
 
     private void SetDarkColor()
     {
-        if(m_CheatEffectType == EEffectType.ET_Dark)
+        if(m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (CSymbolEmperorOfChina Symbol in m_Symbols)
             {

@@ -26,7 +26,7 @@ public class CWonLineIdolsOfAztecs
 		m_Symbols = _Symbols;
 		m_WonType = _WonType;
 		m_Audio = _Audio;
-		m_ShowTime = _WonType == EWonType.WT_REGULAR ? Mathf.Max(_WonClip.length, MinShowingTime) : _WonClip.length;
+		m_ShowTime = _WonType == EWonType.WT_BASE ? Mathf.Max(_WonClip.length, MinShowingTime) : _WonClip.length;
 		m_WonClip = _WonClip;
 	}
 

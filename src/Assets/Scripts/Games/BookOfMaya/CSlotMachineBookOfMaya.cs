@@ -275,7 +275,7 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 		int _ReelsCount = m_Reels.Length;
 		for (int i = 0; i < _ReelsCount; ++i)
 		{
-			int Index = CheckType == ECheckPayLinesType.LP_LEFT_TO_RIGHT ? i : _ReelsCount - 1 - i;
+			int Index = CheckType == ECheckPayLinesType.LeftToRight ? i : _ReelsCount - 1 - i;
 			int SpinOffset = UnityEngine.Random.Range(RandMin, RandMax);
 			if (m_IsBonusGameActive)
 			{
@@ -303,7 +303,7 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 		{
 			if (IndexReelWithBonusIcon[i] == false)
 			{
-				int Index = CheckType == ECheckPayLinesType.LP_LEFT_TO_RIGHT ? i : _ReelsCount - 1 - i;
+				int Index = CheckType == ECheckPayLinesType.LeftToRight ? i : _ReelsCount - 1 - i;
 				int SpinOffset = UnityEngine.Random.Range(RandMin, RandMax);
 				if (m_IsBonusGameActive)
 				{
@@ -1040,7 +1040,7 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 				List<CSymbolBookOfMaya> _ScatterSymbols = new List<CSymbolBookOfMaya>();
 
 				Vector2[] _LineCells = PayLinesConfig.GetLineCells(_PayLineIndex);
-				int FirstIndex = CheckType == ECheckPayLinesType.LP_LEFT_TO_RIGHT ? 0 : _LineCells.Length - 1;
+				int FirstIndex = CheckType == ECheckPayLinesType.LeftToRight ? 0 : _LineCells.Length - 1;
 
 				CSymbolBookOfMaya _Symbol = m_Symbols[(int)_LineCells[FirstIndex].x, (int)_LineCells[FirstIndex].y];
 				ESymbolTypeBookOfMaya _SymbolType = _Symbol.GetSymbolType();
@@ -1055,7 +1055,7 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 				}
 				for (int i = 1; i < _LineCells.Length; i++)
 				{
-					int SymbolIndex = CheckType == ECheckPayLinesType.LP_LEFT_TO_RIGHT ? i : FirstIndex - i;
+					int SymbolIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : FirstIndex - i;
 					CSymbolBookOfMaya symbol = m_Symbols[(int)_LineCells[SymbolIndex].x, (int)_LineCells[SymbolIndex].y];
 					ESymbolTypeBookOfMaya symbolType = symbol.GetSymbolType();
 

@@ -24,7 +24,7 @@ public class CWonLineHeraldsOfLuck
 		m_Symbols = _Symbols;
 		m_WonType = _WonType;
 		m_Audio = _Audio;
-		m_ShowTime = (m_WonType == EWonType.WT_WIN) ? Mathf.Max(_WonClip.length, MinShowingTime) : _WonClip.length;
+		m_ShowTime = (m_WonType == EWonType.WT_BASE) ? Mathf.Max(_WonClip.length, MinShowingTime) : _WonClip.length;
 		m_WonClip = _WonClip;
 	}
 

@@ -311,7 +311,7 @@ public class CSlotMachineCloverOfFortune : CSlotMachineBase
         for (int Index = 0; Index < reelsCount; ++Index)
         {
             
-            int ReelIndex = CheckType == ECheckPayLinesType.CPT_LeftToRight ? Index : reelsCount - 1 - Index;
+            int ReelIndex = CheckType == ECheckPayLinesType.LeftToRight ? Index : reelsCount - 1 - Index;
             int SpinOffset = Random.Range(RandMin, RandMax);
 
             if (m_IsBonusGameActive)
@@ -1068,7 +1068,7 @@ public class CSlotMachineCloverOfFortune : CSlotMachineBase
             List<CSymbolCloverOfFortune> WildIcons = new List<CSymbolCloverOfFortune>();
 
             Vector2[] Cells = PayLinesConfig.GetLineCells(I);
-            int CellStartIndex = CheckType == ECheckPayLinesType.CPT_LeftToRight ? 0 : Cells.Length - 1;
+            int CellStartIndex = CheckType == ECheckPayLinesType.LeftToRight ? 0 : Cells.Length - 1;
 
             bool bContainsWild = false;
             CSymbolCloverOfFortune StartSymbol = m_Symbols[(int)Cells[CellStartIndex].x, (int)Cells[CellStartIndex].y];
@@ -1086,7 +1086,7 @@ public class CSlotMachineCloverOfFortune : CSlotMachineBase
 
             for (int CellIndex = 1; CellIndex < Cells.Length; CellIndex++)
             {
-                int CurrentCellindex = CheckType == ECheckPayLinesType.CPT_LeftToRight ? CellIndex : CellStartIndex - CellIndex;
+                int CurrentCellindex = CheckType == ECheckPayLinesType.LeftToRight ? CellIndex : CellStartIndex - CellIndex;
                 CSymbolCloverOfFortune CurrentSymbol = m_Symbols[(int)Cells[CurrentCellindex].x, (int)Cells[CurrentCellindex].y];
 
                 ESymbolTypeCSlotMachineCloverOfFortune CurrentSymbolType = CurrentSymbol.GetSymbolType();
@@ -1430,7 +1430,7 @@ public class CSlotMachineCloverOfFortune : CSlotMachineBase
     // ***** effects *****
     private void SetDarkColor()
     {
-        if (m_CheatEffectType == EEffectType.ET_Darkness)
+        if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (CSymbolCloverOfFortune symbol in m_Symbols)
             {

@@ -249,7 +249,7 @@ public class CSlotMachineEgyptianTreasures : CSlotMachineBase {
     }
     m_SpinedSymbolsCount = 0;
     for(int i = 0, ReelsCount = m_Reels.Length; i < ReelsCount; ++i) {
-      int ReelIndex = (CheckType == ECheckPayLinesType.PLT_FromLeftToRight) ? i : ReelsCount - 1 - i;
+      int ReelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? i : ReelsCount - 1 - i;
       int SpinOffset = UnityEngine.Random.Range(RandMin, RandMax);
       if (m_IsBonusGameActive && UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
           SpinOffset = m_Reels[ReelIndex].GetSpinOffsetWithoutScatter(SpinOffset);
@@ -848,7 +848,7 @@ public class CSlotMachineEgyptianTreasures : CSlotMachineBase {
       List<CSymbolEgyptianTreasures> CurrentScatterSymbols = new List<CSymbolEgyptianTreasures>();
 
       Vector2[] LineCells = PayLinesConfig.GetLineCells(i);
-      int FirstIndex = (CheckType == ECheckPayLinesType.PLT_FromLeftToRight) ? 0 : LineCells.Length - 1;
+      int FirstIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : LineCells.Length - 1;
       CSymbolEgyptianTreasures SymbolInstance = m_Symbols[(int)LineCells[FirstIndex].x, (int)LineCells[FirstIndex].y];
       ESymbolTypeEgyptianTreasures SymbolType = SymbolInstance.GetSymbolType();
 
@@ -862,7 +862,7 @@ public class CSlotMachineEgyptianTreasures : CSlotMachineBase {
       }
 
       for(int j = 1; j < LineCells.Length; ++j) {
-        int CurrentIndex = (CheckType == ECheckPayLinesType.PLT_FromLeftToRight) ? j : FirstIndex - j;
+        int CurrentIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? j : FirstIndex - j;
 
         CSymbolEgyptianTreasures Symbol2Instance = m_Symbols[(int)LineCells[CurrentIndex].x, (int)LineCells[CurrentIndex].y];
         ESymbolTypeEgyptianTreasures Symbol2Type = Symbol2Instance.GetSymbolType();

@@ -47,7 +47,7 @@ public class CSymbolSimba : CSymbolBase
     // PUBLIC DATA
 
     public string Prefix = "";
-    public ESymbolTypeSimba Type = ESymbolTypeSimba.ST_NORMAL;
+    public ESymbolTypeSimba Type = ESymbolTypeSimba.ST_1;
     public CPayData[] PayData = null;
     public Sprite BonusIconOnReeel = null;
     public Sprite BonusIconOnHUD = null;

@@ -339,7 +339,7 @@ public class CSlotMachineFruitsOfRa : CSlotMachineBase
         int reelsCount = m_Reels.Length;
         for (int i = 0; i < reelsCount; i++)
         {
-            int reelIndex = (CheckType == ECheckPayLinesType.ECPLT_FromLeft) ? i : reelsCount - 1 - i;
+            int reelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? i : reelsCount - 1 - i;
             int randomOffset = UnityEngine.Random.Range(RandMin, RandMax);
             if (m_IsBonusGameActive && UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
             {
@@ -1128,7 +1128,7 @@ public class CSlotMachineFruitsOfRa : CSlotMachineBase
 
 
             Vector2[] lineCells = PayLinesConfig.GetLineCells(i);
-            int firstCheckPoint = (CheckType == ECheckPayLinesType.ECPLT_FromLeft) ? 0 : lineCells.Length - 1;
+            int firstCheckPoint = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : lineCells.Length - 1;
             bool containsWild = false;
 
 
@@ -1152,7 +1152,7 @@ public class CSlotMachineFruitsOfRa : CSlotMachineBase
             for (int j = 1; j < lineCells.Length; j++)
             {
                 // Выходим из цикла, если в списке штри разных типа или содержится скатер
-                int position = (CheckType == ECheckPayLinesType.ECPLT_FromLeft) ? j : firstCheckPoint - j;
+                int position = (CheckType == ECheckPayLinesType.LeftToRight) ? j : firstCheckPoint - j;
                 CSymbolFruitsOfRa nextSymbol = m_Symbols[(int)lineCells[position].x, (int)lineCells[position].y];
                 ESymbolTypeFruitsOfRa nextSymbolType = nextSymbol.GetSymbolType();
                 if (nextSymbolType == ESymbolTypeFruitsOfRa.ST_SCATTER || localOldSymbolType == ESymbolTypeFruitsOfRa.ST_SCATTER)
@@ -1583,7 +1583,7 @@ public class CSlotMachineFruitsOfRa : CSlotMachineBase
 
     void SetDarkColor()
     {
-        if (m_CheatEffectType == EEffectType.ET_Dark)
+        if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (CSymbolFruitsOfRa symbol in m_Symbols)
             {

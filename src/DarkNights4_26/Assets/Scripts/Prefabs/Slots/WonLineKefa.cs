@@ -25,7 +25,7 @@ public class CWonLineKefa
         m_Audio = _Audio;
 
         // Чтобы обратно не включался Line, если анимация меньше 1 секунды
-        m_ShowTime = m_WonType == EWonType.WT_LINE ? Mathf.Max(_WonClip.length, MinShowingTime) : _WonClip.length;
+        m_ShowTime = m_WonType == EWonType.WT_BASE ? Mathf.Max(_WonClip.length, MinShowingTime) : _WonClip.length;
         m_WonClip = _WonClip;
     }
 

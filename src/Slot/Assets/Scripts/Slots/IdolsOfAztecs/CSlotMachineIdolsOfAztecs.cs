@@ -281,7 +281,7 @@ public class CSlotMachineIdolsOfAztecs : CSlotMachineBase
 		int CurrentReelsCount = m_Reels.Length;
 		for (int i = 0; i < CurrentReelsCount; ++i)
 		{
-			int ReelIndex = CheckType == ECheckPayLinesType.CPLT_NORMAL ? i : CurrentReelsCount - 1 - i;
+			int ReelIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : CurrentReelsCount - 1 - i;
 			int RandomPosOffset = Random.Range(RandMin, RandMax);
 			if (m_IsBonusGameActive && Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
 			{
@@ -965,7 +965,7 @@ public class CSlotMachineIdolsOfAztecs : CSlotMachineBase
 			List<CSymbolIdolsOfAztecs> WildIcons = new List<CSymbolIdolsOfAztecs>();
 
 			Vector2[] Vector2Array = PayLinesConfig.GetLineCells(i);
-			int FirstWinReelIndex = CheckType == ECheckPayLinesType.CPLT_NORMAL ? 0 : Vector2Array.Length - 1;
+			int FirstWinReelIndex = CheckType == ECheckPayLinesType.LeftToRight ? 0 : Vector2Array.Length - 1;
 			bool IsExistsWildPosition = false;
 
 			CSymbolIdolsOfAztecs MainWonSymbolType = m_Symbols[(int)Vector2Array[FirstWinReelIndex].x, (int)Vector2Array[FirstWinReelIndex].y];
@@ -983,7 +983,7 @@ public class CSlotMachineIdolsOfAztecs : CSlotMachineBase
 
 			for (int j = 1; j < Vector2Array.Length; j++)
 			{
-				int CurrentReelIndex = CheckType == ECheckPayLinesType.CPLT_NORMAL ? j : FirstWinReelIndex - j;
+				int CurrentReelIndex = CheckType == ECheckPayLinesType.LeftToRight ? j : FirstWinReelIndex - j;
 				CSymbolIdolsOfAztecs CurrentReelSymbolType = m_Symbols[(int)Vector2Array[CurrentReelIndex].x, (int)Vector2Array[CurrentReelIndex].y];
 				ESymbolTypeIdolsOfAztecs CurrentReelSymbolID = CurrentReelSymbolType.GetSymbolType();
 
@@ -1342,7 +1342,7 @@ public class CSlotMachineIdolsOfAztecs : CSlotMachineBase
 
 	private void SetDarkColor()
 	{
-		if (m_CheatEffectType == EEffectType.ET_DarkColor)
+		if (m_CheatEffectType == EEffectType.ET_Grayscale)
 		{
 			foreach (CSymbolIdolsOfAztecs Symbol in m_Symbols)
 			{

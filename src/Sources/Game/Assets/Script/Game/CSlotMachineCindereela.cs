@@ -15,7 +15,7 @@ public class CSlotMachineCindereela : CSlotMachineBase
 	public static Vector2 CellSize = new Vector2(1.4f, 1.28f);
 	public static int LabelOnSymbol = 5;
 
-	public ECheckPayLinesType CheckType = ECheckPayLinesType.CPT_LEFT;
+	public ECheckPayLinesType CheckType = ECheckPayLinesType.LeftToRight;
 	public int DefaultCredits = 1000;							// начальное кол-во кредитов
 	public int DefaultBetIndex = 0;                             // начальная ставка
 
@@ -321,7 +321,7 @@ public class CSlotMachineCindereela : CSlotMachineBase
 		int _ReelsCount = m_Reels.Length;
 		for (int i = 0; i < _ReelsCount; i++)
 		{
-			int j = (CheckType == ECheckPayLinesType.CPT_LEFT) ? i : _ReelsCount - 1 - i;
+			int j = (CheckType == ECheckPayLinesType.LeftToRight) ? i : _ReelsCount - 1 - i;
 			int _SpinOffset = Random.Range(RandMin, RandMax);
 
 			if (m_IsBonusGameActive && Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
@@ -1101,7 +1101,7 @@ public class CSlotMachineCindereela : CSlotMachineBase
 			List<CSymbolCindereela> _WinWildSymbols = new List<CSymbolCindereela>();			// выигранные ячейки с WILD символом (без очков, если кол-во символов других типов отличается)
 
 			Vector2[] _Cells = PayLinesConfig.GetLineCells(i);								// массив ячеек, участвующих в линии
-			int _ReelIndex = (CheckType == ECheckPayLinesType.CPT_LEFT) ? 0 : (_Cells.Length - 1);    // выбор первой проверяемой ячейки
+			int _ReelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : (_Cells.Length - 1);    // выбор первой проверяемой ячейки
 
 			bool _HasWild = false;
 			CSymbolCindereela _WinSymbol = m_Symbols[(int)_Cells[_ReelIndex].x, (int)_Cells[_ReelIndex].y];
@@ -1118,7 +1118,7 @@ public class CSlotMachineCindereela : CSlotMachineBase
 
 			for (int j = 1; j < _Cells.Length; j++)											// проверка ячеек на выигрыш (кроме первой)
 			{ 
-				int _Index = (CheckType == ECheckPayLinesType.CPT_LEFT) ? j : (_ReelIndex - j);
+				int _Index = (CheckType == ECheckPayLinesType.LeftToRight) ? j : (_ReelIndex - j);
 				CSymbolCindereela _CurSymbol = m_Symbols[(int)_Cells[_Index].x, (int)_Cells[_Index].y];
 				ESymbolTypeCindereela _CheckSymbolType = _CurSymbol.GetSymbolType();
 				if (_CheckSymbolType == ESymbolTypeCindereela.ST_SCATTER || _CurSymbolType == ESymbolTypeCindereela.ST_SCATTER)
@@ -1478,7 +1478,7 @@ public class CSlotMachineCindereela : CSlotMachineBase
 
 	private void SetDarkColor()
 	{
-		if (m_CheatEffectType == EEffectType.ET_Gray)
+		if (m_CheatEffectType == EEffectType.ET_Grayscale)
 		{
 			foreach (CSymbolCindereela _Symbol in m_Symbols)
 			{

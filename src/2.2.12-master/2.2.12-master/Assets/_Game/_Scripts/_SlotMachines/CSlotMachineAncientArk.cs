@@ -13,7 +13,7 @@ public class CSlotMachineAncientArk : CSlotMachineBase
     public static Vector2 CellSize = new Vector2(1.42f, 1.28f);
     public static int  LabelOnSymbol = 5;
     
-    public ECheckPayLinesType CheckType = ECheckPayLinesType.CPLT_LEFT_TO_RIGHT;
+    public ECheckPayLinesType CheckType = ECheckPayLinesType.LeftToRight;
     public int DefaultBetIndex = 0;
 
     public CReelAncientArk[] BaseReel; //-- Prefab
@@ -289,7 +289,7 @@ public class CSlotMachineAncientArk : CSlotMachineBase
         int MaxReels  = m_Reels.Length;
         for(int ReelIndex = 0; ReelIndex < MaxReels; ReelIndex ++)
         {
-            int  TargetReelIndex = (CheckType==ECheckPayLinesType.CPLT_LEFT_TO_RIGHT)?ReelIndex:(MaxReels-1-ReelIndex);
+            int  TargetReelIndex = (CheckType==ECheckPayLinesType.LeftToRight)?ReelIndex:(MaxReels-1-ReelIndex);
             int  SpinOffset = UnityEngine.Random.Range(RandMin,RandMax);
             if(m_IsBonusGameActive && UnityEngine.Random.Range(0,100)>=ChanceGetScatterInBonusGame)
             {
@@ -1011,7 +1011,7 @@ public class CSlotMachineAncientArk : CSlotMachineBase
             List<CSymbolAncientArk>  _ScatterSymbols = new List<CSymbolAncientArk>();
 
             Vector2[]  LineCells = PayLinesConfig.GetLineCells(i);
-            int LineCellFirstIndex  = (CheckType==ECheckPayLinesType.CPLT_LEFT_TO_RIGHT)?0:LineCells.Length-1;
+            int LineCellFirstIndex  = (CheckType==ECheckPayLinesType.LeftToRight)?0:LineCells.Length-1;
 
             CSymbolAncientArk Icon = m_Symbols[(int)LineCells[LineCellFirstIndex].x, (int)LineCells[LineCellFirstIndex].y];
             ESymbolTypeAncientArk IconType = Icon.GetSymbolType();
@@ -1027,7 +1027,7 @@ public class CSlotMachineAncientArk : CSlotMachineBase
 
             for(int j = 1; j < LineCells.Length; j ++)
             {
-                int LineCellTargetIndex  = (CheckType==ECheckPayLinesType.CPLT_LEFT_TO_RIGHT)?j:LineCellFirstIndex-j;
+                int LineCellTargetIndex  = (CheckType==ECheckPayLinesType.LeftToRight)?j:LineCellFirstIndex-j;
                 CSymbolAncientArk    TargetIcon = m_Symbols[(int)LineCells[LineCellTargetIndex].x, (int)LineCells[LineCellTargetIndex].y];
                 ESymbolTypeAncientArk TargetType = TargetIcon.GetSymbolType();
 

@@ -4,7 +4,7 @@ using UnityEngine;
 public class CSymbolDragonsDeep : CSymbolBase
 {
     public string               Prefix                                  = null;
-    public ESymbolTypeDragonsDeep    Type                                    = ESymbolTypeDragonsDeep.ST_SYMBOL_1;
+    public ESymbolTypeDragonsDeep    Type                                    = ESymbolTypeDragonsDeep.ST_1;
     public CPayData[]           PayData                                 = null;
     public Sprite               BonusIconOnReeel                        = null;
     public Sprite               BonusIconOnHUD                          = null;

@@ -9,7 +9,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 [RequireComponent(typeof(AudioSource))]
 public class CSlotMachineJuiceFruits : CSlotMachineBase
 {    
-    public ECheckPayLinesType CheckType = ECheckPayLinesType.CPLT_LeftToRight;    
+    public ECheckPayLinesType CheckType = ECheckPayLinesType.LeftToRight;    
     public int DefaultBetIndex = 0;
 
     public CReelJuiceFruits[] BaseReel;
@@ -248,7 +248,7 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
         int l = m_Reels.Length;        
         for (int i = 0; i < l; i++)
         {
-            int index = CheckType == ECheckPayLinesType.CPLT_LeftToRight ? i : l - 1 - i;
+            int index = CheckType == ECheckPayLinesType.LeftToRight ? i : l - 1 - i;
             int offset = Random.Range(RandMin, RandMax);
             if (m_IsBonusGameActive && Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
             {
@@ -935,7 +935,7 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
 
             Vector2[] linesCell = PayLinesConfig.GetLineCells(i);
 
-            int symbolIndex = CheckType == ECheckPayLinesType.CPLT_LeftToRight ? 0 : linesCell.Length - 1;
+            int symbolIndex = CheckType == ECheckPayLinesType.LeftToRight ? 0 : linesCell.Length - 1;
             bool hasWild = false;
             CSymbolJuiceFruits currentSymbol = m_Symbols[(int)linesCell[symbolIndex].x, (int)linesCell[symbolIndex].y];
             ESymbolTypeJuiceFruits currentType = currentSymbol.GetSymbolType();
@@ -952,7 +952,7 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
 
             for (int j = 1; j < linesCell.Length; j++)
             {                
-                int index = CheckType == ECheckPayLinesType.CPLT_LeftToRight ? j : symbolIndex - j;
+                int index = CheckType == ECheckPayLinesType.LeftToRight ? j : symbolIndex - j;
                 CSymbolJuiceFruits _Symbol = m_Symbols[(int)linesCell[index].x, (int)linesCell[index].y];
                 ESymbolTypeJuiceFruits _Type = _Symbol.GetSymbolType();
                 if (_Type == ESymbolTypeJuiceFruits.ST_SCATTER || rememberType == ESymbolTypeJuiceFruits.ST_SCATTER)

@@ -266,7 +266,7 @@ public class CSlotMachineFlamingFruit : CSlotMachineBase
 		m_SpinedSymbolsCount = 0;
         for (int i = 0, count = m_Reels.Length; i < count; i++)
         {
-			int reelIndex = CheckType == ECheckPayLinesType.CPT_LEFT_TO_RIGHT? i : count - 1 - i;
+			int reelIndex = CheckType == ECheckPayLinesType.LeftToRight? i : count - 1 - i;
 			int reelOffset = UnityEngine.Random.Range (RandMin, RandMax);
 			if (m_IsBonusGameActive && UnityEngine.Random.Range(0,100) >= ChanceGetScatterInBonusGame)
 			{
@@ -930,7 +930,7 @@ public class CSlotMachineFlamingFruit : CSlotMachineBase
 			List<CSymbolFlamingFruit> foundWildSymbols = new List<CSymbolFlamingFruit>();
 			Vector2[] payLineCells = PayLinesConfig.GetLineCells (i);
 
-			int pos = CheckType == ECheckPayLinesType.CPT_LEFT_TO_RIGHT? 0 : payLineCells.Length - 1;
+			int pos = CheckType == ECheckPayLinesType.LeftToRight? 0 : payLineCells.Length - 1;
 			var isStartWithWild = false;
             CSymbolFlamingFruit symbol = m_Symbols [(int)payLineCells [pos].x, (int)payLineCells [pos].y];
 			ESymbolTypeFlamingFruit theFirstType = symbol.GetSymbolType ();
@@ -945,7 +945,7 @@ public class CSlotMachineFlamingFruit : CSlotMachineBase
 			}
 			for (int j = 1; j < payLineCells.Length; j++)
 			{
-				int nextPos = CheckType == ECheckPayLinesType.CPT_LEFT_TO_RIGHT? j : pos - j;
+				int nextPos = CheckType == ECheckPayLinesType.LeftToRight? j : pos - j;
 				CSymbolFlamingFruit nextSymbol = m_Symbols [(int)payLineCells [nextPos].x, (int)payLineCells [nextPos].y];
 				ESymbolTypeFlamingFruit symbolType = nextSymbol.GetSymbolType ();
 				if (symbolType == ESymbolTypeFlamingFruit.ST_SCATTER || lastSymbol == ESymbolTypeFlamingFruit.ST_SCATTER)
