@@ -1010,7 +1010,7 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
 		m_WonEffectTime = 0.0f;
 
 		bool IsScatter = m_WonLines[m_WonLinesIndex].IsScatter();
-		m_WonLines[m_WonLinesIndex].HideWonEffect();
+		m_WonLines[m_WonLinesIndex].HideWonEffect(false);
 		m_WonLinesIndex++;
 
 		if (m_WonLinesIndex < m_WonLines.Count)
@@ -1049,11 +1049,11 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
 				m_BonusSpinCount += BonusSpinCount;
 			}
 			
-			m_BonusGame.ShowPanel(m_IsBonusGameActive);
+			m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
 
 			if (m_IsTournamentActive && !m_IsBonusGameActive)
             {
-				m_TournamentGame.SetUIVisible(false);
+				m_TournamentGame.SetUIVisible(false, true);
 			}
 
 			m_IsBonusGameActive = true;
@@ -1255,7 +1255,7 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
             }));
             StartCoroutine(DelayAction(time + BonusPlayEffectTimeout, () =>
             {
-				Line.HideWonEffect();
+				Line.HideWonEffect(false);
             }));
 		}
 
@@ -1386,10 +1386,10 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
 	public void OnCheatBonusButtonClick()
 	{
 		m_BonusSpinCount = 1;
-		m_BonusGame.ShowPanel(m_IsBonusGameActive);
+		m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
 		if (m_IsTournamentActive && !m_IsBonusGameActive)
         {
-			m_TournamentGame.SetUIVisible(false);
+			m_TournamentGame.SetUIVisible(false, true);
 		}
 		m_IsBonusGameActive = true;
 	}

@@ -460,7 +460,7 @@ public class CSlotMachineFruitsAndStars : CSlotMachineBase
 				float ReelSpinTime = ScatterSpinTime;
 				for(int i = _ReelIndex; i < ReelsLength - 1; i++ )
 				{
-					m_Reels[i + 1].Сontinue​Spin(ReelSpinTime, ScatterSpinSpeed);
+					m_Reels[i + 1].СontinueSpin(ReelSpinTime, ScatterSpinSpeed);
 					ReelSpinTime += ScatterSpinTime / 2.0f;
 				}
 				m_CanContinueSpin = false;

@@ -713,7 +713,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
     public void OnCheatBonusButtonClick()
     {
         m_BonusSpinCount = 5;
-        m_BonusGame.ShowPanel(m_IsBonusGameActive);
+        m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
         if (m_IsTournamentActive && !m_IsBonusGameActive)
         {
             m_TournamentGame.SetUIVisible(false, true);
@@ -1215,7 +1215,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
 
                 foreach (CSymbolPharaohsGold SymbolIterator in Symbols)
                 {
-                    SymbolIterator.ShowWonEffect();
+                    SymbolIterator.ShowWonEffect(EWonType.WT_BASE);
                 }
                 m_WonLines.Add(new CWonLinePharaohsGold(WildCost, m_PayLines[ActiveLinesIterator], WildSymbolsIdx, WildSymbols, WonEffectTime, EWonType.WT_BASE, m_Audio, IconsWon));
                 m_WinSum += WildCost;
@@ -1257,7 +1257,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
                 m_WonLines.Add(new CWonLinePharaohsGold(ScatterCost, ScatterLine, ScattersCellIdx, ScattersSymbols, ScatterEffectTime, EWonType.WT_BASE, m_Audio, IconsWon));
                 foreach(CSymbolPharaohsGold Symbol in ScattersSymbols)
                 {
-                    Symbol.ShowWonEffect();
+                    Symbol.ShowWonEffect(EWonType.WT_BASE);
                 }
             }
             m_WinSum += ScatterCost;
@@ -1370,7 +1370,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
         {
             foreach (CWonLinePharaohsGold WonLine in m_WonLines)
             {
-                WonLine.HideWonEffect();
+                WonLine.HideWonEffect(false);
             }
         }
      }
@@ -1404,7 +1404,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
         m_WonEffectTime = 0.0f;
 
         bool IsWonLineScatter = m_WonLines[m_WonLinesIndex].IsScatter();
-        m_WonLines[m_WonLinesIndex].HideWonEffect();
+        m_WonLines[m_WonLinesIndex].HideWonEffect(false);
         m_WonLinesIndex++;
         if (m_WonLinesIndex < m_WonLines.Count)
         {
@@ -1438,7 +1438,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
                     m_BonusSpinCount += BonusSpinCount;
                 }
 
-                m_BonusGame.ShowPanel(m_IsBonusGameActive);
+                m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
                 if (m_IsTournamentActive && !m_IsBonusGameActive)
                 {
                     m_TournamentGame.SetUIVisible(false, true);

@@ -779,11 +779,11 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 	public void OnCheatBonusButtonClick()
 	{
 		m_BonusSpinCount = 3;
-		m_BonusGame.ShowPanel(m_IsBonusGameActive);
+		m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
 
 		if (m_IsTournamentActive && !m_IsBonusGameActive)
 		{
-			m_TournamentGame.SetUIVisible(false);
+			m_TournamentGame.SetUIVisible(false, true);
 		}
 
 		m_IsBonusGameActive = true;
@@ -1454,7 +1454,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 	{
 		m_WonEffectTime = 0;
 		bool WonLineIsSkatter = (m_WonLines[m_WonLinesIndex].IsScatter());
-		m_WonLines[m_WonLinesIndex].HideWonEffect();
+		m_WonLines[m_WonLinesIndex].HideWonEffect(false);
 		++m_WonLinesIndex;
 
 		if (m_WonLinesIndex < m_WonLines.Count)
@@ -1492,10 +1492,10 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 					m_BonusSpinCount += BonusSpinCount;
 				}
 
-				m_BonusGame.ShowPanel(m_IsBonusGameActive);
+				m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
 				if (m_IsTournamentActive && !m_IsBonusGameActive)
 				{
-					m_TournamentGame.SetUIVisible(false);
+					m_TournamentGame.SetUIVisible(false, true);
 				}
 
 				m_IsBonusGameActive = true;
@@ -1754,7 +1754,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 
 			StartCoroutine(DelayAction(time + BonusPlayEffectTimeout, () =>
 			{
-				Line.HideWonEffect();
+				Line.HideWonEffect(false);
 			}));
 		}
 

@@ -37,7 +37,7 @@ public class CRiskGameAncientArk : CRiskGameBase
         DealerCard.Init(this, BackCardSprite, true);
         foreach (var Card in PlayerCards)
         {
-            Card.Init(this, BackCardSprite);
+            Card.Init(this, BackCardSprite, false);
         }
     }
 

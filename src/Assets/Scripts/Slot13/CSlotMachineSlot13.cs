@@ -794,7 +794,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
     public void OnCheatBonusButtonClick()
     {
         m_BonusSpinCount = 13;
-        m_BonusGame.ShowPanel(m_IsBonusGameActive);
+        m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
         //Tournament
         if (m_IsTournamentActive == true && m_IsBonusGameActive == false)
             m_TournamentGame.SetUIVisible(false, true);
@@ -1387,7 +1387,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
         {
             foreach (CWonLineSlot13 WonLine in m_WonLines)
             {
-                WonLine.HideWonEffect();
+                WonLine.HideWonEffect(false);
             }
         }
     }
@@ -1407,7 +1407,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
     {
         m_WonEffectTime = 0.0f;
         bool WasScatter = m_WonLines[m_WonLinesIndex].IsScatter();
-        m_WonLines[m_WonLinesIndex].HideWonEffect();
+        m_WonLines[m_WonLinesIndex].HideWonEffect(false);
         ++m_WonLinesIndex;
         if (m_WonLinesIndex < m_WonLines.Count)
         {
@@ -1431,7 +1431,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
             if (m_IsBonusGameActive == false)
             {
                 m_BonusSpinCount = BonusSpinCount;
-                m_BonusGame.ShowPanel(m_IsBonusGameActive);
+                m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
                 //Tournament
                 if (m_IsTournamentActive == true && m_IsBonusGameActive == false)
                     m_TournamentGame.SetUIVisible(false, true);

@@ -646,10 +646,10 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
     public void OnCheatBonusButtonClick()
     {
         m_BonusSpinCount = 1;
-        m_BonusGame.ShowPanel(m_IsBonusGameActive);
+        m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
         if(m_IsTournamentActive && !m_IsBonusGameActive)
         {
-            m_TournamentGame.SetUIVisible(false);
+            m_TournamentGame.SetUIVisible(false, true);
         }
         m_IsBonusGameActive = true;
     }
@@ -1186,7 +1186,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
         m_WonEffectTime = 0f;
 
         bool IsScatter = m_WonLines[m_WonLinesIndex].IsScatter();
-        m_WonLines[m_WonLinesIndex].HideWonEffect();
+        m_WonLines[m_WonLinesIndex].HideWonEffect(false);
 
         m_WonLinesIndex++;
         if (m_WonLinesIndex < m_WonLines.Count)
@@ -1212,10 +1212,10 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
         {   
             SetDarkColor();
             if (!m_IsBonusGameActive) m_BonusSpinCount = BonusSpinCount; else m_BonusSpinCount += BonusSpinCount;
-            m_BonusGame.ShowPanel(m_IsBonusGameActive);
+            m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
             if (m_IsTournamentActive && !m_IsBonusGameActive)
             {
-                m_TournamentGame.SetUIVisible(false);
+                m_TournamentGame.SetUIVisible(false, true);
             }
             m_IsBonusGameActive = true;
             SavePlayerStates();
@@ -1410,7 +1410,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
 
             StartCoroutine(DelayAction(DeltaTime + BonusPlayEffectTimeout, delegate ()
             {
-                Line.HideWonEffect();
+                Line.HideWonEffect(false);
             }));
         }
 
