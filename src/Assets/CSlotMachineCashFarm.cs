@@ -328,7 +328,7 @@ public class CSlotMachineCashFarm : CSlotMachineBase
 
         for (int i = 0; i < ReelsCount; i++)
         {
-            int reelIndex = (CheckType == ECheckPayLinesType.CPT_RightLeft) ? i : ReelsCount - 1 - i;
+            int reelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? i : ReelsCount - 1 - i;
             int randOffset = UnityEngine.Random.Range(RandMin, RandMax);
 
             if (m_IsBonusGameActive && UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
@@ -1115,7 +1115,7 @@ public class CSlotMachineCashFarm : CSlotMachineBase
 
             Vector2[] cells = PayLinesConfig.GetLineCells(i);
 
-            float cellIndex = (CheckType == ECheckPayLinesType.CPT_RightLeft) ? 0 : cells.Length - 1;
+            float cellIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : cells.Length - 1;
             bool hasWild = false;
             CSymbolCashFarm leftSymbol = m_Symbols[(int)cells[(int)cellIndex].x, (int)cells[(int)cellIndex].y];
             ESymbolTypeCashFarm symbolType = leftSymbol.GetSymbolType();
@@ -1133,7 +1133,7 @@ public class CSlotMachineCashFarm : CSlotMachineBase
 
             for (int j = 1; j < cells.Length; j++)
             {
-                int ReelIndex = (CheckType == ECheckPayLinesType.CPT_RightLeft) ? j : (int)cellIndex - j;
+                int ReelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? j : (int)cellIndex - j;
                 CSymbolCashFarm rightSymbol = m_Symbols[(int)cells[(int)ReelIndex].x, (int)cells[(int)ReelIndex].y];
 
                 ESymbolTypeCashFarm rightSymbolType = rightSymbol.GetSymbolType();

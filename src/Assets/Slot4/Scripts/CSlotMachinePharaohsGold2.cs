@@ -301,7 +301,7 @@ public class CSlotMachinePharaohsGold2 : CSlotMachineBase
 		int Length = m_Reels.Length;
 		for (int i = 0; i < Length; i++)
 		{
-			int index = CheckType == ECheckPayLinesType.EC_RIGHT_TO_LEFT ? i : (Length - 1) - i;
+			int index = CheckType == ECheckPayLinesType.LeftToRight ? i : (Length - 1) - i;
 			int Offset = Random.Range(RandMin, RandMax);
 			if (m_IsBonusGameActive && Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
 				Offset = m_Reels[index].GetSpinOffsetWithoutScatter(Offset);
@@ -1007,7 +1007,7 @@ public class CSlotMachinePharaohsGold2 : CSlotMachineBase
 			List<CSymbolPharaohsGold2> CachedWildSymbols = new List<CSymbolPharaohsGold2>();
 
 			Vector2[] LineCells = PayLinesConfig.GetLineCells(i);
-			int FirstIndex = CheckType == ECheckPayLinesType.EC_RIGHT_TO_LEFT ? 0 : (LineCells.Length - 1);
+			int FirstIndex = CheckType == ECheckPayLinesType.LeftToRight ? 0 : (LineCells.Length - 1);
 			
 			bool HasWild = false;
 			CSymbolPharaohsGold2 CachedSymbol = m_Symbols[(int)LineCells[FirstIndex].x, (int)LineCells[FirstIndex].y];
@@ -1026,7 +1026,7 @@ public class CSlotMachinePharaohsGold2 : CSlotMachineBase
 			int LinesCount = LineCells.Length;
 			for (int j = 1; j < LinesCount; j++)
 			{
-				int Index = CheckType == ECheckPayLinesType.EC_RIGHT_TO_LEFT ? j : FirstIndex - j;
+				int Index = CheckType == ECheckPayLinesType.LeftToRight ? j : FirstIndex - j;
 				CSymbolPharaohsGold2 NewSymbol = m_Symbols[(int)LineCells[Index].x, (int)LineCells[Index].y];
 				ESymbolTypePharaohsGold2 NewType = NewSymbol.GetSymbolType();
 

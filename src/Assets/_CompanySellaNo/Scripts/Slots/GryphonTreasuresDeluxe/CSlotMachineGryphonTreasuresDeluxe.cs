@@ -349,7 +349,7 @@ public class CSlotMachineGryphonTreasuresDeluxe : CSlotMachineBase
 
 		for(int i = 0, length = m_Reels.Length; i < length;  i++)
 		{
-		    int ReelID = this.CheckType == ECheckPayLinesType.CT_RIGHT? i : length - 1 - i;
+		    int ReelID = this.CheckType == ECheckPayLinesType.LeftToRight? i : length - 1 - i;
 			int Offset = UnityEngine.Random.Range(this.RandMin, this.RandMax);
 			if(m_IsBonusGameActive && UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
 			{
@@ -1254,7 +1254,7 @@ public class CSlotMachineGryphonTreasuresDeluxe : CSlotMachineBase
 
 			int CellsLength = Cells.Length;
 
-			int StartIndex = this.CheckType == ECheckPayLinesType.CT_RIGHT? 0 : CellsLength - 1;
+			int StartIndex = this.CheckType == ECheckPayLinesType.LeftToRight? 0 : CellsLength - 1;
 
 			bool IS_WILD = false;
 
@@ -1280,7 +1280,7 @@ public class CSlotMachineGryphonTreasuresDeluxe : CSlotMachineBase
 
 			for(int SymbolIndex = 1; SymbolIndex < CellsLength; SymbolIndex++)
 			{
-				int Index =  this.CheckType == ECheckPayLinesType.CT_RIGHT? SymbolIndex : StartIndex - SymbolIndex;
+				int Index =  this.CheckType == ECheckPayLinesType.LeftToRight? SymbolIndex : StartIndex - SymbolIndex;
 				CSymbolGryphonTreasuresDeluxe NextSymbol = m_Symbols[(int) Cells[Index].x,
                                                                      (int) Cells[Index].y];
 
