@@ -312,7 +312,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
         int ReelLength = m_Reels.Length;
         for (int ReelIndex = 0; ReelIndex < ReelLength; ++ReelIndex)
         {
-            int smi = (CheckType == ECheckPayLinesType.ET_HIGH_TO_LOW) ? ReelIndex : ReelLength - 1 - ReelIndex;
+            int smi = (CheckType == ECheckPayLinesType.LeftToRight) ? ReelIndex : ReelLength - 1 - ReelIndex;
 
             int SpinOffset = UnityEngine.Random.Range(RandMin, RandMax);
             if(m_IsBonusGameActive && UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
@@ -713,7 +713,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
     public void OnCheatBonusButtonClick()
     {
         m_BonusSpinCount = 5;
-        m_BonusGame.ShowPanel(m_IsBonusGameActive);
+        m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
         if (m_IsTournamentActive && !m_IsBonusGameActive)
         {
             m_TournamentGame.SetUIVisible(false, true);
@@ -1093,7 +1093,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
 
             Vector2[] LineCells = PayLinesConfig.GetLineCells(ActiveLinesIterator);
 
-            int CellIdx = CheckType == ECheckPayLinesType.ET_HIGH_TO_LOW ? 0 : LineCells.Length - 1;
+            int CellIdx = CheckType == ECheckPayLinesType.LeftToRight ? 0 : LineCells.Length - 1;
 
             bool HasWild = false;
             CSymbolPharaohsGold BaseSymbol = m_Symbols[(int)LineCells[CellIdx].x, (int)LineCells[CellIdx].y];
@@ -1112,7 +1112,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
 
             for (int CellIterator = 1; CellIterator < LineCells.Length; ++CellIterator)
             {
-                int CheckIndex = (CheckType == ECheckPayLinesType.ET_HIGH_TO_LOW) ? CellIterator : (CellIdx - CellIterator);
+                int CheckIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? CellIterator : (CellIdx - CellIterator);
                 
                 CSymbolPharaohsGold Symbol = m_Symbols[(int)LineCells[CheckIndex].x, (int)LineCells[CheckIndex].y];
                 ESymbolTypePharaohsGold CurrentSymbolType = Symbol.GetSymbolType();
@@ -1215,7 +1215,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
 
                 foreach (CSymbolPharaohsGold SymbolIterator in Symbols)
                 {
-                    SymbolIterator.ShowWonEffect();
+                    SymbolIterator.ShowWonEffect(EWonType.WT_BASE);
                 }
                 m_WonLines.Add(new CWonLinePharaohsGold(WildCost, m_PayLines[ActiveLinesIterator], WildSymbolsIdx, WildSymbols, WonEffectTime, EWonType.WT_BASE, m_Audio, IconsWon));
                 m_WinSum += WildCost;
@@ -1257,7 +1257,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
                 m_WonLines.Add(new CWonLinePharaohsGold(ScatterCost, ScatterLine, ScattersCellIdx, ScattersSymbols, ScatterEffectTime, EWonType.WT_BASE, m_Audio, IconsWon));
                 foreach(CSymbolPharaohsGold Symbol in ScattersSymbols)
                 {
-                    Symbol.ShowWonEffect();
+                    Symbol.ShowWonEffect(EWonType.WT_BASE);
                 }
             }
             m_WinSum += ScatterCost;
@@ -1370,7 +1370,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
         {
             foreach (CWonLinePharaohsGold WonLine in m_WonLines)
             {
-                WonLine.HideWonEffect();
+                WonLine.HideWonEffect(false);
             }
         }
      }
@@ -1404,7 +1404,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
         m_WonEffectTime = 0.0f;
 
         bool IsWonLineScatter = m_WonLines[m_WonLinesIndex].IsScatter();
-        m_WonLines[m_WonLinesIndex].HideWonEffect();
+        m_WonLines[m_WonLinesIndex].HideWonEffect(false);
         m_WonLinesIndex++;
         if (m_WonLinesIndex < m_WonLines.Count)
         {
@@ -1438,7 +1438,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
                     m_BonusSpinCount += BonusSpinCount;
                 }
 
-                m_BonusGame.ShowPanel(m_IsBonusGameActive);
+                m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
                 if (m_IsTournamentActive && !m_IsBonusGameActive)
                 {
                     m_TournamentGame.SetUIVisible(false, true);
@@ -1482,7 +1482,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
 
     void SetDarkColor()
     {
-        if (m_CheatEffectType == EEffectType.ET_Darken)
+        if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (CSymbolPharaohsGold Symbol in m_Symbols)
             {

@@ -347,7 +347,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 		int reelsCount = m_Reels.Length;
 		for (int i = 0; i < reelsCount; i++)
 		{
-			int reelIndex = (CheckType == ECheckPayLinesType.CPLT_LeftToRight ? i : reelsCount - 1 - i);
+			int reelIndex = (CheckType == ECheckPayLinesType.LeftToRight ? i : reelsCount - 1 - i);
 
 			int offset = Random.Range(RandMin, RandMax);
 			if (m_IsBonusGameActive)
@@ -779,11 +779,11 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 	public void OnCheatBonusButtonClick()
 	{
 		m_BonusSpinCount = 3;
-		m_BonusGame.ShowPanel(m_IsBonusGameActive);
+		m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
 
 		if (m_IsTournamentActive && !m_IsBonusGameActive)
 		{
-			m_TournamentGame.SetUIVisible(false);
+			m_TournamentGame.SetUIVisible(false, true);
 		}
 
 		m_IsBonusGameActive = true;
@@ -1176,7 +1176,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 			Vector2[] cells = PayLinesConfig.GetLineCells(i);
 
 			// Can start check from left or right, depending on CheckType
-			int FirstIndex = (CheckType == ECheckPayLinesType.CPLT_LeftToRight ? 0 : cells.Length - 1);
+			int FirstIndex = (CheckType == ECheckPayLinesType.LeftToRight ? 0 : cells.Length - 1);
 
 			// Determining the symbol
 			CSymbolBookOfStars symbol = m_Symbols[(int)cells[FirstIndex].x, (int)cells[FirstIndex].y];
@@ -1195,7 +1195,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 
 			for (int index = 1; index < cells.Length; ++index)
 			{
-				int CellIndex = (CheckType == ECheckPayLinesType.CPLT_LeftToRight ? index : FirstIndex - index);
+				int CellIndex = (CheckType == ECheckPayLinesType.LeftToRight ? index : FirstIndex - index);
 
 				CSymbolBookOfStars sym = m_Symbols[(int)cells[CellIndex].x, (int)cells[CellIndex].y];
 				ESymbolTypeBookOfStars sType = sym.GetSymbolType();
@@ -1454,7 +1454,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 	{
 		m_WonEffectTime = 0;
 		bool WonLineIsSkatter = (m_WonLines[m_WonLinesIndex].IsScatter());
-		m_WonLines[m_WonLinesIndex].HideWonEffect();
+		m_WonLines[m_WonLinesIndex].HideWonEffect(false);
 		++m_WonLinesIndex;
 
 		if (m_WonLinesIndex < m_WonLines.Count)
@@ -1492,10 +1492,10 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 					m_BonusSpinCount += BonusSpinCount;
 				}
 
-				m_BonusGame.ShowPanel(m_IsBonusGameActive);
+				m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
 				if (m_IsTournamentActive && !m_IsBonusGameActive)
 				{
-					m_TournamentGame.SetUIVisible(false);
+					m_TournamentGame.SetUIVisible(false, true);
 				}
 
 				m_IsBonusGameActive = true;
@@ -1754,7 +1754,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 
 			StartCoroutine(DelayAction(time + BonusPlayEffectTimeout, () =>
 			{
-				Line.HideWonEffect();
+				Line.HideWonEffect(false);
 			}));
 		}
 

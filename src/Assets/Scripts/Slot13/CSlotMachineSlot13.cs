@@ -29,7 +29,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
     public float AutoSpinTimeout = 0.5f;
     public float ExitTimeout = 1.0f;
 
-    public ECheckPayLinesType CheckType = ECheckPayLinesType.CPLT_FromLeftToRight;
+    public ECheckPayLinesType CheckType = ECheckPayLinesType.LeftToRight;
     public int DefaultBetIndex = 0;
     public CReelSlot13[] BaseReel = null;
     public CReelSlot13[] BonusReel = null;
@@ -440,7 +440,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
         int ReelsMaxIndex = m_Reels.Length;
         for (int i = 0; i < ReelsMaxIndex; ++i)
         {
-            int CheckIndex = CheckType == ECheckPayLinesType.CPLT_FromLeftToRight ? i : ReelsMaxIndex - 1 - i;
+            int CheckIndex = CheckType == ECheckPayLinesType.LeftToRight ? i : ReelsMaxIndex - 1 - i;
             int SpinOffset = UnityEngine.Random.Range(RandMin, RandMax);
             if (m_IsBonusGameActive == true && UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
                 SpinOffset = m_Reels[CheckIndex].GetSpinOffsetWithoutScatter(SpinOffset);
@@ -794,7 +794,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
     public void OnCheatBonusButtonClick()
     {
         m_BonusSpinCount = 13;
-        m_BonusGame.ShowPanel(m_IsBonusGameActive);
+        m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
         //Tournament
         if (m_IsTournamentActive == true && m_IsBonusGameActive == false)
             m_TournamentGame.SetUIVisible(false, true);
@@ -1117,7 +1117,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
             List<CSymbolSlot13> WildSymbolsList = new List<CSymbolSlot13>();
             Vector2[] LineCells = PayLinesConfig.GetLineCells(i);
 
-            int Index = CheckType == ECheckPayLinesType.CPLT_FromLeftToRight ? 0 : LineCells.Length - 1;
+            int Index = CheckType == ECheckPayLinesType.LeftToRight ? 0 : LineCells.Length - 1;
 
             bool IsWildSympolExist = false;
 
@@ -1139,7 +1139,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
 
             for (int j = 1; j < LineCells.Length; ++j)
             {
-                int NextIndex = CheckType == ECheckPayLinesType.CPLT_FromLeftToRight ? j : Index - j;
+                int NextIndex = CheckType == ECheckPayLinesType.LeftToRight ? j : Index - j;
                 CSymbolSlot13 NextSymbol = m_Symbols[(int)LineCells[NextIndex].x, (int)LineCells[NextIndex].y];
                 ESymbolTypeSlot13 NextType = NextSymbol.GetSymbolType();
                 if (NextType == ESymbolTypeSlot13.ST_SCATTER || SuitableTypeCheck == ESymbolTypeSlot13.ST_SCATTER)
@@ -1387,7 +1387,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
         {
             foreach (CWonLineSlot13 WonLine in m_WonLines)
             {
-                WonLine.HideWonEffect();
+                WonLine.HideWonEffect(false);
             }
         }
     }
@@ -1407,7 +1407,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
     {
         m_WonEffectTime = 0.0f;
         bool WasScatter = m_WonLines[m_WonLinesIndex].IsScatter();
-        m_WonLines[m_WonLinesIndex].HideWonEffect();
+        m_WonLines[m_WonLinesIndex].HideWonEffect(false);
         ++m_WonLinesIndex;
         if (m_WonLinesIndex < m_WonLines.Count)
         {
@@ -1431,7 +1431,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
             if (m_IsBonusGameActive == false)
             {
                 m_BonusSpinCount = BonusSpinCount;
-                m_BonusGame.ShowPanel(m_IsBonusGameActive);
+                m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
                 //Tournament
                 if (m_IsTournamentActive == true && m_IsBonusGameActive == false)
                     m_TournamentGame.SetUIVisible(false, true);
@@ -1471,7 +1471,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
 
     private void SetDarkColor()
     {
-        if (m_CheatEffectType == EEffectType.ET_AllIcons)
+        if (m_CheatEffectType == EEffectType.ET_Grayscale)
         {
             foreach (CSymbolSlot13 Symbol in m_Symbols)
                 Symbol.SetDarkColor();

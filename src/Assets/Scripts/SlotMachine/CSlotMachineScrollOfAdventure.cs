@@ -281,7 +281,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
         int ReelsCount = m_Reels.Length;
         for (int i = 0; i < ReelsCount; i++)
         {
-            int ReelIndex = (CheckType == ECheckPayLinesType.CPLT_LeftToRight) ? i : ReelsCount - 1 - i;
+            int ReelIndex = (CheckType == ECheckPayLinesType.LeftToRight) ? i : ReelsCount - 1 - i;
             int spinOffsetIndex = UnityEngine.Random.Range(RandMin, RandMax);
             if (m_IsBonusGameActive && UnityEngine.Random.Range(0, 100) >= ChanceGetScatterInBonusGame)
             {
@@ -646,10 +646,10 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
     public void OnCheatBonusButtonClick()
     {
         m_BonusSpinCount = 1;
-        m_BonusGame.ShowPanel(m_IsBonusGameActive);
+        m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
         if(m_IsTournamentActive && !m_IsBonusGameActive)
         {
-            m_TournamentGame.SetUIVisible(false);
+            m_TournamentGame.SetUIVisible(false, true);
         }
         m_IsBonusGameActive = true;
     }
@@ -957,7 +957,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
             List<CSymbolScrollOfAdventure> WildPayLineIcons = new List<CSymbolScrollOfAdventure>();
 
             Vector2[] LineCells = PayLinesConfig.GetLineCells(p);
-            int Cell = (CheckType == ECheckPayLinesType.CPLT_LeftToRight) ? 0 : LineCells.Length - 1;
+            int Cell = (CheckType == ECheckPayLinesType.LeftToRight) ? 0 : LineCells.Length - 1;
 
             CSymbolScrollOfAdventure _Symbol = m_Symbols[(int)LineCells[Cell].x, (int)LineCells[Cell].y];
             ESymbolTypeScrollOfAdventure WildCheck = _Symbol.GetSymbolType();
@@ -977,7 +977,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
 
             for (int i = 1; i < LineCells.Length; i++)
             {
-                int _i = (CheckType == ECheckPayLinesType.CPLT_LeftToRight) ? i : (Cell - i);
+                int _i = (CheckType == ECheckPayLinesType.LeftToRight) ? i : (Cell - i);
                 CSymbolScrollOfAdventure _Symbol2 = m_Symbols[(int)LineCells[_i].x, (int)LineCells[_i].y];
                 ESymbolTypeScrollOfAdventure Type2 = _Symbol2.GetSymbolType();
 
@@ -1186,7 +1186,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
         m_WonEffectTime = 0f;
 
         bool IsScatter = m_WonLines[m_WonLinesIndex].IsScatter();
-        m_WonLines[m_WonLinesIndex].HideWonEffect();
+        m_WonLines[m_WonLinesIndex].HideWonEffect(false);
 
         m_WonLinesIndex++;
         if (m_WonLinesIndex < m_WonLines.Count)
@@ -1212,10 +1212,10 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
         {   
             SetDarkColor();
             if (!m_IsBonusGameActive) m_BonusSpinCount = BonusSpinCount; else m_BonusSpinCount += BonusSpinCount;
-            m_BonusGame.ShowPanel(m_IsBonusGameActive);
+            m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
             if (m_IsTournamentActive && !m_IsBonusGameActive)
             {
-                m_TournamentGame.SetUIVisible(false);
+                m_TournamentGame.SetUIVisible(false, true);
             }
             m_IsBonusGameActive = true;
             SavePlayerStates();
@@ -1410,7 +1410,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
 
             StartCoroutine(DelayAction(DeltaTime + BonusPlayEffectTimeout, delegate ()
             {
-                Line.HideWonEffect();
+                Line.HideWonEffect(false);
             }));
         }
 
