@@ -44,13 +44,24 @@ namespace Host
 		{
 			foreach (FieldInfo f in _Owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 			{
-				if (f.IsDefined(typeof(HideInInspector), true) || f.IsInitOnly) continue;
+				if (f.IsInitOnly || Serialized(_Owner, f)) continue;
 				object current = f.GetValue(_Owner);
 				if (current != null && !(current is UnityEngine.Object o && o == null)) continue;
 				object value = Create(f.FieldType, f.Name, _Owner.transform, _Depth);
 				if (value != null) f.SetValue(_Owner, value);
 			}
 			WireButtons(_Owner);
+		}
+
+		/// <summary>A field the scene file holds but the inspector hides: as Unity loads it, an array or list is empty, not
+		/// null; the code sets the rest. Answers whether the field is such a one.</summary>
+		public static bool Serialized(Component _Owner, FieldInfo _Field)
+		{
+			if (!_Field.IsDefined(typeof(HideInInspector), true)) return false;
+			Type t = _Field.FieldType;
+			if (_Field.GetValue(_Owner) == null && (t.IsArray || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))))
+				_Field.SetValue(_Owner, t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : Activator.CreateInstance(t));
+			return true;
 		}
 
 		/// <summary>Wires each button field to the owner's method of that purpose: buttons.txt, else XButton -> OnXButtonClick.</summary>

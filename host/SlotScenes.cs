@@ -62,7 +62,7 @@ namespace Host
 		{
 			foreach (FieldInfo f in _Owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 			{
-				if (f.IsDefined(typeof(HideInInspector), true) || f.IsInitOnly) continue;
+				if (f.IsInitOnly || Scenes.Serialized(_Owner, f)) continue;
 				object current = f.GetValue(_Owner);
 				bool empty = current == null || (current is UnityEngine.Object o && o == null) || (current is ICollection c && c.Count == 0);
 				if (!empty) continue;
@@ -80,6 +80,7 @@ namespace Host
 			if (element != null && element.IsSubclassOf(typeof(CSymbolBase)))
 				return Collection(_Type, Strip(element, _Parent.GetSiblingIndex()));
 			if (_Type == typeof(int[]) && _Name.Contains("Bet")) return Numbers(Data("bets.txt")[0]).Select(n => (int)n).ToArray();
+			if (_Type == typeof(Color[])) return Data("lines.txt").Select(l => Numbers(l)).Select(n => new Color(n[5], n[6], n[7])).ToArray();
 			if (element == typeof(AudioClip)) return Collection(_Type, Enumerable.Range(0, 16).Select(i => new AudioClip(_Name + i, 0.5f)));
 			if (element == typeof(CCardData)) return Collection(_Type, Enum.GetValues(typeof(ECardType)).Cast<ECardType>().Where(t => t != ECardType.CT_Joker).Select(t => new CCardData { m_Type = t, m_Sprite = new Sprite(t.ToString()) }));
 			if (element == typeof(CCard)) return Collection(_Type, Enumerable.Range(0, 4).Select(i => Component(typeof(CCard), _Name + i, _Parent, _Depth)));
