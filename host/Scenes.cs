@@ -40,14 +40,18 @@ namespace Host
 
 		/// <summary>Gives each public field that the scene would set an object named after the field: components get a
 		/// GameObject of their own under the owner, art and sound get blank placeholders. A field already set is kept.</summary>
-		public static void Fill(Component _Owner, int _Depth = 0)
+		public static void Fill(Component _Owner, int _Depth = 0) { Fill(_Owner, _Depth, Create); }
+
+		/// <summary>The same, with the rules of _Create (a field's type, name, parent object and depth -> its value or null).</summary>
+		public static void Fill(Component _Owner, int _Depth, Func<Type, string, Transform, int, object> _Create)
 		{
 			foreach (FieldInfo f in _Owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 			{
 				if (f.IsInitOnly || Serialized(_Owner, f)) continue;
 				object current = f.GetValue(_Owner);
-				if (current != null && !(current is UnityEngine.Object o && o == null)) continue;
-				object value = Create(f.FieldType, f.Name, _Owner.transform, _Depth);
+				bool empty = current == null || (current is UnityEngine.Object o && o == null) || (current is System.Collections.ICollection c && c.Count == 0);
+				if (!empty) continue;
+				object value = _Create(f.FieldType, f.Name, _Owner.transform, _Depth);
 				if (value != null) f.SetValue(_Owner, value);
 			}
 			WireButtons(_Owner);

@@ -58,19 +58,7 @@ namespace Host
 		}
 
 		// The slot rules first, then the generic ones of Scenes.
-		static void Fill(Component _Owner, int _Depth = 0)
-		{
-			foreach (FieldInfo f in _Owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-			{
-				if (f.IsInitOnly || Scenes.Serialized(_Owner, f)) continue;
-				object current = f.GetValue(_Owner);
-				bool empty = current == null || (current is UnityEngine.Object o && o == null) || (current is ICollection c && c.Count == 0);
-				if (!empty) continue;
-				object value = Create(f.FieldType, f.Name, _Owner.transform, _Depth);
-				if (value != null) f.SetValue(_Owner, value);
-			}
-			Scenes.WireButtons(_Owner);
-		}
+		static void Fill(Component _Owner, int _Depth = 0) { Scenes.Fill(_Owner, _Depth, Create); }
 
 		static object Create(Type _Type, string _Name, Transform _Parent, int _Depth)
 		{
