@@ -80,8 +80,9 @@ namespace Host
 
 		static string Click(string _Name)
 		{
-			GameObject target = Engine.GameObjects.FirstOrDefault(g => g.activeInHierarchy && g.name == _Name);
-			if (target == null) return "nothing named '" + _Name + "' to click";
+			// like Unity, only an object with an enabled collider gets mouse clicks
+			GameObject target = Engine.GameObjects.FirstOrDefault(g => g.activeInHierarchy && g.name == _Name && g.GetComponents<Collider2D>().Any(c => c.enabled));
+			if (target == null) return "nothing named '" + _Name + "' to click; clickable: " + string.Join(", ", Engine.GameObjects.Where(g => g.activeInHierarchy && g.GetComponents<Collider2D>().Any(c => c.enabled)).Select(g => g.name));
 			target.SendMessage("OnMouseDown", null, SendMessageOptions.DontRequireReceiver);
 			target.SendMessage("OnMouseUp", null, SendMessageOptions.DontRequireReceiver);
 			Frames(1);

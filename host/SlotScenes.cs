@@ -54,6 +54,12 @@ namespace Host
 			GameObject go = new GameObject(_Game);
 			CSlotMachineBase machine = (CSlotMachineBase)go.AddComponent(type);
 			Fill(machine);
+			foreach (string[] row in Data("fields.txt").Where(r => r[0] == _Game))
+			{
+				FieldInfo field = type.GetField(row[1]);
+				field.SetValue(machine, Convert.ChangeType(row[2], field.FieldType, CultureInfo.InvariantCulture));
+			}
+			foreach (string[] row in Data("animations.txt").Where(r => r[0] == _Game)) Animation(machine, row);
 			return machine;
 		}
 
@@ -65,13 +71,16 @@ namespace Host
 			Type element = _Type.IsArray ? _Type.GetElementType() : _Type.IsGenericType ? _Type.GetGenericArguments()[0] : null;
 			if (element != null && element.Name.StartsWith("CReel"))
 				return Collection(_Type, Enumerable.Range(0, CSlotMachineBase.ReelsCount).Select(i => Component(element, _Name + i, _Parent, _Depth)));
+			// a reel's strip; elsewhere (a book's icons) the plain symbols, one each
 			if (element != null && element.IsSubclassOf(typeof(CSymbolBase)))
-				return Collection(_Type, Strip(element, _Parent.GetSiblingIndex()));
+				return Collection(_Type, _Name == "BaseSymbols" ? Strip(element, _Parent.GetSiblingIndex()) : Symbols(element).Where(s => s.name.Split('_')[1].All(char.IsDigit)));
 			if (_Type == typeof(int[]) && _Name.Contains("Bet")) return Numbers(Data("bets.txt")[0]).Select(n => (int)n).ToArray();
 			if (_Type == typeof(Color[])) return Data("lines.txt").Select(l => Numbers(l)).Select(n => new Color(n[5], n[6], n[7])).ToArray();
 			if (element == typeof(AudioClip)) return Collection(_Type, Enumerable.Range(0, 16).Select(i => new AudioClip(_Name + i, 0.5f)));
 			if (element == typeof(CCardData)) return Collection(_Type, Enum.GetValues(typeof(ECardType)).Cast<ECardType>().Where(t => t != ECardType.CT_Joker).Select(t => new CCardData { m_Type = t, m_Sprite = new Sprite(t.ToString()) }));
 			if (element == typeof(CCard)) return Collection(_Type, Enumerable.Range(0, 4).Select(i => Component(typeof(CCard), _Name + i, _Parent, _Depth)));
+			if (element != null && typeof(Component).IsAssignableFrom(element) && element.Assembly == typeof(GameObject).Assembly)
+				return Collection(_Type, Enumerable.Range(0, CSlotMachineBase.ReelsCount).Select(i => Scenes.Create(element, _Name + i, _Parent, _Depth)));
 			if (_Type == typeof(CPayLine)) return PayLine(_Parent);
 			if (_Type == typeof(CPayLineConfig)) return PayLineConfig(_Parent);
 			if (_Type == typeof(CMenuInfo)) return MenuInfo(_Parent);
@@ -96,6 +105,8 @@ namespace Host
 			GameObject go = Scenes.Child(_Name, _Parent);
 			Scenes.Placeholders(go);
 			Component c = go.AddComponent(_Type);
+			// what is clicked (a risk card) has a collider, as Unity needs for OnMouseDown/OnMouseUp
+			if (_Type.GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) != null) go.AddComponent<BoxCollider2D>();
 			Fill(c, _Depth + 1);
 			return c;
 		}
@@ -198,6 +209,20 @@ namespace Host
 				});
 			}
 			return menu;
+		}
+
+		// An animated object of the bonus game: its state's length and events, and the component relaying them.
+		static void Animation(CSlotMachineBase _Machine, string[] _Row)
+		{
+			Component bonusGame = _Machine.GetComponentsInChildren<Component>(true).First(c => c.GetType().Name.StartsWith("CBonusGame"));
+			GameObject animated = (GameObject)bonusGame.GetType().GetField(_Row[1]).GetValue(bonusGame);
+			Animator animator = animated.GetComponent<Animator>();
+			animator.runtimeAnimatorController = animator.runtimeAnimatorController ?? new RuntimeAnimatorController(_Row[1]);
+			animator.runtimeAnimatorController.SetState(_Row[2], float.Parse(_Row[3], CultureInfo.InvariantCulture),
+				_Row.Skip(4).Select(e => e.Split('@')).Select(e => (float.Parse(e[1], CultureInfo.InvariantCulture), e[0])).ToArray());
+			Type relay = bonusGame.GetType().Assembly.GetTypes().First(t => t.GetField("BonusGameController")?.FieldType == bonusGame.GetType());
+			Component component = animated.GetComponent(relay) ?? animated.AddComponent(relay);
+			relay.GetField("BonusGameController").SetValue(component, bonusGame);
 		}
 
 		// --- data ------------------------------------------------------------------------------------------------------

@@ -35,6 +35,27 @@ namespace Tests
 			Assert.DoesNotContain("no button", answer);
 		}
 
+		/// <summary>Puts on every reel (base and bonus) of the loaded slot, before it starts, a strip whose symbol at each
+		/// index is _Type(reel, index), by type name: the stops then show what the test asks.</summary>
+		protected static void ForceReels(Func<int, int, string> _Type)
+		{
+			CSlotMachineBase machine = UnityEngine.Object.FindObjectOfType<CSlotMachineBase>();
+			foreach (var field in machine.GetType().GetFields().Where(f => f.FieldType.IsArray && f.FieldType.GetElementType().Name.StartsWith("CReel")))
+			{
+				Array reels = (Array)field.GetValue(machine);
+				for (int reel = 0; reel < reels.Length; reel++)
+				{
+					Component component = (Component)reels.GetValue(reel);
+					var strip = component.GetType().GetField("BaseSymbols");
+					Array symbols = (Array)strip.GetValue(component);
+					Component[] kinds = symbols.Cast<Component>().Distinct().ToArray();
+					Array forced = Array.CreateInstance(symbols.GetType().GetElementType(), symbols.Length);
+					for (int i = 0; i < forced.Length; i++) forced.SetValue(kinds.First(k => k.name == _Type(reel, i)), i);
+					strip.SetValue(component, forced);
+				}
+			}
+		}
+
 		public void Dispose()
 		{
 			Engine.Reset();

@@ -143,7 +143,12 @@ namespace UnityEngine
 		public readonly Dictionary<string, State> States = new Dictionary<string, State>();
 		public RuntimeAnimatorController() { }
 		public RuntimeAnimatorController(string name) { this.name = name; }
-		public State GetState(string name) { return States.TryGetValue(name, out State s) ? s : null; }
+		// A state named "Prefix*" stands for every state whose name starts with Prefix.
+		public State GetState(string name)
+		{
+			if (States.TryGetValue(name, out State s)) return s;
+			return States.FirstOrDefault(kv => kv.Key.EndsWith("*") && name.StartsWith(kv.Key.TrimEnd('*'))).Value;
+		}
 		public RuntimeAnimatorController SetState(string name, float length, params (float time, string method)[] events)
 		{
 			States[name] = new State { Length = length, Events = events.Select(e => new KeyValuePair<float, string>(e.time, e.method)).ToList() };

@@ -180,6 +180,7 @@ public class CSlotMachineFruitsOfRa : CSlotMachineBase
 
 
         m_Audio = GetComponent<AudioSource>();
+        m_BonusBackAudio = BonusBackgroundGroup.GetComponent<AudioSource>();
         m_ButtonsAudio = ButtonsAudio.GetComponent<AudioSource>();
 
 
@@ -1553,8 +1554,31 @@ public class CSlotMachineFruitsOfRa : CSlotMachineBase
             m_BonusBackAudio.Play();
         }
 
+        if (isScatter)
+        {
+            SetDarkColor();
+            if (!m_IsBonusGameActive)
+            {
+                m_BonusSpinCount = BonusSpinCount;
+            }
+            else
+            {
+                m_BonusSpinCount += BonusSpinCount;
+            }
+
+            m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
+
+            if (m_IsTournamentActive && !m_IsBonusGameActive)
+            {
+                m_TournamentGame.SetUIVisible(false, true);
+            }
+
+            m_IsBonusGameActive = true;
+
+            SavePlayerStates();
+        }
         // Проверка на бонусную игру с таймером перед бонусной игрой
-        if (m_IsBonusGameActive)
+        else if (m_IsBonusGameActive)
         {
             float timerToStart = CheckBonusGameIcon();
             StartCoroutine(DelayAction(timerToStart, () => { OnBonusEffectFinished(); }));

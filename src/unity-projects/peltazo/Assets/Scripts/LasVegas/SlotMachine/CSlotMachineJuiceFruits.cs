@@ -120,6 +120,7 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
         GameObject.Find("UICamera").GetComponent<Camera>().aspect = DisplayAspect;
 
         m_Audio = GetComponent<AudioSource>();
+        m_BonusBackAudio = BonusBackgroundGroup.GetComponent<AudioSource>();
         m_ButtonsAudio = ButtonsAudio.GetComponent<AudioSource>();
 
         RandMin = UserManager.Instance.SlotSpinRandMin;
@@ -1234,6 +1235,7 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
     private void HideWonEffect()
     {
         m_WonEffectTime = 0;
+        bool isScatter = m_WonLines[m_WonLinesIndex].IsScatter();
         m_WonLines[m_WonLinesIndex].HideWonEffect(false);
         m_WonLinesIndex++;
         if (m_WonLinesIndex < m_WonLines.Count)
@@ -1257,7 +1259,30 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
                 m_BonusBackAudio.Play();
             }
 
-            if (m_IsBonusGameActive)
+            if (isScatter)
+            {
+                SetDarkColor();
+                if (!m_IsBonusGameActive)
+                {
+                    m_BonusSpinCount = BonusSpinCount;
+                }
+                else
+                {
+                    m_BonusSpinCount += BonusSpinCount;
+                }
+
+                m_BonusGame.ShowPanel(m_IsBonusGameActive, false);
+
+                if (m_IsTournamentActive && !m_IsBonusGameActive)
+                {
+                    m_TournamentGame.SetUIVisible(false, true);
+                }
+
+                m_IsBonusGameActive = true;
+
+                SavePlayerStates();
+            }
+            else if (m_IsBonusGameActive)
             {                
                 float deltaTime = CheckBonusGameIcon();
                 StartCoroutine(DelayAction(deltaTime, () =>
