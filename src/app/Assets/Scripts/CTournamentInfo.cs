@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 public class CTournamentInfo : MonoBehaviour
 {
-    public LobbyControllerScript LobbyController;
+    public MenuControllerScript LobbyController;
 
     // Audio Source
     private AudioSource m_Audio;

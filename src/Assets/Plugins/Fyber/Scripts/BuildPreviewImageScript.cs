@@ -42,9 +42,9 @@ public class BuildPreviewImageScript : MonoBehaviour
         UserManager.Instance.UpdateRequiredText = ObscuredPrefs.GetString("UpdateRequiredText");
 
         UserManager.Instance.SlotSpinRandMin = ObscuredPrefs.GetInt("SpinRandMin", 5);
-        UserManager.Instance.SlotSpinRandMin = ObscuredPrefs.GetInt("SpinRandMax", 5);
+        UserManager.Instance.SlotSpinRandMax = ObscuredPrefs.GetInt("SpinRandMax", 5);
 
-        UserManager.Instance.SlotSpinRandMin = ObscuredPrefs.GetInt("ChanceScatterInBonus", 25);
+        UserManager.Instance.SlotChanceGetScatterInBonusGame = ObscuredPrefs.GetInt("ChanceScatterInBonus", 25);
 
         UserManager.Instance.ShowRealScene = ObscuredPrefs.GetBool("ShowReal", false);
     }
