@@ -12,15 +12,23 @@ namespace Host
 		public static void Register()
 		{
 			SceneManager.SceneBuilders[Player.BootScene] = BuildLoading;
-			SceneManager.SceneBuilders["Lobby"] = () => { };
+			LobbyScenes.Register();
 			SlotScenes.Register();
 		}
 
-		// The boot scene: CLoading with its lock screen, and the main camera it sets the aspect of.
+		// The boot scene: CLoading with its lock screen, the main camera it sets the aspect of, and the ad system (kept
+		// across scenes) with the Fyber app id of the host's settings.
 		static void BuildLoading()
 		{
 			Camera("MainCamera");
 			Controller<CLoading>("Loading");
+			new GameObject("ZalsaNia.Ads").AddComponent<ZalsaNia.Ads>().AndroidFyberAppId = Setting("FyberAppId");
+		}
+
+		/// <summary>A value of host/data/settings.txt.</summary>
+		public static string Setting(string _Name)
+		{
+			return SlotScenes.Data("settings.txt").First(r => r[0] == _Name)[1];
 		}
 
 		public static Camera Camera(string _Name)
@@ -73,12 +81,35 @@ namespace Host
 		{
 			foreach (FieldInfo f in _Owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => f.FieldType == typeof(UnityEngine.UI.Button)))
 			{
-				UnityEngine.UI.Button button = f.GetValue(_Owner) as UnityEngine.UI.Button;
-				string[] row = SlotScenes.Data("buttons.txt").FirstOrDefault(r => r[0] == f.Name);
-				string method = row != null ? row[1] : "On" + f.Name + "Click";
-				MethodInfo m = _Owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
-				if (button != null && m != null) button.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), _Owner, m));
+				string[] row = SlotScenes.Data("buttons.txt").FirstOrDefault(r => r.Length == 2 && r[0] == f.Name);
+				Wire(f.GetValue(_Owner) as UnityEngine.UI.Button, _Owner, Method(_Owner, row?[1]) ?? Method(_Owner, "On" + f.Name + "Click"));
 			}
+		}
+
+		/// <summary>The buttons of the owner's panel that no field names, each a child pressing its method: XButton for
+		/// every OnXButtonClick without a field, and the rows "OWNER BUTTON METHOD" of buttons.txt.</summary>
+		public static void MethodButtons(Component _Owner)
+		{
+			Type type = _Owner.GetType();
+			var buttons = type.GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name.StartsWith("On") && m.Name.EndsWith("ButtonClick"))
+				.Select(m => new[] { m.Name.Substring(2, m.Name.Length - 7), m.Name })
+				.Concat(SlotScenes.Data("buttons.txt").Where(r => r.Length == 3 && r[0] == type.Name).Select(r => r.Skip(1).ToArray()));
+			foreach (string[] b in buttons.Where(b => type.GetField(b[0]) == null && Method(_Owner, b[1]) != null))
+			{
+				GameObject go = Child(b[0], _Owner.transform);
+				go.AddComponent<UnityEngine.UI.Image>();
+				Wire(go.AddComponent<UnityEngine.UI.Button>(), _Owner, Method(_Owner, b[1]));
+			}
+		}
+
+		static MethodInfo Method(Component _Owner, string _Name)
+		{
+			return _Name == null ? null : _Owner.GetType().GetMethod(_Name, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+		}
+
+		static void Wire(UnityEngine.UI.Button _Button, Component _Owner, MethodInfo _Method)
+		{
+			if (_Button != null && _Method != null) _Button.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), _Owner, _Method));
 		}
 
 		/// <summary>The blank sound, animation and sprite that a scene object's code may ask for.</summary>

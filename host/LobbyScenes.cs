@@ -1,0 +1,62 @@
+// The lobby and the screens it leads to, built in code: "Lobby" (MenuControllerScript with its update, debug, preview
+// and favorites panels, and the slot list's entry that it copies once a game), "FreeCredits" (CFortuneWheel) and
+// "Leaderboard" (CLeaderboard). Fields are filled as in Scenes; buttons with no field come from Scenes.MethodButtons.
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+	public static class LobbyScenes
+	{
+		public static void Register()
+		{
+			SceneManager.SceneBuilders["Lobby"] = BuildLobby;
+			SceneManager.SceneBuilders["FreeCredits"] = () => { Scenes.Camera("MainCamera"); Screen<CFortuneWheel>("FreeCredits", w => w.Wheel = Scenes.Child("Wheel", w.transform).transform); };
+			SceneManager.SceneBuilders["Leaderboard"] = () => { Scenes.Camera("MainCamera"); Screen<CLeaderboard>("Leaderboard"); };
+		}
+
+		static void BuildLobby()
+		{
+			Camera camera = Scenes.Camera("MainCamera");
+			MenuControllerScript menu = Screen<MenuControllerScript>("Lobby", m =>
+			{
+				m.SlotButtonBase = SlotButton();
+				// the debug panel moves the scene's main camera
+				m.DebugController = Scenes.Child("DebugController", m.transform).AddComponent<DebugControllerScript>();
+				m.DebugController.MainCamera = camera;
+				Scenes.Fill(m.DebugController, 1);
+				Scenes.MethodButtons(m.DebugController);
+			});
+			// the slot list opens with SlotsButton; the update dialog holds its text, image and button
+			menu.SlotsContentParent.SetActive(false);
+			UpdateControllerScript update = menu.UpdateController;
+			foreach (Component c in new Component[] { update.MessageText, update.MessageRawImage, update.PlayAppButton })
+				c.transform.SetParent(update.ContentParent.transform, false);
+			update.ContentParent.SetActive(false);
+		}
+
+		// The slot list's entry (a prefab): a button with the game's name on it.
+		static Button SlotButton()
+		{
+			GameObject go = new GameObject("SlotButton");
+			Engine.MakeAsset(go);
+			go.AddComponent<Image>();
+			Scenes.Child("NameText", go.transform).AddComponent<Text>();
+			return go.AddComponent<Button>();
+		}
+
+		// A screen's controller on an object with its sound, its fields set by _Set and then filled, and its buttons.
+		static T Screen<T>(string _Name, Action<T> _Set = null) where T : Component
+		{
+			GameObject go = new GameObject(_Name);
+			Scenes.Placeholders(go);
+			T controller = go.AddComponent<T>();
+			_Set?.Invoke(controller);
+			Scenes.Fill(controller);
+			Scenes.MethodButtons(controller);
+			return controller;
+		}
+	}
+}
