@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 public class CTournamentButton : MonoBehaviour
 {
-    public TournamentControllerScript TournamentController;
+    public CTournamentsMenu TournamentController;
 
     public Text NameText;
     public Text EntryCostText;
@@ -34,7 +34,7 @@ public class CTournamentButton : MonoBehaviour
 
     private RectTransform m_ParentPage;
 
-    public void Init(TournamentControllerScript Delegate, string _ID, string _Type, int _Bet, bool _IsActive, int _SpinCount,
+    public void Init(CTournamentsMenu Delegate, string _ID, string _Type, int _Bet, bool _IsActive, int _SpinCount,
  float _TimeLeft, int _Score, int _WinSum, bool _IsBonusGameActive, int _BonusIconType, int _BonusSpinCount, int _EntryCost, int _Credits,
  string _Name, int _PrizePool, int _PositnionOffsetY, RectTransform _ParentPage)
     {

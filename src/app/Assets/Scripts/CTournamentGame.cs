@@ -266,6 +266,8 @@ public class CTournamentGame : MonoBehaviour
         {
             return;
         }
+
+        GameServer.TournamentServer.AddMatch(_MatchID, m_TournamentType, m_EntryCost);
     }
 
     private void SendDeleteMatchReguest(string _MatchID)

@@ -56,6 +56,8 @@ public class CHistoryData
 
 public class CTournamentHistory : MonoBehaviour
 {
+    public MenuControllerScript MenuController;
+
     // Audio Source
     private AudioSource m_Audio;
 
@@ -139,6 +141,14 @@ public class CTournamentHistory : MonoBehaviour
         {
             return;
         }
+
+        m_MatchesData.Clear();
+        foreach (GameServer.Match Match in GameServer.TournamentServer.GetMatches())
+        {
+            m_MatchesData.Add(new CHistoryData(Match.ID, Match.Type, Match.Date, Match.StartTime, Match.EntryCost, -1, -1, 0, false));
+        }
+
+        OnTreatedMatchesRequest();
     }
 
     public void TakePrize(string _ID, int _PlayerPrize, int _PlayerPlace)
@@ -169,6 +179,7 @@ public class CTournamentHistory : MonoBehaviour
         {
             CHistoryData _Data = m_MatchesData[i];
             CTournamentHistoryPanel Panel = Instantiate(HistoryPanelBase);
+            Panel.Init(_Data.m_Type, _Data.m_PendingTime, _Data.m_Date, _Data.m_Place, _Data.m_Prize, i * HistoryPanelOffsetY, _Data.m_ShowTakeButton, _Data.m_ID, HistoryPage.content, this);
         }
     }
 

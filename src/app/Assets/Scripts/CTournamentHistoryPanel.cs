@@ -12,7 +12,7 @@ public class CTournamentHistoryPanel : MonoBehaviour
 
     private float m_PendingTime;
 
-    private TournamentHistoryControllerScript m_ParentMenu;
+    private CTournamentHistory m_ParentMenu;
 
     public CTournamentHistoryPanel()
     {
@@ -24,7 +24,7 @@ public class CTournamentHistoryPanel : MonoBehaviour
     private int m_Place;
 
     public void Init(string _Nme, int _PendingTime, string _Date, int _Place, int _Prize, int _PositnionOffsetY, bool _ShowTakeButton, string _ID,
-        RectTransform _ParentPage, TournamentHistoryControllerScript _ParentMenu)
+        RectTransform _ParentPage, CTournamentHistory _ParentMenu)
     {
         m_ParentMenu = _ParentMenu;
         m_PendingTime = _PendingTime;

@@ -7,6 +7,8 @@ using UnityEngine.UI;
 
 public class CTournamentsMenu : MonoBehaviour
 {
+    public MenuControllerScript MenuController;
+
     // Audio Source
     private AudioSource m_Audio;
 
@@ -28,6 +30,9 @@ public class CTournamentsMenu : MonoBehaviour
     public System.Collections.Generic.List<UnityEngine.RectTransform> TournamentPages;
     public CTournamentButton TournamentPlayPlankBase;
     private int m_Credits;
+
+    // Tournaments from the server, one a type in the order of TournamentTypeButtons
+    private System.Collections.Generic.List<GameServer.Tournament> m_Tournaments;
 
     // Audio clips
     public AudioClip SelectMenu;
@@ -100,6 +105,22 @@ public class CTournamentsMenu : MonoBehaviour
 
             OnTournamentButtonClick(3, value);
         });
+
+        // SERVER REQUEST
+        m_Tournaments = GameServer.TournamentServer.GetTournaments();
+        UserManager.Instance.ClearTournamentData();
+        for (int i = 0; i < m_Tournaments.Count; i++)
+        {
+            GameServer.Tournament Data = m_Tournaments[i];
+            UserManager.Instance.AddTournamentData(Data.Type, new CTournamentData(Data.Type, Data.Players, Data.PrizePool, Data.Name, Data.Description));
+
+            CTournamentButton TournamentButton = Instantiate(TournamentPlayPlankBase);
+            TournamentButton.Init(this, null, Data.Type, Data.Bet, true, Data.Spins, 0, 0, 0, false, -1, 0, Data.EntryCost, m_Credits,
+                Data.Name, Data.Players * Data.EntryCost, 0, TournamentPages[i]);
+        }
+
+        TournamentTypeButtons[UserManager.Instance.GetTournamentGroupID()].isOn = true;
+        SelectTournamentGroupByIndex(UserManager.Instance.GetTournamentGroupID());
     }
 
     public void OnTournamentButtonClick(int _Index, bool _IsActive)
@@ -108,6 +129,11 @@ public class CTournamentsMenu : MonoBehaviour
         {
             SelectTournamentGroupByIndex(_Index);
         }
+    }
+
+    public void InfoButtonPressed()
+    {
+        SceneManager.LoadScene("TournamentInfo");
     }
 
     public void OnHistoryButtonClick()
@@ -135,5 +161,14 @@ public class CTournamentsMenu : MonoBehaviour
     private void SelectTournamentGroupByIndex(int _Index)
     {
         UserManager.Instance.SetTournamentGroupID(_Index);
+
+        for (int i = 0; i < TournamentPages.Count; i++)
+        {
+            TournamentPages[i].gameObject.SetActive(i == _Index);
+        }
+
+        TournamentDescriptionText.text = m_Tournaments[_Index].Description;
+        UserManager.Instance.SetTournamentSpunCount(m_Tournaments[_Index].Spins);
+        UserManager.Instance.SetTournamentTime(m_Tournaments[_Index].Time);
     }
 }
