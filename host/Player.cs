@@ -125,6 +125,8 @@ namespace Host
 				if (!string.IsNullOrEmpty(text)) sb.AppendLine("  " + c.name + ": " + text.Replace("\n", " | "));
 			}
 			foreach (string row in Grid()) sb.AppendLine("  " + row);
+			UnityEngine.UI.Toggle[] toggles = Active<UnityEngine.UI.Toggle>().Where(t => t.isActiveAndEnabled && t.interactable).ToArray();
+			if (toggles.Length > 0) sb.AppendLine("  toggles: " + string.Join(", ", toggles.Select(t => t.name + (t.isOn ? " (on)" : ""))));
 			sb.Append("  buttons: " + string.Join(", ", Pressable().Select(b => b.name).Distinct()));
 			return sb.ToString();
 		}

@@ -1,5 +1,6 @@
 // The scene table: for each scene name the code loads, the objects that scene held, built in code.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -14,6 +15,7 @@ namespace Host
 			SceneManager.SceneBuilders[Player.BootScene] = BuildLoading;
 			SceneManager.SceneBuilders["Lobby"] = () => { };
 			SlotScenes.Register();
+			TournamentScenes.Register();
 		}
 
 		// The boot scene: CLoading with its lock screen, and the main camera it sets the aspect of.
@@ -68,17 +70,25 @@ namespace Host
 			return true;
 		}
 
-		/// <summary>Wires each button field to the owner's method of that purpose: buttons.txt, else XButton -> OnXButtonClick.</summary>
+		/// <summary>Wires each button field to the owner's method of that purpose: buttons.txt, else XButton -> OnXButtonClick.
+		/// A button that buttons.txt names for the owner's class, which has no field for it, is made under the owner.</summary>
 		public static void WireButtons(Component _Owner)
 		{
-			foreach (FieldInfo f in _Owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => f.FieldType == typeof(UnityEngine.UI.Button)))
+			Type type = _Owner.GetType();
+			List<string[]> rows = SlotScenes.Data("buttons.txt").Where(r => r.Length == 2 || r[0] == type.Name).ToList();
+			foreach (string[] row in rows.Where(r => r.Length == 3 && type.GetField(r[1]) == null))
+				Wire((UnityEngine.UI.Button)Create(typeof(UnityEngine.UI.Button), row[1], _Owner.transform, 0), _Owner, row[2]);
+			foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => f.FieldType == typeof(UnityEngine.UI.Button)))
 			{
-				UnityEngine.UI.Button button = f.GetValue(_Owner) as UnityEngine.UI.Button;
-				string[] row = SlotScenes.Data("buttons.txt").FirstOrDefault(r => r[0] == f.Name);
-				string method = row != null ? row[1] : "On" + f.Name + "Click";
-				MethodInfo m = _Owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
-				if (button != null && m != null) button.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), _Owner, m));
+				string[] row = rows.FirstOrDefault(r => r[r.Length - 2] == f.Name);
+				Wire(f.GetValue(_Owner) as UnityEngine.UI.Button, _Owner, row != null ? row[row.Length - 1] : "On" + f.Name + "Click");
 			}
+		}
+
+		static void Wire(UnityEngine.UI.Button _Button, Component _Owner, string _Method)
+		{
+			MethodInfo m = _Owner.GetType().GetMethod(_Method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+			if (_Button != null && m != null) _Button.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), _Owner, m));
 		}
 
 		/// <summary>The blank sound, animation and sprite that a scene object's code may ask for.</summary>

@@ -72,6 +72,7 @@ namespace Host
 			if (element == typeof(AudioClip)) return Collection(_Type, Enumerable.Range(0, 16).Select(i => new AudioClip(_Name + i, 0.5f)));
 			if (element == typeof(CCardData)) return Collection(_Type, Enum.GetValues(typeof(ECardType)).Cast<ECardType>().Where(t => t != ECardType.CT_Joker).Select(t => new CCardData { m_Type = t, m_Sprite = new Sprite(t.ToString()) }));
 			if (element == typeof(CCard)) return Collection(_Type, Enumerable.Range(0, 4).Select(i => Component(typeof(CCard), _Name + i, _Parent, _Depth)));
+			if (element == typeof(CTournamentParticipantUI)) return Collection(_Type, Enumerable.Range(0, 5).Select(i => Component(element, _Name + i, _Parent, _Depth)));
 			if (_Type == typeof(CPayLine)) return PayLine(_Parent);
 			if (_Type == typeof(CPayLineConfig)) return PayLineConfig(_Parent);
 			if (_Type == typeof(CMenuInfo)) return MenuInfo(_Parent);

@@ -1,0 +1,72 @@
+// The tournament screens: the list (TournamentsMenu), one tournament's info (TournamentInfo, which a row's Info opens)
+// and the history (TournamentsHistory). Each is its controller, filled by reflection over its fields; a scene is in the
+// table only while the build holds its controller (they wait for MenuControllerScript, the lobby: issue 7).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GameServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+	public static class TournamentScenes
+	{
+		static readonly Dictionary<string, string> s_Controllers = new Dictionary<string, string>
+		{
+			{ "TournamentsMenu", "CTournamentsMenu" }, { "TournamentInfo", "CTournamentInfo" }, { "TournamentsHistory", "CTournamentHistory" }
+		};
+
+		static Type Controller(string _Scene) { return typeof(CSlotMachineBase).Assembly.GetType(s_Controllers[_Scene]); }
+
+		/// <summary>Whether the build holds every tournament screen's controller.</summary>
+		public static bool Held { get { return s_Controllers.Keys.All(s => Controller(s) != null); } }
+
+		public static void Register()
+		{
+			foreach (string scene in s_Controllers.Keys.Where(s => Controller(s) != null))
+			{
+				Type type = Controller(scene);
+				SceneManager.SceneBuilders[scene] = () => Build(type);
+			}
+		}
+
+		static void Build(Type _Controller)
+		{
+			Scenes.Camera("MainCamera");
+			GameObject go = new GameObject(_Controller.Name);
+			go.AddComponent<AudioSource>();
+			Scenes.Fill(go.AddComponent(_Controller), 0, Create);
+		}
+
+		// The type toggles and their pages, one a tournament type of the server's list (toggles named after the types);
+		// a field XBase is a prefab; a scroll view has its content.
+		static object Create(Type _Type, string _Name, Transform _Parent, int _Depth)
+		{
+			if (_Type == typeof(List<Toggle>))
+			{
+				ToggleGroup group = _Parent.gameObject.AddComponent<ToggleGroup>();
+				return Types().Select(t => { Toggle toggle = Scenes.Child(t, _Parent).AddComponent<Toggle>(); toggle.group = group; return toggle; }).ToList();
+			}
+			if (_Type == typeof(List<RectTransform>)) return Types().Select(t => (RectTransform)Scenes.Child(t + "Page", _Parent).transform).ToList();
+			if (_Type == typeof(ScrollRect))
+			{
+				ScrollRect scroll = Scenes.Child(_Name, _Parent).AddComponent<ScrollRect>();
+				scroll.content = (RectTransform)Scenes.Child("Content", scroll.transform).transform;
+				return scroll;
+			}
+			if (_Name.EndsWith("Base") && typeof(MonoBehaviour).IsAssignableFrom(_Type))
+			{
+				GameObject prefab = new GameObject(_Name);
+				Engine.MakeAsset(prefab);
+				Component c = prefab.AddComponent(_Type);
+				Scenes.Fill(c, _Depth + 1);
+				return c;
+			}
+			return Scenes.Create(_Type, _Name, _Parent, _Depth);
+		}
+
+		static IEnumerable<string> Types() { return TournamentServer.GetTournaments().Select(t => t.Type); }
+	}
+}
