@@ -17,9 +17,11 @@ namespace Host
 			SceneManager.SceneBuilders["Leaderboard"] = () => { Scenes.Camera("MainCamera"); Screen<CLeaderboard>("Leaderboard"); };
 		}
 
-		static void BuildLobby()
+		static void BuildLobby() { Lobby(Scenes.Camera("MainCamera")); }
+
+		/// <summary>The lobby's controller with its panels (the tournament screens, panels of the lobby, hold one too).</summary>
+		public static MenuControllerScript Lobby(Camera camera)
 		{
-			Camera camera = Scenes.Camera("MainCamera");
 			MenuControllerScript menu = Screen<MenuControllerScript>("Lobby", m =>
 			{
 				m.SlotButtonBase = SlotButton();
@@ -35,6 +37,7 @@ namespace Host
 			foreach (Component c in new Component[] { update.MessageText, update.MessageRawImage, update.PlayAppButton })
 				c.transform.SetParent(update.ContentParent.transform, false);
 			update.ContentParent.SetActive(false);
+			return menu;
 		}
 
 		// The slot list's entry (a prefab): a button with the game's name on it.

@@ -1,5 +1,6 @@
 // The scene table: for each scene name the code loads, the objects that scene held, built in code.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -14,6 +15,7 @@ namespace Host
 			SceneManager.SceneBuilders[Player.BootScene] = BuildLoading;
 			LobbyScenes.Register();
 			SlotScenes.Register();
+			TournamentScenes.Register();
 		}
 
 		// The boot scene: CLoading with its lock screen, the main camera it sets the aspect of, and the ad system (kept
@@ -76,25 +78,31 @@ namespace Host
 			return true;
 		}
 
-		/// <summary>Wires each button field to the owner's method of that purpose: buttons.txt, else XButton -> OnXButtonClick.</summary>
+		/// <summary>Wires each button field to the owner's method of that purpose: buttons.txt, else XButton -> OnXButtonClick.
+		/// A button that buttons.txt names for the owner's class, which has no field for it, is made under the owner.</summary>
 		public static void WireButtons(Component _Owner)
 		{
-			foreach (FieldInfo f in _Owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => f.FieldType == typeof(UnityEngine.UI.Button)))
+			Type type = _Owner.GetType();
+			List<string[]> rows = SlotScenes.Data("buttons.txt").Where(r => r.Length == 2 || r[0] == type.Name).Select(r => r.Skip(r.Length - 2).ToArray()).ToList();
+			foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => f.FieldType == typeof(UnityEngine.UI.Button)))
 			{
-				string[] row = SlotScenes.Data("buttons.txt").FirstOrDefault(r => r.Length == 2 && r[0] == f.Name);
+				string[] row = rows.FirstOrDefault(r => r[0] == f.Name);
 				Wire(f.GetValue(_Owner) as UnityEngine.UI.Button, _Owner, Method(_Owner, row?[1]) ?? Method(_Owner, "On" + f.Name + "Click"));
 			}
+			MakeButtons(_Owner, SlotScenes.Data("buttons.txt").Where(r => r.Length == 3 && r[0] == type.Name).Select(r => r.Skip(1).ToArray()));
 		}
 
-		/// <summary>The buttons of the owner's panel that no field names, each a child pressing its method: XButton for
-		/// every OnXButtonClick without a field, and the rows "OWNER BUTTON METHOD" of buttons.txt.</summary>
+		/// <summary>The buttons of the owner's panel that no field names: XButton for every OnXButtonClick without a field.</summary>
 		public static void MethodButtons(Component _Owner)
 		{
-			Type type = _Owner.GetType();
-			var buttons = type.GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name.StartsWith("On") && m.Name.EndsWith("ButtonClick"))
-				.Select(m => new[] { m.Name.Substring(2, m.Name.Length - 7), m.Name })
-				.Concat(SlotScenes.Data("buttons.txt").Where(r => r.Length == 3 && r[0] == type.Name).Select(r => r.Skip(1).ToArray()));
-			foreach (string[] b in buttons.Where(b => type.GetField(b[0]) == null && Method(_Owner, b[1]) != null))
+			MakeButtons(_Owner, _Owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name.StartsWith("On") && m.Name.EndsWith("ButtonClick"))
+				.Select(m => new[] { m.Name.Substring(2, m.Name.Length - 7), m.Name }));
+		}
+
+		// Each (BUTTON, METHOD) that the owner has no field or child for: a child button pressing its method.
+		static void MakeButtons(Component _Owner, IEnumerable<string[]> _Buttons)
+		{
+			foreach (string[] b in _Buttons.Where(b => _Owner.GetType().GetField(b[0]) == null && _Owner.transform.Find(b[0]) == null && Method(_Owner, b[1]) != null).ToList())
 			{
 				GameObject go = Child(b[0], _Owner.transform);
 				go.AddComponent<UnityEngine.UI.Image>();
