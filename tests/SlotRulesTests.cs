@@ -1,0 +1,166 @@
+using System.Linq;
+using CodeStage.AntiCheat.ObscuredTypes;
+using Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+	// The rules the slot games rest on, through LuckyCoin (a wild + scatter game with the wild x2 rule) and BookOfRa
+	// (the book: wild and scatter, free games with an expanding symbol). Pay table: host/data/paytable.txt.
+	public class SlotRulesTests : GameTest
+	{
+		static CSlotMachineBase Machine { get { return Object.FindObjectOfType<CSlotMachineBase>(); } }
+
+		static int Number(string _Text) { return int.Parse(Text(_Text)); }
+
+		static void StartGame(string _Game, int _Credits = 1000)
+		{
+			ObscuredPrefs.CryptoKey = CSlotMachineBase.AntiCheatCryptoKey;
+			ObscuredPrefs.SetInt("Credits", _Credits);
+			Player.Start(_Game);
+		}
+
+		static void Spin(float _Seconds = 8f)
+		{
+			Press("SpinButton");
+			Player.Wait(_Seconds);
+		}
+
+		// Even reels show ST_5, odd reels ST_6: no line and no scatter wins.
+		static string Losing(int _Reel, int _Index) { return _Reel % 2 == 0 ? "ST_5" : "ST_6"; }
+
+		[Fact]
+		public void LinesPayAsThePayTableSaysAndTakeAddsTheWin()
+		{
+			StartGame("LuckyCoin");
+			ForceReels((r, i) => r < 3 ? "ST_1" : Losing(r, i));
+			Player.Wait(1f);
+
+			Spin();
+
+			Assert.Equal(15 * 50, Number("WinText"));
+			Press("TakeButton");
+			Player.Wait(6f);
+			Assert.Equal(1000 - 15 + 750, Number("CreditsText"));
+			Assert.Equal(1735, ObscuredPrefs.GetInt("Credits"));
+		}
+
+		[Fact]
+		public void AWildStandsForTheSymbolAndDoublesTheLine()
+		{
+			StartGame("LuckyCoin");
+			ForceReels((r, i) => r == 1 ? "ST_WILD" : r < 3 ? "ST_1" : Losing(r, i));
+			Player.Wait(1f);
+
+			Spin();
+
+			Assert.Equal(15 * 50 * 2, Number("WinText"));
+		}
+
+		[Fact]
+		public void ScattersPayTheWholeBetAndStartTheFreeGames()
+		{
+			StartGame("LuckyCoin");
+			ForceReels((r, i) => i % 3 == 0 ? "ST_SCATTER" : Losing(r, i));
+			Player.Wait(1f);
+
+			Spin(12f);
+
+			// five scatters: 100 x the line bet x 15 lines
+			Assert.Equal(1500, Number("WinText"));
+			Assert.True(Machine.IsBonusGameActive());
+			// the free games spin without charging, and pay (each spin here shows scatters again: 10 more games)
+			Player.Wait(20f);
+			Assert.Equal(985, Number("CreditsText"));
+			Assert.True(Number("WinText") > 1500);
+			Assert.True(((CSlotMachineLuckyCoin)Machine).GetBonusSpinCount() > 10);
+		}
+
+		[Fact]
+		public void TheBookStartsTenFreeGamesWithAnExpandingSymbol()
+		{
+			StartGame("BookOfRa");
+			ForceReels((r, i) => i % 3 == 0 ? "ST_WILD" : Losing(r, i));
+			Player.Wait(1f);
+
+			Spin(12f);
+			Player.Wait(15f);
+
+			CSlotMachineBookOfRa machine = (CSlotMachineBookOfRa)Machine;
+			Assert.True(machine.IsBonusGameActive());
+			Assert.NotEqual(ESymbolTypeBookOfRa.ST_INVALID, machine.GetBonusIconType());
+			Assert.InRange(int.Parse(Text("SpinCountText")), 1, 10);
+		}
+
+		[Fact]
+		public void TheRiskGameDoublesOrLosesTheWinByTheCardDrawn()
+		{
+			StartGame("LuckyCoin");
+			ForceReels((r, i) => r < 3 ? "ST_1" : Losing(r, i));
+			Player.Wait(1f);
+			Spin();
+
+			Press("RiskButton");
+			Player.Wait(2f);
+			Assert.DoesNotContain("nothing", Player.Execute("click PlayerCards1"));
+			Player.Wait(4f);
+
+			CRiskGameLuckyCoin risk = Object.FindObjectOfType<CRiskGameLuckyCoin>();
+			int dealer = (int)risk.DealerCard.GetCardType(), player = (int)risk.PlayerCards[1].GetCardType();
+			int expected = player > dealer ? 1500 : player < dealer ? 0 : 750;
+			Assert.Equal(expected, Number("WinText"));
+		}
+
+		[Fact]
+		public void TooFewCreditsLowerTheLinesThenEndTheGame()
+		{
+			StartGame("LuckyCoin", 16);
+			ForceReels(Losing);
+			Player.Wait(1f);
+
+			Spin();
+			Assert.Equal(1, Number("CreditsText"));
+			Assert.Equal(1, Number("LinesText"));
+
+			Spin();
+			Assert.Equal(0, Number("CreditsText"));
+			Assert.Contains("FreeCreditsButton", Player.Screen());
+			Assert.DoesNotContain("SpinButton,", Player.Screen());
+		}
+
+		[Fact]
+		public void LinesAndBetChangeWithinTheirLimits()
+		{
+			StartGame("LuckyCoin");
+			Player.Wait(1f);
+
+			for (int i = 0; i < 20; i++) { Player.Execute("press DecLinesButton"); Player.Wait(0.5f); }
+			for (int i = 0; i < 10; i++) { Player.Execute("press IncBetLineButton"); Player.Wait(0.5f); }
+
+			Assert.Equal(1, Number("LinesText"));
+			Assert.Equal(100, Number("BetLineText"));
+			Assert.Equal(100, Number("BetText"));
+			Assert.DoesNotContain("IncBetLineButton", Player.Screen());
+		}
+
+		[Fact]
+		public void CreditsAndUnfinishedFreeGamesAreRestoredWhenTheGameIsLoadedAgain()
+		{
+			StartGame("LuckyCoin");
+			ForceReels((r, i) => i % 3 == 0 ? "ST_SCATTER" : Losing(r, i));
+			Player.Wait(1f);
+			Spin(12f);
+			Player.Wait(10f);
+			int spinsLeft = ((CSlotMachineLuckyCoin)Machine).GetBonusSpinCount();
+
+			SceneManager.LoadScene("LuckyCoin");
+			Player.Frames(2);
+
+			Assert.True(Machine.IsBonusGameActive());
+			Assert.Equal(985, Number("CreditsText"));
+			Assert.InRange(((CSlotMachineLuckyCoin)Machine).GetBonusSpinCount(), spinsLeft - 1, spinsLeft);
+		}
+	}
+}
