@@ -1236,6 +1236,7 @@ public class CSlotMachineMagicKingdom: CSlotMachineBase
             {
                 float WonTime = WonEffectTime;
                 EWonType WonType = EWonType.WT_BASE;
+                if (SearchSym == ESymbolTypeMagicKingdom.ST_INVALID) SearchSym = ESymbolTypeMagicKingdom.ST_WILD;
                 AudioClip SoundToPlay = IconsWonShort[(int)SearchSym];
 
                 if (symCount > ShortWonEffectIconCount && symCount < ExtraWonEffectIconCount)

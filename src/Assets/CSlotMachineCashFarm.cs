@@ -1200,6 +1200,7 @@ public class CSlotMachineCashFarm : CSlotMachineBase
             {
                 float newShowTime = WonEffectTime;
                 EWonType type = EWonType.WT_BASE;
+                if (basicType == ESymbolTypeCashFarm.ST_INVALID) basicType = ESymbolTypeCashFarm.ST_WILD;
                 AudioClip audioClip = IconsWonShort[(int)basicType];
 
                 if (Count > ShortWonEffectIconCount && Count < ExtraWonEffectIconCount)

@@ -1196,6 +1196,7 @@ public class CSlotMachineTheMoneysTimeDeluxe : CSlotMachineBase
 			{
 				float EffectTime = WonEffectTime;
 				EWonType WonType = EWonType.WT_BASE;
+				if( LastSymbolType == ESymbolTypeTheMoneysTimeDeluxe.ST_INVALID ) LastSymbolType = ESymbolTypeTheMoneysTimeDeluxe.ST_WILD;
 				AudioClip SoundClip = IconsWonShort[ ( int )( LastSymbolType ) ];
 
 				if( FinalCount > ShortWonEffectIconCount && FinalCount < ExtraWonEffectIconCount )

@@ -539,6 +539,7 @@ public class CSlotMachineKefa : CSlotMachineBase
 			{
 				float showTime = WonEffectTime;
 				EWonType wonType = EWonType.WT_BASE;
+				if (symbol == ESymbolTypeKefa.ST_INVALID) symbol = ESymbolTypeKefa.ST_WILD;
 				AudioClip winSound = IconsWonShort[(int)symbol];
 				if ((cellCount > ShortWonEffectIconCount) && (cellCount < ExtraWonEffectIconCount))
 				{

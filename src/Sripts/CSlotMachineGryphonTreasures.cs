@@ -1105,6 +1105,7 @@ public class CSlotMachineGryphonTreasures : CSlotMachineBase
 			{
 				float ShowTime = WonEffectTime;
 				EWonType WonType = EWonType.WT_BASE;
+				if (CurType == ESymbolTypeGryphonTreasures.ST_INVALID) CurType = ESymbolTypeGryphonTreasures.ST_WILD;
 				AudioClip Clip = IconsWonShort[(int)CurType];
 				if ((IndexCount > ShortWonEffectIconCount) && (IndexCount < ExtraWonEffectIconCount))
 				{

@@ -1046,6 +1046,7 @@ public class CSlotMachineFruitsAndStars : CSlotMachineBase
 			{
 				float ShowTime = WonEffectTime;
 				EWonType WonType = EWonType.WT_BASE;
+				if (SymbolNeededType == ESymbolTypeFruitsAndStars.ST_INVALID) SymbolNeededType = ESymbolTypeFruitsAndStars.ST_WILD;
 				AudioClip WonIconSound = IconsWonShort[(int)SymbolNeededType];
 				if (LineSize > ShortWonEffectIconCount &&
 					LineSize < ExtraWonEffectIconCount)

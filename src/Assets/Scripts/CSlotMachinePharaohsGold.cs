@@ -1175,6 +1175,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
             {
                 float EffectTime = WonEffectTime;
                 EWonType WonType = EWonType.WT_BASE;
+                if (SymbolType == ESymbolTypePharaohsGold.ST_INVALID) SymbolType = ESymbolTypePharaohsGold.ST_WILD;
                 AudioClip IconsWon = IconsWonShort[(int)SymbolType];
                 if (SymbolsLength > ShortWonEffectIconCount && SymbolsLength < ExtraWonEffectIconCount)
                 {

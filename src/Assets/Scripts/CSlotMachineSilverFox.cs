@@ -1178,6 +1178,7 @@ public class CSlotMachineSilverFox : CSlotMachineBase
 				float wonShowTime = WonEffectTime;
 				EWonType wonType = EWonType.WT_BASE;
 
+				if (checkType == ESymbolTypeSilverFox.ST_INVALID) checkType = ESymbolTypeSilverFox.ST_WILD;
 				AudioClip clip = this.IconsWonShort[(int) checkType];
 
 				if (iconsCount > this.ShortWonEffectIconCount && iconsCount < this.ExtraWonEffectIconCount)

@@ -1224,6 +1224,7 @@ public class CSlotMachineSimba : CSlotMachineBase
 
 			float _ShowTime = WonEffectTime;
 			EWonType _WonType = EWonType.WT_BASE;
+			if(_CheckingSymbolType == ESymbolTypeSimba.ST_INVALID) _CheckingSymbolType = ESymbolTypeSimba.ST_WILD;
 			AudioClip _WonClip = IconsWonShort[(int)_CheckingSymbolType];
 			if(_OutLineCount > ShortWonEffectIconCount && _OutLineCount < ExtraWonEffectIconCount)
 			{

@@ -1092,6 +1092,7 @@ public class CSlotMachineUnicornMagic : CSlotMachineBase
 			
 			float CurrentWonEffectTime = WonEffectTime;
 			EWonType CurrentWonType = EWonType.WT_BASE;
+			if (CurrSymbolType == ESymbolTypeUnicornMagic.ST_INVALID) CurrSymbolType = ESymbolTypeUnicornMagic.ST_WILD;
 			AudioClip CurrentEffect = IconsWonShort [(int) CurrSymbolType];
 
 			if (AllSymbolGain > SubSymbolGain) 

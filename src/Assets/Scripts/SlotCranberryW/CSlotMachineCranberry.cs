@@ -1237,6 +1237,7 @@ public class CSlotMachineWildAfrica : CSlotMachineBase
 				float showTime = WonEffectTime;
 				EWonType wonType = EWonType.WT_BASE;
 
+				if (winType == ESymbolTypeWildAfrica.ST_INVALID) winType = ESymbolTypeWildAfrica.ST_WILD;
 				AudioClip ClipToPlay = IconsWonShort[(int) winType];
 
 				if (WonLineSymbolListCount > ShortWonEffectIconCount && WonLineSymbolListCount < ExtraWonEffectIconCount)

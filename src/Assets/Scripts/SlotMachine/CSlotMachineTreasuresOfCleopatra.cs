@@ -1206,6 +1206,7 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
             {
                 float ShowTime = WonEffectTime;
                 EWonType WinType = EWonType.WT_BASE;
+                if (SymbolType == ESymbolTypeTreasuresOfCleopatra.ST_INVALID) SymbolType = ESymbolTypeTreasuresOfCleopatra.ST_WILD;
                 AudioClip Sound = IconsWonShort[(int)SymbolType];
 
                 if (SymbolsCount > ShortWonEffectIconCount && SymbolsCount < ExtraWonEffectIconCount)

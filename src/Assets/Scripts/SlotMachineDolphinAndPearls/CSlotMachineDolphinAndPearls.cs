@@ -1094,6 +1094,7 @@ public class CSlotMachineDolphinAndPearls : CSlotMachineBase
             {
                 float _ShowTime = WonEffectTime;
                 EWonType _SoundType = EWonType.WT_BASE;
+                if (PrevSymbolType == ESymbolTypeDolphinAndPearls.ST_INVALID) PrevSymbolType = ESymbolTypeDolphinAndPearls.ST_WILD;
                 AudioClip _Sound = IconsWonShort[(int)PrevSymbolType];
 
                 if (LeftReelCount > ShortWonEffectIconCount && LeftReelCount < ExtraWonEffectIconCount)

@@ -1177,6 +1177,7 @@ public class CSlotMachineTheMoneysTime : CSlotMachineBase {
         if(Cost>WildCost) {
           float EffetcTime = WonEffectTime;
           EWonType EffetcType = EWonType.WT_BASE;
+          if(SymbolType == ESymbolTypeTheMoneysTime.ST_INVALID) SymbolType = ESymbolTypeTheMoneysTime.ST_WILD;
           AudioClip Clip = IconsWonShort[(int)SymbolType];
           if(CellCount > ShortWonEffectIconCount && CellCount < ExtraWonEffectIconCount) {
             EffetcTime = WonEffectTime;

@@ -1205,6 +1205,7 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 												{
 																float _WonEffectTime = this.WonEffectTime;
 																EWonType _WonType = EWonType.WT_BASE;
+																if (_ActiveType == ESymbolTypeDolphinAndPearlsDeluxe.ST_INVALID) _ActiveType = ESymbolTypeDolphinAndPearlsDeluxe.ST_WILD;
 																AudioClip _IconWonClip = IconsWonShort[(int)_ActiveType];
 
 																if (_StartCellCount > ShortWonEffectIconCount && _StartCellCount < ExtraWonEffectIconCount)

@@ -1309,6 +1309,7 @@ public class CSlotMachineHeraldsOfLuck : CSlotMachineBase
 
             if (WinSum > WinSum0)
             {
+                if (PrevSymbolType == ESymbolTypeHeraldsOfLuck.ST_INVALID) PrevSymbolType = ESymbolTypeHeraldsOfLuck.ST_WILD;
                 AudioClip Clip;
                 float ShowTime = this.WonEffectTime;
                 EWonType WonType = EWonType.WT_BASE;

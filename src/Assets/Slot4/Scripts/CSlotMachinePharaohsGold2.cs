@@ -1085,6 +1085,7 @@ public class CSlotMachinePharaohsGold2 : CSlotMachineBase
 			{
 				float ShowTime = WonEffectTime;
 				EWonType WonType = EWonType.WT_BASE;
+				if (PrevType == ESymbolTypePharaohsGold2.ST_INVALID) PrevType = ESymbolTypePharaohsGold2.ST_WILD;
 				AudioClip _AudioClip = IconsWonShort[(int)PrevType];
 
 				if (SymbolsCount > ShortWonEffectIconCount && SymbolsCount < ExtraWonEffectIconCount)

@@ -1141,6 +1141,7 @@ public class CSlotMachineLuckyCoin : CSlotMachineBase
             {
                 float WonType_BaseWonEffectTime = WonEffectTime;
                 EWonType WonType_BaseType = EWonType.WT_BASE;
+                if (prevSymbolType == ESymbolTypeLuckyCoin.ST_INVALID) prevSymbolType = ESymbolTypeLuckyCoin.ST_WILD;
                 AudioClip WonType_BaseIconWon = IconsWonShort[(int)prevSymbolType];
                 if (iconCount > ShortWonEffectIconCount && iconCount < ExtraWonEffectIconCount) 
                 {

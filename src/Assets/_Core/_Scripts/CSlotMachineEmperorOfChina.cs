@@ -1193,6 +1193,7 @@ public class CSlotMachineEmperorOfChina : CSlotMachineBase
             {
                 float PlayWinIEffectTime = WonEffectTime;
                 EWonType WonEffect = EWonType.WT_BASE;
+                if (CurrentSymbol == ESymbolTypeEmperorOfChina.ST_INVALID) CurrentSymbol = ESymbolTypeEmperorOfChina.ST_WILD;
                 AudioClip IconWonAudio = IconsWonShort[(int)CurrentSymbol];
 
                 if (SimbolCount > ShortWonEffectIconCount && SimbolCount < ExtraWonEffectIconCount)

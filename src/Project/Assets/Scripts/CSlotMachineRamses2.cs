@@ -1174,6 +1174,7 @@ public class CSlotMachineRamses2 : CSlotMachineBase
             {
                 float showTime = WonEffectTime;
                 EWonType wonType = EWonType.WT_BASE;
+                if (neighborSymbol == ESymbolTypeRamses2.ST_INVALID) neighborSymbol = ESymbolTypeRamses2.ST_WILD;
                 AudioClip lineSoundWon = IconsWonShort[(int)neighborSymbol];
                 if(lineIconCount > ShortWonEffectIconCount && lineIconCount < ExtraWonEffectIconCount)
                 {

@@ -1147,6 +1147,7 @@ public class CSlotMachineCloverOfFortune : CSlotMachineBase
             {
                 float ShowTime = WonEffectTime;
                 EWonType WonType = EWonType.WT_BASE;
+                if (CheckSymbolType == ESymbolTypeCSlotMachineCloverOfFortune.ST_INVALID) CheckSymbolType = ESymbolTypeCSlotMachineCloverOfFortune.ST_WILD;
                 AudioClip IconsWonClip = IconsWonShort[(int)CheckSymbolType];
 
                 if (winLineSize > ShortWonEffectIconCount &&

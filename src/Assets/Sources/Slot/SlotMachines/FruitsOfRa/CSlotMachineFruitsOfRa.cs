@@ -1233,6 +1233,7 @@ public class CSlotMachineFruitsOfRa : CSlotMachineBase
             {
                 float wonEffectTime = WonEffectTime;
                 EWonType wonType = EWonType.WT_BASE;
+                if (localOldSymbolType == ESymbolTypeFruitsOfRa.ST_INVALID) localOldSymbolType = ESymbolTypeFruitsOfRa.ST_WILD;
                 AudioClip wonAudioClip = IconsWonShort[(int)localOldSymbolType];
 
 

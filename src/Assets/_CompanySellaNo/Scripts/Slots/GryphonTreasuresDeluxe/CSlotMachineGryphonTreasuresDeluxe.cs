@@ -1350,6 +1350,7 @@ public class CSlotMachineGryphonTreasuresDeluxe : CSlotMachineBase
 			{	
 				float WonEffectDuration = WonEffectTime;
 				EWonType WonEffctType = EWonType.WT_BASE;
+				if(Icon == ESymbolTypeGryphonTreasuresDeluxe.ST_INVALID) Icon = ESymbolTypeGryphonTreasuresDeluxe.ST_WILD;
 				AudioClip WonSound = IconsWonShort[(int) Icon];
 				if(SameSymbolsCount > ShortWonEffectIconCount && SameSymbolsCount < ExtraWonEffectIconCount)
 				{

@@ -1050,6 +1050,7 @@ public class CSlotMachineIdolsOfAztecs : CSlotMachineBase
 			{
 				float ShowTime = WonEffectTime;
 				EWonType WonType = EWonType.WT_BASE;
+				if (CurrentWonSymbolID == ESymbolTypeIdolsOfAztecs.ST_INVALID) CurrentWonSymbolID = ESymbolTypeIdolsOfAztecs.ST_WILD;
 				AudioClip IconsWonSound = IconsWonShort[(int)CurrentWonSymbolID];
 				if (CurrentMatch > ShortWonEffectIconCount && CurrentMatch < ExtraWonEffectIconCount)
 				{

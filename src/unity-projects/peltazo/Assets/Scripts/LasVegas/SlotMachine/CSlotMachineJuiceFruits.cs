@@ -1017,6 +1017,7 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
             {
                 float time = WonEffectTime;
                 EWonType wonType = EWonType.WT_BASE;                
+                if (rememberType == ESymbolTypeJuiceFruits.ST_INVALID) rememberType = ESymbolTypeJuiceFruits.ST_WILD;
                 AudioClip _clip = IconsWonShort[(int)rememberType];
 
                 if (symbolCount > ShortWonEffectIconCount && symbolCount < ExtraWonEffectIconCount)

@@ -1002,6 +1002,7 @@ public class CSlotMachineFlamingFruit : CSlotMachineBase
 			{
 				float effectTime = WonEffectTime;
 				EWonType wonType = EWonType.WT_BASE;
+				if (lastSymbol == ESymbolTypeFlamingFruit.ST_INVALID) lastSymbol = ESymbolTypeFlamingFruit.ST_WILD;
 				AudioClip effectSound = IconsWonShort[(int)lastSymbol];
 				if (reelCount > ShortWonEffectIconCount && reelCount < ExtraWonEffectIconCount)
 				{
