@@ -120,11 +120,11 @@ namespace Host
 		{
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLine("== scene " + SceneManager.GetActiveScene().name + " (time " + Time.time.ToString("F1", System.Globalization.CultureInfo.InvariantCulture) + " s)");
-			foreach (Component c in Active<Component>().Where(c => (c is Text || c is TMP_Text) && ((Behaviour)c).enabled))
-			{
-				string text = c is Text t ? t.text : ((TMP_Text)c).text;
-				if (!string.IsNullOrEmpty(text)) sb.AppendLine("  " + c.name + ": " + text.Replace("\n", " | "));
-			}
+			// the copies a game makes of one text (e.g. the pay lines' numbers) stand on one line
+			var texts = Active<Component>().Where(c => (c is Text || c is TMP_Text) && ((Behaviour)c).enabled)
+				.Select((c, i) => new { c.name, i, text = (c is Text t ? t.text : ((TMP_Text)c).text) ?? "" }).Where(x => x.text.Length > 0);
+			foreach (var group in texts.GroupBy(x => x.name.EndsWith("(Clone)") ? x.name : x.name + "#" + x.i))
+				sb.AppendLine("  " + group.First().name + ": " + string.Join(", ", group.Select(x => x.text.Replace("\n", " | "))));
 			foreach (string row in Grid()) sb.AppendLine("  " + row);
 			UnityEngine.UI.Toggle[] toggles = Active<UnityEngine.UI.Toggle>().Where(t => t.isActiveAndEnabled && t.interactable).ToArray();
 			if (toggles.Length > 0) sb.AppendLine("  toggles: " + string.Join(", ", toggles.Select(t => t.name + (t.isOn ? " (on)" : ""))));

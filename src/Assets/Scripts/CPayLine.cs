@@ -257,7 +257,7 @@ public class CPayLine : MonoBehaviour
         {
             foreach (Image LabelImage in m_LabelImages)
             {
-                LabelImage.gameObject.SetActive(false);
+                LabelImage.gameObject.SetActive(_IsVisible);
             }
         }
 
@@ -265,7 +265,7 @@ public class CPayLine : MonoBehaviour
         {
             foreach (Text LabelText in m_LabelTexts)
             {
-                LabelText.gameObject.SetActive(false);
+                LabelText.gameObject.SetActive(_IsVisible);
             }
         }
     }
