@@ -60,6 +60,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ALineOfWildsIsPaid()
+		{
+			StartGame("LuckyCoin");
+			ForceReels((r, i) => "ST_WILD");
+			Player.Wait(1f);
+
+			Spin();
+
+			// five wilds, doubled by the wild rule, on each of the 15 lines
+			Assert.Equal(15 * 5000 * 2, Number("WinText"));
+			Assert.Empty(Engine.Errors);
+		}
+
+		[Fact]
 		public void ScattersPayTheWholeBetAndStartTheFreeGames()
 		{
 			StartGame("LuckyCoin");
