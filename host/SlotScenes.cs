@@ -60,6 +60,8 @@ namespace Host
 				field.SetValue(machine, Convert.ChangeType(row[2], field.FieldType, CultureInfo.InvariantCulture));
 			}
 			foreach (string[] row in Data("animations.txt").Where(r => r[0] == _Game)) Animation(machine, row);
+			foreach (FieldInfo field in Data("hidden.txt").Select(r => type.GetField(r[0])).Where(f => f != null))
+				((field.GetValue(machine) as Component)?.gameObject ?? field.GetValue(machine) as GameObject)?.SetActive(false);
 			return machine;
 		}
 

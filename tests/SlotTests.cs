@@ -41,7 +41,7 @@ namespace Tests
 			Player.Wait(8f);
 			string first = string.Join(" ", Player.SymbolGrid().SelectMany(r => r));
 
-			Press("TakeButton");
+			Player.Execute("press TakeButton");
 			Player.Wait(6f);
 			Press("SpinButton");
 			Player.Wait(8f);
