@@ -69,6 +69,17 @@ public class CLoading : MonoBehaviour
     //-------------------------------------------------------------------
     void Update()
     {
+        if (RunTimeoutDelayGameSpark)
+        {
+            MinCurrentTimeoutDelayGameSpark += Time.deltaTime;
+            CurrentTimeoutDelayGameSpark += Time.deltaTime;
+
+            if (MinCurrentTimeoutDelayGameSpark >= MinTimeoutDelayGameSpark && CurrentTimeoutDelayGameSpark >= TimeoutDelayGameSpark)
+            {
+                RunTimeoutDelayGameSpark = false;
+                StartConnect();
+            }
+        }
     }
 
     //---------------------------------------------
@@ -126,6 +137,28 @@ public class CLoading : MonoBehaviour
     //-------------------------------------------------------------------
     public void SetServerProperties(Action<bool> _Callback)
     {
+        Dictionary<string, string> Properties = GameServer.PropertiesServer.GetProperties();
+
+        if (Properties == null)
+        {
+            _Callback(false);
+            return;
+        }
+
+        foreach (string Key in new string[] { "RequiredMinVersion", "RecommendedMinVersion", "SlotUpdateUrl", "ImageUpdateRecommendedUrl", "ImageUpdateRequiredUrl", "UpdateRecommendedText", "UpdateRequiredText", "AssetBundleStore" })
+        {
+            ObscuredPrefs.SetString(Key, Properties[Key]);
+        }
+
+        foreach (string Key in new string[] { "BannerVerboseRefresh", "AdsBonusVideoRewardCredits", "SpinRandMin", "SpinRandMax", "ChanceScatterInBonus" })
+        {
+            ObscuredPrefs.SetInt(Key, int.Parse(Properties[Key]));
+        }
+
+        ObscuredPrefs.SetBool("ShowReal", bool.Parse(Properties["ShowReal"]));
+        ObscuredPrefs.Save();
+
+        _Callback(true);
     }
 
     private void LoadAndroidFile()
