@@ -2,6 +2,7 @@
 // and favorites panels, and the slot list's entry that it copies once a game), "FreeCredits" (CFortuneWheel) and
 // "Leaderboard" (CLeaderboard). Fields are filled as in Scenes; buttons with no field come from Scenes.MethodButtons.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -13,11 +14,29 @@ namespace Host
 		public static void Register()
 		{
 			SceneManager.SceneBuilders["Lobby"] = BuildLobby;
-			SceneManager.SceneBuilders["FreeCredits"] = () => { Scenes.Camera("MainCamera"); Screen<CFortuneWheel>("FreeCredits", w => w.Wheel = Scenes.Child("Wheel", w.transform).transform); };
+			SceneManager.SceneBuilders["FreeCredits"] = BuildFreeCredits;
 			SceneManager.SceneBuilders["Leaderboard"] = () => { Scenes.Camera("MainCamera"); Screen<CLeaderboard>("Leaderboard"); };
 		}
 
 		static void BuildLobby() { Lobby(Scenes.Camera("MainCamera")); }
+
+		// The wheel with its reward-day markers (one a line of rewarddays.txt, a text showing that line) and the timer's
+		// texts on the time image, which the wheel hides while a spin can be made.
+		static void BuildFreeCredits()
+		{
+			Scenes.Camera("MainCamera");
+			CFortuneWheel wheel = Screen<CFortuneWheel>("FreeCredits", w =>
+			{
+				w.Wheel = Scenes.Child("Wheel", w.transform).transform;
+				w.RewardDays = SlotScenes.Data("rewarddays.txt").Select(r =>
+				{
+					Text day = Scenes.Child("RewardDay", w.transform).AddComponent<Text>();
+					day.text = string.Join(" ", r);
+					return day.gameObject;
+				}).ToList();
+			});
+			foreach (Text t in new[] { wheel.TimeText, wheel.TimeTextBg }) t.transform.SetParent(wheel.TimeImage.transform, false);
+		}
 
 		/// <summary>The lobby's controller with its panels (the tournament screens, panels of the lobby, hold one too).</summary>
 		public static MenuControllerScript Lobby(Camera camera)

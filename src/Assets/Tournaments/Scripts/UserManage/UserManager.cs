@@ -470,7 +470,7 @@ public class UserManager : MonoBehaviour
 
 	public void UpdateRewardDay()
 	{
-		
+		m_RewardDay = GameServer.FortuneWheelServer.GetRewardDay();
 	}
 
 	public string GetHtmlFromUri(string resource)

@@ -115,6 +115,24 @@ public class CFortuneWheel : MonoBehaviour
     //------------------------------------------------------------------------
     private void Init()
     {
+        List<GameServer.WheelSector> Sectors = GameServer.FortuneWheelServer.GetSectors();
+
+        for (int i = 0; i < RewardsCount; i++)
+        {
+            m_WheelData.Add(new CWheelData(Sectors[i].Reward, Sectors[i].Percent, i));
+        }
+
+        m_SectorAngle = FullAngle / RewardsCount;
+
+        UserManager.Instance.UpdateRewardDay();
+        m_RewardDay = UserManager.Instance.GetRewardDay();
+        SetActiveRewardDay(m_RewardDay);
+
+        long SinceLastSpin = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - GameServer.FortuneWheelServer.GetLastSpinTime();
+        m_FortuneWheelTime = (float)(DebugFortuneWheelPeriod - SinceLastSpin) / MsecInSec;
+        SetWheelButtonActive(m_FortuneWheelTime <= 0.0f);
+
+        m_IsInitialized = true;
     }
 
     //------------------------------------------------------------------------
@@ -309,6 +327,9 @@ public class CFortuneWheel : MonoBehaviour
     //------------------------------------------------------------------------
     private void UpdateFortuneWheelButtonState()
     {
+        GameServer.FortuneWheelServer.AddSpin();
+        m_FortuneWheelTime = (float)DebugFortuneWheelPeriod / MsecInSec;
+        SetWheelButtonActive(false);
     }
 
     //------------------------------------------------------------------------
