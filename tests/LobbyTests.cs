@@ -1,5 +1,10 @@
+using System;
+using System.IO;
+using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
+using GameServer;
 using Host;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -39,21 +44,76 @@ namespace Tests
 			Assert.Equal(credits, Text("CreditsText"));
 		}
 
-		[Fact]
-		public void FreeCreditsWheelAddsItsRewardAndSavesIt()
+		// The sector the wheel shows (it turns clockwise from sector 0) and its reward in the server's data file.
+		static int ShownSector() { return (int)((360f - GameObject.Find("Wheel").transform.localEulerAngles.z) % 360f / 22.5f); }
+
+		static int ShownReward() { return FortuneWheelServer.GetSectors()[ShownSector()].Reward; }
+
+		static void OpenFreeCredits()
 		{
-			StartInLobby();
 			Press("FreeCreditsButton");
 			Player.Wait(1f);
+		}
 
+		[Fact]
+		public void FreeCreditsWheelPaysTheSectorItStopsOnAndWaitsForItsTimer()
+		{
+			StartInLobby();
+			OpenFreeCredits();
 			Press("SpinButton");
-			Player.Wait(12f);
+			Player.Wait(14f);
 
-			Assert.Equal("1100", Text("CreditsText"));
-			Assert.Equal(1100, ObscuredPrefs.GetInt("Credits"));
+			int credits = 1000 + ShownReward();
+			Assert.Equal(credits.ToString(), Text("CreditsText"));
+			Assert.NotNull(Text("TimeText"));
+			Assert.DoesNotContain("SpinButton", Player.Screen());
+
 			Press("ExitButton");
 			Player.Wait(2f);
-			Assert.Equal("1100", Text("CreditsText"));
+			OpenFreeCredits();
+			Assert.NotNull(Text("TimeText"));
+			Assert.DoesNotContain("SpinButton", Player.Screen());
+			Player.Wait(10f);
+			Assert.Null(Text("TimeText"));
+			Press("SpinButton");
+			Player.Wait(14f);
+
+			credits += ShownReward();
+			Assert.Equal(credits.ToString(), Text("CreditsText"));
+			Assert.Equal(credits, ObscuredPrefs.GetInt("Credits"));
+		}
+
+		// The wheel stops on the first sector, in the data file's order, whose roll of 0..99 is at most its chance.
+		[Fact]
+		public void FreeCreditsWheelStopsOnTheFirstSectorWhoseRollIsWithinItsChance()
+		{
+			StartInLobby();
+			OpenFreeCredits();
+			UnityEngine.Random.InitState(3);
+			int expected = FortuneWheelServer.GetSectors().FindIndex(s => UnityEngine.Random.Range(0, 100) <= s.Percent);
+			UnityEngine.Random.InitState(3);
+			Press("SpinButton");
+			Player.Wait(14f);
+
+			Assert.Equal(expected, ShownSector());
+		}
+
+		// The reward day (the marker shown, the reward's factor) counts the days in a row before today with a spin, at most 5.
+		[Theory]
+		[InlineData("1 2 4", 3)]
+		[InlineData("1 2 3 4 5 6", 5)]
+		public void FreeCreditsRewardDayCountsTheDaysInARowWithASpin(string _DaysAgo, int _Day)
+		{
+			Directory.CreateDirectory(Application.persistentDataPath);
+			File.WriteAllLines(Path.Combine(Application.persistentDataPath, "FortuneWheelSpins.txt"),
+				_DaysAgo.Split(' ').Select(d => DateTimeOffset.Now.AddDays(-int.Parse(d)).ToUnixTimeMilliseconds().ToString()));
+			StartInLobby();
+			OpenFreeCredits();
+			Assert.Equal("Day " + _Day, Text("RewardDay"));
+			Press("SpinButton");
+			Player.Wait(14f);
+
+			Assert.Equal((1000 + _Day * ShownReward()).ToString(), Text("CreditsText"));
 		}
 
 		[Fact]
