@@ -134,5 +134,34 @@ public class CLeaderboard : MonoBehaviour
     //------------------------------------------------------------------------
     private void SelectLeaderboardGroupByIndex(int _Index)
     {
+        LeaderboardTypeButtons[_Index].isOn = true;
+        for (int i = 0; i < LeaderboardPages.Count; i++)
+        {
+            LeaderboardPages[i].gameObject.SetActive(i == _Index);
+        }
+
+        // SERVER REQUEST
+        List<GameServer.LeaderboardRow> Rows = GameServer.LeaderboardServer.GetLeaderboard(m_LeaderboardTypes[_Index],
+                                                    UserManager.Instance.GetFBId(), UserManager.Instance.GetName(), ObscuredPrefs.GetInt("Credits"));
+
+        GameServer.LeaderboardRow UserRow = Rows.Find(x => x.Id == UserManager.Instance.GetFBId());
+        CLeaderboardData UserData = new CLeaderboardData(UserRow.Place, UserRow.Name, UserRow.Score);
+        UserLeaderboardPlaceText.text = UserData.m_Rank.ToString();
+        UserLeaderboardNameText.text = UserData.m_Name;
+        UserLeaderboardScoreText.text = UserManager.Instance.FormatCredits(UserData.m_Score);
+
+        RectTransform Content = LeaderboardPages[_Index].content;
+        if (Content.childCount > 0)
+        {
+            return;
+        }
+
+        int Count = Mathf.Min(Rows.Count, LeaderboardPlayersCount);
+        Content.sizeDelta = new Vector2(Content.sizeDelta.x, Count * PanelOffsetY);
+        for (int i = 0; i < Count; i++)
+        {
+            CLeaderboardPanel Panel = Instantiate(LeaderboardPanelBase);
+            Panel.Init(Rows[i].Place, Rows[i].Id, Rows[i].Name, Rows[i].Country, Rows[i].Score, PanelOffsetY * i, Content);
+        }
     }
 }
