@@ -2,6 +2,9 @@
 // and favorites panels, and the slot list's entry that it copies once a game), "FreeCredits" (CFortuneWheel) and
 // "Leaderboard" (CLeaderboard). Fields are filled as in Scenes; buttons with no field come from Scenes.MethodButtons.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using GameServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -14,7 +17,7 @@ namespace Host
 		{
 			SceneManager.SceneBuilders["Lobby"] = BuildLobby;
 			SceneManager.SceneBuilders["FreeCredits"] = () => { Scenes.Camera("MainCamera"); Screen<CFortuneWheel>("FreeCredits", w => w.Wheel = Scenes.Child("Wheel", w.transform).transform); };
-			SceneManager.SceneBuilders["Leaderboard"] = () => { Scenes.Camera("MainCamera"); Screen<CLeaderboard>("Leaderboard"); };
+			SceneManager.SceneBuilders["Leaderboard"] = () => { Scenes.Camera("MainCamera"); Screen<CLeaderboard>("Leaderboard", null, Leaderboard); };
 		}
 
 		static void BuildLobby() { Lobby(Scenes.Camera("MainCamera")); }
@@ -50,14 +53,28 @@ namespace Host
 			return go.AddComponent<Button>();
 		}
 
-		// A screen's controller on an object with its sound, its fields set by _Set and then filled, and its buttons.
-		static T Screen<T>(string _Name, Action<T> _Set = null) where T : Component
+		// The leaderboard's toggles and pages, one a board of the server stand-in (named after the board); the panel prefab
+		// and the pages' contents as on the tournament screens.
+		static object Leaderboard(Type _Type, string _Name, Transform _Parent, int _Depth)
+		{
+			if (_Type == typeof(List<Toggle>))
+			{
+				ToggleGroup group = _Parent.gameObject.AddComponent<ToggleGroup>();
+				return LeaderboardServer.GetBoards().Select(b => { Toggle toggle = Scenes.Child(b, _Parent).AddComponent<Toggle>(); toggle.group = group; return toggle; }).ToList();
+			}
+			if (_Type == typeof(List<ScrollRect>)) return LeaderboardServer.GetBoards().Select(b => (ScrollRect)TournamentScenes.Create(typeof(ScrollRect), b + "Page", _Parent, _Depth)).ToList();
+			return TournamentScenes.Create(_Type, _Name, _Parent, _Depth);
+		}
+
+		// A screen's controller on an object with its sound, its fields set by _Set and then filled (by _Create's rules if
+		// given), and its buttons.
+		static T Screen<T>(string _Name, Action<T> _Set = null, Func<Type, string, Transform, int, object> _Create = null) where T : Component
 		{
 			GameObject go = new GameObject(_Name);
 			Scenes.Placeholders(go);
 			T controller = go.AddComponent<T>();
 			_Set?.Invoke(controller);
-			Scenes.Fill(controller);
+			Scenes.Fill(controller, 0, _Create ?? Scenes.Create);
 			Scenes.MethodButtons(controller);
 			return controller;
 		}

@@ -38,7 +38,7 @@ namespace Host
 
 		// The type toggles and their pages, one a tournament type of the server's list (toggles named after the types);
 		// a field XBase is a prefab; a scroll view has its content.
-		static object Create(Type _Type, string _Name, Transform _Parent, int _Depth)
+		public static object Create(Type _Type, string _Name, Transform _Parent, int _Depth)
 		{
 			if (_Type == typeof(MenuControllerScript)) return LobbyScenes.Lobby(UnityEngine.Object.FindObjectOfType<Camera>());
 			if (_Type == typeof(List<Toggle>))
