@@ -1,3 +1,4 @@
+using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Host;
 using UnityEngine.SceneManagement;
@@ -67,6 +68,8 @@ namespace Tests
 			Assert.Equal(1001000, ObscuredPrefs.GetInt("Credits"));
 		}
 
+		// Daily shows the daily rows of the server stand-in's file (stubs/GameServer/leaderboard.txt) best first, with the
+		// player placed among them by the first start's 1000 credits.
 		[Fact]
 		public void LeaderboardOpensAndLeadsBack()
 		{
@@ -74,9 +77,14 @@ namespace Tests
 
 			Press("LeaderboardButton");
 			Player.Wait(1f);
+			Press("DailyButton");
 
 			Assert.Equal("Leaderboard", SceneManager.GetActiveScene().name);
 			Assert.Equal("1000", Text("UserCreditsText"));
+			Assert.Equal("5", Text("UserLeaderboardPlaceText"));
+			string[] screen = Player.Screen().Split('\n').Select(l => l.Trim()).ToArray();
+			Assert.Equal(new[] { "Anna Berg", "John Smith", "Marco Rossi", "Sofia Lopez", "Pierre Martin" }, screen.Where(l => l.StartsWith("NameText: ")).Select(l => l.Substring(10)));
+			Assert.Equal(new[] { "15,000", "5,200", "2,300", "1,200", "1,000", "640" }, screen.Where(l => l.StartsWith("ScoreText: ")).Select(l => l.Substring(11)));
 			Press("ExitButton");
 			Player.Wait(2f);
 			Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
