@@ -89,7 +89,7 @@ namespace Host
 				string[] row = rows.FirstOrDefault(r => r[0] == f.Name);
 				Wire(f.GetValue(_Owner) as UnityEngine.UI.Button, _Owner, Method(_Owner, row?[1]) ?? Method(_Owner, "On" + f.Name + "Click"));
 			}
-			MakeButtons(_Owner, SlotScenes.Data("buttons.txt").Where(r => r.Length == 3 && r[0] == type.Name).Select(r => r.Skip(1).ToArray()));
+			MakeButtons(_Owner, SlotScenes.Data("buttons.txt").Where(r => r.Length >= 3 && r[0] == type.Name).Select(r => r.Skip(1).ToArray()));
 		}
 
 		/// <summary>The buttons of the owner's panel that no field names: XButton for every OnXButtonClick without a field.</summary>
@@ -99,25 +99,26 @@ namespace Host
 				.Select(m => new[] { m.Name.Substring(2, m.Name.Length - 7), m.Name }));
 		}
 
-		// Each (BUTTON, METHOD) that the owner has no field or child for: a child button pressing its method.
+		// Each (BUTTON, METHOD[, ARG]) that the owner has no field or child for: a child button pressing its method (with the int ARG).
 		static void MakeButtons(Component _Owner, IEnumerable<string[]> _Buttons)
 		{
-			foreach (string[] b in _Buttons.Where(b => _Owner.GetType().GetField(b[0]) == null && _Owner.transform.Find(b[0]) == null && Method(_Owner, b[1]) != null).ToList())
+			foreach (string[] b in _Buttons.Where(b => _Owner.GetType().GetField(b[0]) == null && _Owner.transform.Find(b[0]) == null && Method(_Owner, b[1], b.Length > 2) != null).ToList())
 			{
 				GameObject go = Child(b[0], _Owner.transform);
 				go.AddComponent<UnityEngine.UI.Image>();
-				Wire(go.AddComponent<UnityEngine.UI.Button>(), _Owner, Method(_Owner, b[1]));
+				Wire(go.AddComponent<UnityEngine.UI.Button>(), _Owner, Method(_Owner, b[1], b.Length > 2), b.Length > 2 ? b[2] : null);
 			}
 		}
 
-		static MethodInfo Method(Component _Owner, string _Name)
+		static MethodInfo Method(Component _Owner, string _Name, bool _IntArg = false)
 		{
-			return _Name == null ? null : _Owner.GetType().GetMethod(_Name, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+			return _Name == null ? null : _Owner.GetType().GetMethod(_Name, BindingFlags.Instance | BindingFlags.Public, null, _IntArg ? new[] { typeof(int) } : Type.EmptyTypes, null);
 		}
 
-		static void Wire(UnityEngine.UI.Button _Button, Component _Owner, MethodInfo _Method)
+		static void Wire(UnityEngine.UI.Button _Button, Component _Owner, MethodInfo _Method, string _Arg = null)
 		{
-			if (_Button != null && _Method != null) _Button.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), _Owner, _Method));
+			if (_Button != null && _Method != null && _Arg != null) _Button.onClick.AddListener(() => _Method.Invoke(_Owner, new object[] { int.Parse(_Arg) }));
+			else if (_Button != null && _Method != null) _Button.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), _Owner, _Method));
 		}
 
 		/// <summary>The blank sound, animation and sprite that a scene object's code may ask for.</summary>

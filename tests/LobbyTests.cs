@@ -68,6 +68,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DebugScreenPresetReloadsTheLobbyWithItsAngleAndCamera()
+		{
+			StartInLobby();
+
+			Press("Screen3Button");
+			Player.Wait(1f);
+
+			Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+			Assert.Equal(40, UnityEngine.Object.FindObjectOfType<CurvedUI.CurvedUISettings>().Angle);
+			Assert.Equal(-2.46f, UnityEngine.GameObject.Find("MainCamera").transform.localPosition.z);
+		}
+
+		[Fact]
 		public void LeaderboardOpensAndLeadsBack()
 		{
 			StartInLobby();
