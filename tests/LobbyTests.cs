@@ -130,6 +130,19 @@ namespace Tests
 		// Daily shows the daily rows of the server stand-in's file (stubs/GameServer/leaderboard.txt) best first, with the
 		// player placed among them by the first start's 1000 credits.
 		[Fact]
+		public void DebugScreenPresetReloadsTheLobbyWithItsAngleAndCamera()
+		{
+			StartInLobby();
+
+			Press("Screen3Button");
+			Player.Wait(1f);
+
+			Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+			Assert.Equal(40, UnityEngine.Object.FindObjectOfType<CurvedUI.CurvedUISettings>().Angle);
+			Assert.Equal(-2.46f, UnityEngine.GameObject.Find("MainCamera").transform.localPosition.z);
+		}
+
+		[Fact]
 		public void LeaderboardOpensAndLeadsBack()
 		{
 			StartInLobby();
