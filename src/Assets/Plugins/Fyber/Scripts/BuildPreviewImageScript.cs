@@ -42,7 +42,7 @@ public class BuildPreviewImageScript : MonoBehaviour
         UserManager.Instance.UpdateRequiredText = ObscuredPrefs.GetString("UpdateRequiredText");
 
         UserManager.Instance.SlotSpinRandMin = ObscuredPrefs.GetInt("SpinRandMin", 5);
-        UserManager.Instance.SlotSpinRandMax = ObscuredPrefs.GetInt("SpinRandMax", 5);
+        UserManager.Instance.SlotSpinRandMax = ObscuredPrefs.GetInt("SpinRandMax", 15);
 
         UserManager.Instance.SlotChanceGetScatterInBonusGame = ObscuredPrefs.GetInt("ChanceScatterInBonus", 25);
 
