@@ -1,5 +1,6 @@
 // The tournament screens: the list (TournamentsMenu), one tournament's info (TournamentInfo, which a row's Info opens)
-// and the history (TournamentsHistory). Each is its controller, filled by reflection over its fields.
+// and the history (TournamentsHistory). Each is its controller, filled by reflection over its fields; TournamentInfo's
+// NotEnoughCreditPanel holds its text and starts hidden.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +34,15 @@ namespace Host
 			Scenes.Camera("MainCamera");
 			GameObject go = new GameObject(_Controller.Name);
 			go.AddComponent<AudioSource>();
-			Scenes.Fill(go.AddComponent(_Controller), 0, Create);
+			Component controller = go.AddComponent(_Controller);
+			Scenes.Fill(controller, 0, Create);
+			// TournamentInfo's panel for too few credits holds its message (texts.txt) and starts hidden
+			if (controller is CTournamentInfo info)
+			{
+				string[] row = SlotScenes.Data("texts.txt").First(r => r[0] == "NotEnoughCreditPanel");
+				Scenes.Child(row[1], info.NotEnoughCreditPanel.transform).AddComponent<Text>().text = string.Join(" ", row.Skip(2));
+				info.NotEnoughCreditPanel.SetActive(false);
+			}
 		}
 
 		// The type toggles and their pages, one a tournament type of the server's list (toggles named after the types);

@@ -89,6 +89,12 @@ public class CTournamentInfo : MonoBehaviour
     {
         m_Audio.PlayOneShot(ButtonClick);
 
+        if (m_Credits < m_EntryCost)
+        {
+            NotEnoughCreditPanel.SetActive(true);
+            return;
+        }
+
         var _Credits = m_Credits - m_EntryCost;
 
         ObscuredPrefs.SetBool("IsTournamentActive", true);
