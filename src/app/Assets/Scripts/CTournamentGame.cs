@@ -54,6 +54,8 @@ public class CTournamentGame : MonoBehaviour
 
     public void SavePlayerStates(int _WinSum, bool _IsBonusGameActive, int _BonusIconType, int _BonusSpinCount)
     {
+        // SERVER REQUEST
+        GameServer.TournamentServer.SaveMatch(m_MatchID, m_Score, m_SpinLeft, m_TimeLeft, _WinSum, _IsBonusGameActive, _BonusIconType, _BonusSpinCount);
     }
 
     public void LoadPlayerStates(string _MatchID, int _Score, int _SpinLeft, float _TimeLeft)
@@ -257,6 +259,9 @@ public class CTournamentGame : MonoBehaviour
     public void GameOver()
     {
         m_IsActive = false;
+
+        // the server keeps the match as it ended (no spins or no time left)
+        m_SlotMachine.SavePlayerStates();
     }
 
     // SERVER REQUEST

@@ -145,7 +145,8 @@ public class CTournamentHistory : MonoBehaviour
         m_MatchesData.Clear();
         foreach (GameServer.Match Match in GameServer.TournamentServer.GetMatches())
         {
-            m_MatchesData.Add(new CHistoryData(Match.ID, Match.Type, Match.Date, Match.StartTime, Match.EntryCost, -1, -1, 0, false));
+            m_MatchesData.Add(new CHistoryData(Match.ID, Match.Type, Match.Date, Match.StartTime, Match.EntryCost, Match.Place, Match.Prize, Match.PendingTime,
+                Match.Prize > 0 && !Match.IsPrizeTaken));
         }
 
         OnTreatedMatchesRequest();
@@ -153,6 +154,11 @@ public class CTournamentHistory : MonoBehaviour
 
     public void TakePrize(string _ID, int _PlayerPrize, int _PlayerPlace)
     {
+        // SERVER REQUEST: the prize is taken once
+        GameServer.TournamentServer.TakePrize(_ID);
+
+        m_Audio.PlayOneShot(Take);
+        AddCredits(_PlayerPrize);
     }
 
     private void OnTreatedMatchesRequest()

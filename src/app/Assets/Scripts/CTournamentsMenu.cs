@@ -114,8 +114,12 @@ public class CTournamentsMenu : MonoBehaviour
             GameServer.Tournament Data = m_Tournaments[i];
             UserManager.Instance.AddTournamentData(Data.Type, new CTournamentData(Data.Type, Data.Players, Data.PrizePool, Data.Name, Data.Description));
 
+            // The player's running match of this type (RePlay), else a new one
+            GameServer.Match Match = GameServer.TournamentServer.GetRunningMatch(Data.Type) ?? new GameServer.Match { SpinLeft = Data.Spins };
+
             CTournamentButton TournamentButton = Instantiate(TournamentPlayPlankBase);
-            TournamentButton.Init(this, null, Data.Type, Data.Bet, true, Data.Spins, 0, 0, 0, false, -1, 0, Data.EntryCost, m_Credits,
+            TournamentButton.Init(this, Match.ID, Data.Type, Data.Bet, true, Match.SpinLeft, Match.TimeLeft, Match.Score, Match.WinSum, Match.IsBonusGameActive,
+                Match.BonusIconType, Match.BonusSpinCount, Data.EntryCost, m_Credits,
                 Data.Name, Data.Players * Data.EntryCost, 0, TournamentPages[i]);
         }
 

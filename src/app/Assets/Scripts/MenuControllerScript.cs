@@ -103,8 +103,9 @@ public class MenuControllerScript : MonoBehaviour
 
     public void RunSlotInTournament()
     {
-        // the same as the tournament info's Play: the entry cost is taken from the credits
-        UserManager.Instance.SaveUserStates(ObscuredPrefs.GetInt("Credits") - UserManager.Instance.GetCurrentTournamentEntryCost());
+        // the same as the tournament info's Play: a new match (no ID yet) takes the entry cost from the credits
+        if (UserManager.Instance.GetCurrentTournament().m_ID == null)
+            UserManager.Instance.SaveUserStates(ObscuredPrefs.GetInt("Credits") - UserManager.Instance.GetCurrentTournamentEntryCost());
 
         ObscuredPrefs.SetBool("IsTournamentActive", true);
         ObscuredPrefs.Save();
