@@ -1,3 +1,5 @@
+using System.IO;
+using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Host;
 using UnityEngine.SceneManagement;
@@ -31,6 +33,24 @@ namespace Tests
 			Press("PlayButton");
 			Player.Wait(1f);
 		}
+
+		// The Sprint Cup's Info, then Play, with the first three reels all ST_1 and the others in turn ST_2 .. ST_10; then a
+		// spin, whose win is taken: 15 lines of three ST_1 at bet 10 score 7500.
+		static void PlaySprintForcedSpin()
+		{
+			OpenMenu();
+			Press("InfoButton");
+			Player.Frames(1);
+			Press("PlayButton");
+			ForceReels((r, i) => r < 3 ? "ST_1" : "ST_" + (2 + i % 9));
+			Player.Wait(1f);
+			Press("SpinButton");
+			Player.Wait(8f);
+			Press("TakeButton");
+			Player.Wait(1f);
+		}
+
+		static int Seconds(string _Time) { return int.Parse(_Time.Split(':')[0]) * 60 + int.Parse(_Time.Split(':')[1]); }
 
 		static void PlaySprintToTheEnd()
 		{
@@ -87,6 +107,92 @@ namespace Tests
 			Assert.Equal(1, Slot.GetBet());
 			Press("SpinButton");
 			Assert.Equal(900 - 15, int.Parse(Text("CreditsText")));
+		}
+
+		[Fact]
+		public void Slot1ShowsOtherSymbolsEachSpinAndScoresAForcedWin()
+		{
+			PlaySprintForcedSpin();
+			Assert.Equal("7500", Text("ScoreText"));
+			string[][] first = Player.SymbolGrid();
+
+			Press("SpinButton");
+			Player.Wait(8f);
+
+			Assert.NotEqual(first.Select(r => r[4]), Player.SymbolGrid().Select(r => r[4]));
+		}
+
+		[Fact]
+		public void AMatchLeftPartWayShowsRePlayAndGoesOnWithoutASecondEntryCost()
+		{
+			PlaySprintForcedSpin();
+			int time = Seconds(Text("TimeLeftText"));
+			Press("InfoButton");
+			Press("TournamentsButton");
+			Player.Wait(1.5f);
+			Assert.DoesNotContain(" PlayButton,", Player.Screen());
+
+			Press("RePlayButton");
+			Player.Wait(1f);
+
+			Assert.Equal("Slot1", Scene);
+			Assert.Equal(900, ObscuredPrefs.GetInt("Credits"));
+			Assert.Equal("7500", Text("ScoreText"));
+			Assert.Equal("4", Text("SpinLeftText"));
+			Assert.InRange(Seconds(Text("TimeLeftText")), time - 4, time);
+		}
+
+		[Fact]
+		public void AFinishedMatchShowsItsPlaceAndPrizeAfterItsTimeAndTakeAddsItOnce()
+		{
+			// a score of 7500 is second after the other players' 9000
+			PlaySprintForcedSpin();
+			Press("InfoButton");
+			Press("TournamentsButton");
+			Player.Wait(1.5f);
+			Press("HistoryButton");
+			Player.Frames(1);
+			Assert.Equal("Pending", Text("PlaceText"));
+
+			// the Sprint's 120 s since the match's start run out: the stand-in's match starts 120 s earlier
+			string matches = Path.Combine(UnityEngine.Application.persistentDataPath, "TournamentMatches.txt");
+			string[] match = File.ReadAllText(matches).Split('\t');
+			match[2] = (long.Parse(match[2]) - 120000).ToString();
+			File.WriteAllText(matches, string.Join("\t", match));
+			Press("ExitButton");
+			Player.Wait(1.5f);
+			Press("HistoryButton");
+			Player.Frames(1);
+			Assert.Equal("2", Text("PlaceText"));
+
+			Press("TakeButton");
+			Player.Wait(1f);
+			Assert.Equal("300", Text("PrizeText"));
+			Assert.Equal("1200", Text("UserCreditsText"));
+			Press("ExitButton");
+			Player.Wait(1.5f);
+			Press("HistoryButton");
+			Player.Frames(1);
+			Assert.DoesNotContain("TakeButton", Player.Screen());
+			Assert.Equal(1200, ObscuredPrefs.GetInt("Credits"));
+		}
+
+		[Fact]
+		public void PlayWithTooFewCreditsShowsThePanelAndKeepsTheCredits()
+		{
+			OpenMenu();
+			Player.Execute("toggle Royal");
+			Press("InfoButton");
+			Player.Frames(1);
+			Assert.Null(Text("NotEnoughCreditText"));
+
+			Press("PlayButton");
+			Player.Wait(1f);
+
+			Assert.Equal("TournamentInfo", Scene);
+			Assert.Equal("Not enough credits", Text("NotEnoughCreditText"));
+			Assert.Equal(1000, ObscuredPrefs.GetInt("Credits"));
+			Assert.Empty(GameServer.TournamentServer.GetMatches());
 		}
 
 		[Fact]
