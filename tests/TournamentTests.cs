@@ -34,15 +34,16 @@ namespace Tests
 			Player.Wait(1f);
 		}
 
-		// The Sprint Cup's Info, then Play, with the first three reels all ST_1 and the others in turn ST_2 .. ST_10; then a
-		// spin, whose win is taken: 15 lines of three ST_1 at bet 10 score 7500.
+		// The Sprint Cup's Info, then Play, with the first three reels all ST_1 and the others a round of ST_2 .. ST_9 (as
+		// the host's strips, a round that a spin of always the same length shows again); then a spin, whose win is taken:
+		// 15 lines of three ST_1 at bet 10 score 7500.
 		static void PlaySprintForcedSpin()
 		{
 			OpenMenu();
 			Press("InfoButton");
 			Player.Frames(1);
 			Press("PlayButton");
-			ForceReels((r, i) => r < 3 ? "ST_1" : "ST_" + (2 + i % 9));
+			ForceReels((r, i) => r < 3 ? "ST_1" : "ST_" + (2 + i % 8));
 			Player.Wait(1f);
 			Press("SpinButton");
 			Player.Wait(8f);
