@@ -100,7 +100,9 @@ public class CTournamentInfo : MonoBehaviour
         ObscuredPrefs.SetBool("IsTournamentActive", true);
         ObscuredPrefs.Save();
 
-        UserManager.Instance.SaveUserStates( _Credits);
+        // a new match (no ID yet) takes the entry cost; the row's running match goes on
+        if (UserManager.Instance.GetCurrentTournament().m_ID == null)
+            UserManager.Instance.SaveUserStates( _Credits);
 
         SceneManager.LoadScene("Slot1");
     }
