@@ -89,12 +89,20 @@ public class CTournamentInfo : MonoBehaviour
     {
         m_Audio.PlayOneShot(ButtonClick);
 
+        if (m_Credits < m_EntryCost)
+        {
+            NotEnoughCreditPanel.SetActive(true);
+            return;
+        }
+
         var _Credits = m_Credits - m_EntryCost;
 
         ObscuredPrefs.SetBool("IsTournamentActive", true);
         ObscuredPrefs.Save();
 
-        UserManager.Instance.SaveUserStates( _Credits);
+        // a new match (no ID yet) takes the entry cost; the row's running match goes on
+        if (UserManager.Instance.GetCurrentTournament().m_ID == null)
+            UserManager.Instance.SaveUserStates( _Credits);
 
         SceneManager.LoadScene("Slot1");
     }
