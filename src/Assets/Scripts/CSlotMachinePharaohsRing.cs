@@ -824,7 +824,7 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
         int lTempCredits = m_Credits + m_WinSum;
         for (int i = m_BetLineIndex; i >= 0; --i)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount <= lTempCredits)
+            if (GetBetByIndex(i) * m_ActivePayLinesCount * (IsExtraBetActive ? 2 : 1) <= lTempCredits)
             {
                 m_BetLineIndex = i;
                 break;
@@ -832,7 +832,7 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
         }
         for (int i = m_ActivePayLinesCount; i >= 1; --i)
         {
-            if (GetBet() * i <= lTempCredits)
+            if (GetBet() * i * (IsExtraBetActive ? 2 : 1) <= lTempCredits)
             {
                 m_ActivePayLinesCount = i;
                 lIsEnableAutoSpin = true;
@@ -929,9 +929,9 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
         BetLineText.text = GetBet().ToString();
 
         bool lIsCanIncLines = (m_ActivePayLinesCount < m_PayLines.Length)
-                                && (GetBet() * (m_ActivePayLinesCount + 1) <= m_Credits);
+                                && (GetBet() * (m_ActivePayLinesCount + 1) * (IsExtraBetActive ? 2 : 1) <= m_Credits);
         bool lIsCanIncBetLine = (m_BetLineIndex < (BetLineConfig.Length - 1))
-                                && (GetBetByIndex(m_BetLineIndex + 1) * m_ActivePayLinesCount <= m_Credits);
+                                && (GetBetByIndex(m_BetLineIndex + 1) * m_ActivePayLinesCount * (IsExtraBetActive ? 2 : 1) <= m_Credits);
 
         bool lIsCanChange = !m_IsAutoSpin && !m_IsBonusGameActive && !m_IsWonEffectEnabled && !m_IsRiskGameActive
                                 && (m_SpinedSymbolsCount <= 0) && (m_WinSum==0);

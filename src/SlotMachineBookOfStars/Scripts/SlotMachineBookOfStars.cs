@@ -948,7 +948,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 
 		for (int i = m_BetLineIndex; i >= 0; --i)
 		{
-			if (GetBetByIndex(i) * m_ActivePayLinesCount <= PotentialCredits)
+			if (GetBetByIndex(i) * m_ActivePayLinesCount * (IsExtraBetActive ? 2 : 1) <= PotentialCredits)
 			{
 				m_BetLineIndex = i;
 				break;
@@ -957,7 +957,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 
 		for (int i = m_ActivePayLinesCount; i >= 1; --i)
 		{
-			if (GetBet() * i <= PotentialCredits)
+			if (GetBet() * i * (IsExtraBetActive ? 2 : 1) <= PotentialCredits)
 			{
 				m_ActivePayLinesCount = i;
 				CanContinueGame = true;
@@ -1067,8 +1067,8 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 		LinesText.text = m_ActivePayLinesCount.ToString();
 		BetLineText.text = GetBet().ToString();
 
-		bool CanIncLines = m_ActivePayLinesCount < m_PayLines.Length && GetBet() * (m_ActivePayLinesCount + 1) <= m_Credits;
-		bool CanIncBetLine = m_BetLineIndex < BetLineConfig.Length - 1 && GetBetByIndex(m_BetLineIndex + 1) * m_ActivePayLinesCount <= m_Credits;
+		bool CanIncLines = m_ActivePayLinesCount < m_PayLines.Length && GetBet() * (m_ActivePayLinesCount + 1) * (IsExtraBetActive ? 2 : 1) <= m_Credits;
+		bool CanIncBetLine = m_BetLineIndex < BetLineConfig.Length - 1 && GetBetByIndex(m_BetLineIndex + 1) * m_ActivePayLinesCount * (IsExtraBetActive ? 2 : 1) <= m_Credits;
 		bool CanDecLines = m_ActivePayLinesCount > 1;
 		bool CanDecBetLine = m_BetLineIndex > 0;
 		bool IsEnabled = !m_IsAutoSpin && !m_IsBonusGameActive &&

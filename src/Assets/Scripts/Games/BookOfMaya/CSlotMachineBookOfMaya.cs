@@ -831,7 +831,7 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 		int CreditsWithWin = m_Credits + m_WinSum;
 		for (int i = m_BetLineIndex; i >= 0; i--)
 		{
-			if (GetBetByIndex(i) * m_ActivePayLinesCount <= CreditsWithWin)
+			if (GetBetByIndex(i) * m_ActivePayLinesCount * (IsExtraBetActive ? 2 : 1) <= CreditsWithWin)
 			{
 				m_BetLineIndex = i;
 				break;
@@ -839,7 +839,7 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 		}
 		for (int i = m_ActivePayLinesCount; i >= 1; i--)
 		{
-			if (GetBet() * i <= CreditsWithWin)
+			if (GetBet() * i * (IsExtraBetActive ? 2 : 1) <= CreditsWithWin)
 			{
 				m_ActivePayLinesCount = i;
 				IsDecBets = true;
@@ -937,10 +937,10 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 		BetLineText.text = GetBet().ToString();
 
 		bool _IsIncLinesEnabled = m_ActivePayLinesCount < m_PayLines.Length && 
-			GetBet() * (m_ActivePayLinesCount + 1) <= m_Credits;
+			GetBet() * (m_ActivePayLinesCount + 1) * (IsExtraBetActive ? 2 : 1) <= m_Credits;
 
 		bool _IsIncBetLineEnabled = m_BetLineIndex < BetLineConfig.Length - 1 && 
-			GetBetByIndex(m_BetLineIndex + 1) * m_ActivePayLinesCount <= m_Credits;
+			GetBetByIndex(m_BetLineIndex + 1) * m_ActivePayLinesCount * (IsExtraBetActive ? 2 : 1) <= m_Credits;
 		
 		bool _IsControlsEnabled = m_IsAutoSpin == false && 
 			m_IsBonusGameActive == false && m_IsWonEffectEnabled == false && 
