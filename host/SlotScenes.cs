@@ -43,10 +43,12 @@ namespace Host
 		}
 
 		static Dictionary<Type, Component[]> s_Symbols;
+		static string s_Game;
 
 		public static CSlotMachineBase Build(string _Game)
 		{
 			s_Symbols = new Dictionary<Type, Component[]>();
+			s_Game = _Game;
 			foreach (string camera in new[] { "MainCamera", "IconsCamera", "LinesCamera", "UICamera" }) Scenes.Camera(camera);
 			new GameObject("Canvas").AddComponent<Canvas>();
 
@@ -116,7 +118,7 @@ namespace Host
 
 		// --- symbols and strips ------------------------------------------------------------------------------------------
 
-		// One prefab a symbol type: its Type, Prefix and PayData, a sprite, an Animator and its last frame.
+		// One prefab a symbol type: its Type, Prefix and PayData (ST_RINGOFF a ring), a sprite, an Animator and its last frame.
 		static Component[] Symbols(Type _SymbolType)
 		{
 			if (s_Symbols.TryGetValue(_SymbolType, out Component[] found)) return found;
@@ -134,6 +136,7 @@ namespace Host
 				_SymbolType.GetField("Type").SetValue(symbol, value);
 				_SymbolType.GetField("Prefix")?.SetValue(symbol, value.ToString());
 				_SymbolType.GetField("PayData")?.SetValue(symbol, PayData(value.ToString()));
+				_SymbolType.GetField("IsRingType")?.SetValue(symbol, value.ToString() == "ST_RINGOFF");
 				Scenes.Fill(symbol, 1);
 				symbols.Add(symbol);
 			}
@@ -244,7 +247,8 @@ namespace Host
 		static string[] Row(string _File, string _Key)
 		{
 			List<string[]> rows = Data(_File);
-			return rows.FirstOrDefault(r => r[0] == _Key) ?? rows.First(r => r[0] == "normal");
+			return rows.Where(r => r[0] == s_Game).Select(r => r.Skip(1).ToArray()).FirstOrDefault(r => r[0] == _Key)
+				?? rows.FirstOrDefault(r => r[0] == _Key) ?? rows.First(r => r[0] == "normal");
 		}
 
 		static float[] Numbers(string[] _Row) { return _Row.Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray(); }
