@@ -8,7 +8,8 @@ using Xunit;
 namespace Tests
 {
 	// The rules the slot games rest on, through LuckyCoin (a wild + scatter game with the wild x2 rule) and BookOfRa
-	// (the book: wild and scatter, free games with an expanding symbol). Pay table: host/data/paytable.txt.
+	// (the book: wild and scatter, free games with an expanding symbol), and the extra bet through PharaohsRing and
+	// BookOfMaya. Pay table: host/data/paytable.txt.
 	public class SlotRulesTests : GameTest
 	{
 		static CSlotMachineBase Machine { get { return Object.FindObjectOfType<CSlotMachineBase>(); } }
@@ -106,6 +107,52 @@ namespace Tests
 			Assert.True(machine.IsBonusGameActive());
 			Assert.NotEqual(ESymbolTypeBookOfRa.ST_INVALID, machine.GetBonusIconType());
 			Assert.InRange(int.Parse(Text("SpinCountText")), 1, 10);
+		}
+
+		[Theory]
+		[InlineData(2, false)]
+		[InlineData(3, true)]
+		public void TheBookStartsFreeGamesFromThreeBooks(int _Books, bool _Starts)
+		{
+			StartGame("BookOfRa");
+			ForceReels((r, i) => r < _Books && i % 3 == 0 ? "ST_WILD" : Losing(r, i));
+			Player.Wait(1f);
+
+			Spin(12f);
+			Player.Wait(15f);
+
+			Assert.Equal(_Starts, Machine.IsBonusGameActive());
+		}
+
+		[Fact]
+		public void ARingIsWildWithTheExtraBetOnly()
+		{
+			StartGame("PharaohsRing");
+			ForceReels((r, i) => r < 2 ? "ST_3" : r == 2 && i % 3 == 0 ? "ST_RINGOFF" : Losing(r, i));
+			Player.Wait(1f);
+
+			Press("DecLinesButton");	// the extra bet off
+			Player.Wait(0.5f);
+			Spin();
+			Assert.Equal(0, Number("WinText"));
+
+			Press("IncLinesButton");	// and on
+			Player.Wait(0.5f);
+			Spin();
+			Assert.True(Number("WinText") > 0);
+		}
+
+		[Fact]
+		public void ABetRaiseThatTheExtraBetTakesPastTheCreditsIsRefused()
+		{
+			StartGame("BookOfMaya");
+			Player.Wait(1f);
+
+			for (int i = 0; i < 6; i++) { Player.Execute("press IncBetLineButton"); Player.Wait(0.5f); }
+
+			// the extra bet doubles 20 x 15 lines; 50 x 15 x 2 would pass the 1000 credits
+			Assert.Equal(600, Number("BetText"));
+			Assert.DoesNotContain("IncBetLineButton", Player.Screen());
 		}
 
 		[Fact]
