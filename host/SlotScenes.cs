@@ -247,8 +247,8 @@ namespace Host
 		static string[] Row(string _File, string _Key)
 		{
 			List<string[]> rows = Data(_File);
-			return rows.Where(r => r[0] == s_Game).Select(r => r.Skip(1).ToArray()).FirstOrDefault(r => r[0] == _Key)
-				?? rows.FirstOrDefault(r => r[0] == _Key) ?? rows.First(r => r[0] == "normal");
+			IEnumerable<string[]> game = rows.Where(r => r[0] == s_Game).Select(r => r.Skip(1).ToArray());
+			return new[] { _Key, "normal" }.SelectMany(k => game.Concat(rows).Where(r => r[0] == k)).First();
 		}
 
 		static float[] Numbers(string[] _Row) { return _Row.Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray(); }

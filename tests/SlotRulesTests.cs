@@ -131,15 +131,15 @@ namespace Tests
 			ForceReels((r, i) => r < 2 ? "ST_3" : r == 2 && i % 3 == 0 ? "ST_RINGOFF" : Losing(r, i));
 			Player.Wait(1f);
 
+			Spin();	// the extra bet is on from the start
+			Assert.True(Number("WinText") > 0);
+			Press("TakeButton");
+			Player.Wait(6f);
+
 			Press("DecLinesButton");	// the extra bet off
 			Player.Wait(0.5f);
 			Spin();
 			Assert.Equal(0, Number("WinText"));
-
-			Press("IncLinesButton");	// and on
-			Player.Wait(0.5f);
-			Spin();
-			Assert.True(Number("WinText") > 0);
 		}
 
 		[Fact]

@@ -189,6 +189,7 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
     {
         InitPayLines();
         InitReels();
+        SetStatusExtraBetActive();
         InitSymbols();
         m_BonusGame.Init(this);
         m_RiskGame.Init(this);

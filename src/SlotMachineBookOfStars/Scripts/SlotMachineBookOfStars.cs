@@ -228,6 +228,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 	{
 		InitPayLines();
 		InitReels();
+		SetStatusExtraBetActive();
 		InitSymbols();
 
 		m_BonusGame.Init(this);
