@@ -75,11 +75,7 @@ namespace Host
 		// and the pages' contents as on the tournament screens.
 		static object Leaderboard(Type _Type, string _Name, Transform _Parent, int _Depth)
 		{
-			if (_Type == typeof(List<Toggle>))
-			{
-				ToggleGroup group = _Parent.gameObject.AddComponent<ToggleGroup>();
-				return LeaderboardServer.GetBoards().Select(b => { Toggle toggle = Scenes.Child(b, _Parent).AddComponent<Toggle>(); toggle.group = group; return toggle; }).ToList();
-			}
+			if (_Type == typeof(List<Toggle>)) return TournamentScenes.Toggles(LeaderboardServer.GetBoards(), _Parent);
 			if (_Type == typeof(List<ScrollRect>)) return LeaderboardServer.GetBoards().Select(b => (ScrollRect)TournamentScenes.Create(typeof(ScrollRect), b + "Page", _Parent, _Depth)).ToList();
 			return TournamentScenes.Create(_Type, _Name, _Parent, _Depth);
 		}

@@ -50,11 +50,7 @@ namespace Host
 		public static object Create(Type _Type, string _Name, Transform _Parent, int _Depth)
 		{
 			if (_Type == typeof(MenuControllerScript)) return LobbyScenes.Lobby(UnityEngine.Object.FindObjectOfType<Camera>());
-			if (_Type == typeof(List<Toggle>))
-			{
-				ToggleGroup group = _Parent.gameObject.AddComponent<ToggleGroup>();
-				return Types().Select(t => { Toggle toggle = Scenes.Child(t, _Parent).AddComponent<Toggle>(); toggle.group = group; return toggle; }).ToList();
-			}
+			if (_Type == typeof(List<Toggle>)) return Toggles(Types(), _Parent);
 			if (_Type == typeof(List<RectTransform>)) return Types().Select(t => (RectTransform)Scenes.Child(t + "Page", _Parent).transform).ToList();
 			if (_Type == typeof(ScrollRect))
 			{
@@ -71,6 +67,13 @@ namespace Host
 				return c;
 			}
 			return Scenes.Create(_Type, _Name, _Parent, _Depth);
+		}
+
+		/// <summary>One toggle a name, named after it, in one group under _Parent.</summary>
+		public static List<Toggle> Toggles(IEnumerable<string> _Names, Transform _Parent)
+		{
+			ToggleGroup group = _Parent.gameObject.AddComponent<ToggleGroup>();
+			return _Names.Select(n => { Toggle toggle = Scenes.Child(n, _Parent).AddComponent<Toggle>(); toggle.group = group; return toggle; }).ToList();
 		}
 
 		static IEnumerable<string> Types() { return TournamentServer.GetTournaments().Select(t => t.Type); }

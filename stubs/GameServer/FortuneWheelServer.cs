@@ -18,16 +18,10 @@ namespace GameServer
 	{
 		static string SpinsPath { get { return Path.Combine(Application.persistentDataPath, "FortuneWheelSpins.txt"); } }
 
-		static List<string[]> Rows()
-		{
-			return File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "GameServer", "fortunewheel.txt"))
-				.Where(l => l.Trim().Length > 0 && !l.StartsWith("#")).Select(l => l.Split('|').Select(w => w.Trim()).ToArray()).ToList();
-		}
-
 		/// <summary>The sectors in the order the wheel tries them, sector 0 first.</summary>
 		public static List<WheelSector> GetSectors()
 		{
-			return Rows().Where(w => w[0] != "RewardDays").Select(w => new WheelSector { Reward = int.Parse(w[0]), Percent = int.Parse(w[1]) }).ToList();
+			return TournamentServer.Rows("fortunewheel.txt").Where(w => w[0] != "RewardDays").Select(w => new WheelSector { Reward = int.Parse(w[0]), Percent = int.Parse(w[1]) }).ToList();
 		}
 
 		public static void AddSpin()
@@ -52,7 +46,7 @@ namespace GameServer
 		public static int GetRewardDay()
 		{
 			HashSet<DateTime> days = new HashSet<DateTime>(Spins().Select(t => DateTimeOffset.FromUnixTimeMilliseconds(t).LocalDateTime.Date));
-			int max = int.Parse(Rows().First(w => w[0] == "RewardDays")[1]);
+			int max = int.Parse(TournamentServer.Rows("fortunewheel.txt").First(w => w[0] == "RewardDays")[1]);
 			int day = 1;
 			while (day < max && days.Contains(DateTime.Today.AddDays(-day))) day++;
 			return day;

@@ -37,11 +37,16 @@ namespace GameServer
 	{
 		static string MatchesPath { get { return Path.Combine(Application.persistentDataPath, "TournamentMatches.txt"); } }
 
+		/// <summary>The rows of a plain data file beside the stand-in: columns split by '|', comments (#) and blank lines left out.</summary>
+		public static List<string[]> Rows(string _File)
+		{
+			return File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "GameServer", _File))
+				.Where(l => l.Trim().Length > 0 && !l.StartsWith("#")).Select(l => l.Split('|').Select(w => w.Trim()).ToArray()).ToList();
+		}
+
 		public static List<Tournament> GetTournaments()
 		{
-			return File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "GameServer", "tournaments.txt"))
-				.Where(l => l.Trim().Length > 0 && !l.StartsWith("#")).Select(l => l.Split('|').Select(w => w.Trim()).ToArray())
-				.Select(w => new Tournament
+			return Rows("tournaments.txt").Select(w => new Tournament
 				{
 					Type = w[0], Name = w[1], Description = w[2], Players = int.Parse(w[3]),
 					PrizePool = w[4].Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToList(),
