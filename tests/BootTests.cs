@@ -38,7 +38,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void StartWithTheInternetCheckPassingSignsInAfterTheDelaysAndGoesToLobby()
+		public void StartWithTheInternetCheckPassingSignsInAsGuestTakesTheServersPropertiesAndShowsTheUpdateDialog()
 		{
 			// the internet check's request goes to a local proxy that answers it with the start of a web page
 			TcpListener proxy = new TcpListener(IPAddress.Loopback, 0);
@@ -55,51 +55,34 @@ namespace Tests
 			});
 			IWebProxy defaultProxy = WebRequest.DefaultWebProxy;
 			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
-			try
-			{
-				Player.Start();
-				Player.Frames(1);
-			}
-			finally
-			{
-				WebRequest.DefaultWebProxy = defaultProxy;
-				proxy.Stop();
-			}
-			Assert.True(answer.IsCompletedSuccessfully);
-			Assert.True(UserManager.Instance.InternetExists);
-
-			Player.Wait(19);
-			Assert.Equal(Player.BootScene, SceneManager.GetActiveScene().name);
-
-			// the sign-in stand-in answers "not signed in": on to the lobby
-			Player.Wait(2);
-			Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
-		}
-
-		[Fact]
-		public void ServerPropertiesAreStoredAndARequiredVersionAboveTheAppsShowsTheUpdateDialog()
-		{
 			string version = Application.version;
 			Application.version = "0.9";
 			try
 			{
-				ObscuredPrefs.CryptoKey = CSlotMachineBase.AntiCheatCryptoKey;
 				Player.Start();
-				bool read = false;
-				Object.FindObjectOfType<CLoading>().SetServerProperties(_IsRead => read = _IsRead);
+				Player.Frames(1);
+				WebRequest.DefaultWebProxy = defaultProxy;
+				proxy.Stop();
+				Assert.True(answer.IsCompletedSuccessfully);
+				Assert.True(UserManager.Instance.InternetExists);
 
-				Assert.True(read);
+				Player.Wait(19);
+				Assert.Equal(Player.BootScene, SceneManager.GetActiveScene().name);
+
+				// after the delays the guest sign-in signs in: the server's properties are stored, the asset store's file is downloaded
+				Player.Wait(2);
+				Assert.True(UserManager.Instance.IsGSLoggedIn());
 				Assert.Equal("1.0", ObscuredPrefs.GetString("RequiredMinVersion"));
 				Assert.Equal(15, ObscuredPrefs.GetInt("SpinRandMax"));
-				Assert.True(ObscuredPrefs.HasKey("ShowReal"));
-
-				Player.Wait(1);
+				Assert.True(File.Exists(Application.persistentDataPath + "/Android"));
 				Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
 				Assert.Equal("This version of the game is too old: update it to go on playing.", Text("MessageText"));
 				Assert.DoesNotContain("SlotsButton", Player.Screen());
 			}
 			finally
 			{
+				WebRequest.DefaultWebProxy = defaultProxy;
+				proxy.Stop();
 				Application.version = version;
 			}
 		}

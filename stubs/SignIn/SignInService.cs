@@ -1,4 +1,5 @@
-// Stand-in for the Facebook and guest sign-in services, which are not rebuilt here: every sign-in answers "not signed in".
+// Stand-in for the Facebook and guest sign-in services, which are not rebuilt here: Facebook answers "not signed in"; the guest
+// sign-in, the game's own server's sign-in by device, which needs no account, answers "signed in".
 using System;
 using UnityEngine;
 
@@ -14,8 +15,8 @@ namespace SignIn
 
 		public static void GuestLogIn(Action<bool> _Callback)
 		{
-			Debug.Log("Sign-in stand-in: guest sign-in answers not signed in");
-			_Callback(false);
+			Debug.Log("Sign-in stand-in: guest sign-in answers signed in");
+			_Callback(true);
 		}
 	}
 }
