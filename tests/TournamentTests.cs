@@ -155,27 +155,34 @@ namespace Tests
 			Player.Frames(1);
 			Assert.Equal("Pending", Text("PlaceText"));
 
-			// the Sprint's 120 s since the match's start run out: the stand-in's match starts 120 s earlier
+			// the Sprint's 120 s since the match's start run out: the stand-in's match starts 120 s earlier; a later match of
+			// the same ID (the game names a match by its game time) scored 9500, first
 			string matches = Path.Combine(UnityEngine.Application.persistentDataPath, "TournamentMatches.txt");
 			string[] match = File.ReadAllText(matches).Split('\t');
 			match[2] = (long.Parse(match[2]) - 120000).ToString();
-			File.WriteAllText(matches, string.Join("\t", match));
+			string second = string.Join("\t", match);
+			match[2] = (long.Parse(match[2]) + 1).ToString();
+			match[4] = "9500";
+			File.WriteAllText(matches, second + string.Join("\t", match));
 			Press("ExitButton");
 			Player.Wait(1.5f);
 			Press("HistoryButton");
 			Player.Frames(1);
-			Assert.Equal("2", Text("PlaceText"));
+			Assert.Equal("1", Text("PlaceText"));
 
+			// each row's Take adds its own prize
 			Press("TakeButton");
 			Player.Wait(1f);
-			Assert.Equal("300", Text("PrizeText"));
-			Assert.Equal("1200", Text("UserCreditsText"));
+			Assert.Equal("500", Text("PrizeText"));
+			Press("TakeButton");
+			Player.Wait(1f);
+			Assert.Equal("1700", Text("UserCreditsText"));
 			Press("ExitButton");
 			Player.Wait(1.5f);
 			Press("HistoryButton");
 			Player.Frames(1);
 			Assert.DoesNotContain("TakeButton", Player.Screen());
-			Assert.Equal(1200, ObscuredPrefs.GetInt("Credits"));
+			Assert.Equal(1700, ObscuredPrefs.GetInt("Credits"));
 		}
 
 		[Fact]

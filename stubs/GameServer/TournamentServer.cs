@@ -71,9 +71,11 @@ namespace GameServer
 			});
 		}
 
-		public static void TakePrize(string _ID)
+		/// <summary>Marks the prize of the match a history row shows taken: the first of that ID with that prize not taken yet
+		/// (the game's match IDs can repeat).</summary>
+		public static void TakePrize(string _ID, int _Prize)
 		{
-			Change(_ID, m => m.IsPrizeTaken = true);
+			Change(_ID, m => m.IsPrizeTaken = true, m => !m.IsPrizeTaken && m.Prize == _Prize);
 		}
 
 		/// <summary>The player's match of that type that can go on: spins and time left, its tournament's time not run out.</summary>
@@ -108,10 +110,11 @@ namespace GameServer
 			return _Match;
 		}
 
-		static void Change(string _ID, Action<Match> _Change)
+		// Changes the newest match of that ID, or with _Which the first of that ID that it picks.
+		static void Change(string _ID, Action<Match> _Change, Func<Match, bool> _Which = null)
 		{
 			List<Match> matches = GetMatches();
-			Match match = matches.LastOrDefault(m => m.ID == _ID);
+			Match match = _Which == null ? matches.LastOrDefault(m => m.ID == _ID) : matches.FirstOrDefault(m => m.ID == _ID && _Which(m));
 			if (match == null) return;
 			_Change(match);
 			File.WriteAllLines(MatchesPath, matches.Select(Line));

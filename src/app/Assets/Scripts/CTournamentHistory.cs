@@ -154,8 +154,8 @@ public class CTournamentHistory : MonoBehaviour
 
     public void TakePrize(string _ID, int _PlayerPrize, int _PlayerPlace)
     {
-        // SERVER REQUEST: the prize is taken once
-        GameServer.TournamentServer.TakePrize(_ID);
+        // SERVER REQUEST: the prize of this row's match is taken once
+        GameServer.TournamentServer.TakePrize(_ID, _PlayerPrize);
 
         m_Audio.PlayOneShot(Take);
         AddCredits(_PlayerPrize);
