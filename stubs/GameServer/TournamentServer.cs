@@ -64,7 +64,7 @@ namespace GameServer
 		/// <summary>Keeps the state the game sends with the match of that ID (the newest of that ID).</summary>
 		public static void SaveMatch(string _ID, int _Score, int _SpinLeft, float _TimeLeft, int _WinSum, bool _IsBonusGameActive, int _BonusIconType, int _BonusSpinCount)
 		{
-			Change(_ID, m =>
+			Change(ms => ms.LastOrDefault(m => m.ID == _ID), m =>
 			{
 				m.Score = _Score; m.SpinLeft = _SpinLeft; m.TimeLeft = _TimeLeft; m.WinSum = _WinSum;
 				m.IsBonusGameActive = _IsBonusGameActive; m.BonusIconType = _BonusIconType; m.BonusSpinCount = _BonusSpinCount;
@@ -75,7 +75,7 @@ namespace GameServer
 		/// (the game's match IDs can repeat).</summary>
 		public static void TakePrize(string _ID, int _Prize)
 		{
-			Change(_ID, m => m.IsPrizeTaken = true, m => !m.IsPrizeTaken && m.Prize == _Prize);
+			Change(ms => ms.FirstOrDefault(m => m.ID == _ID && !m.IsPrizeTaken && m.Prize == _Prize), m => m.IsPrizeTaken = true);
 		}
 
 		/// <summary>The player's match of that type that can go on: spins and time left, its tournament's time not run out.</summary>
@@ -110,11 +110,11 @@ namespace GameServer
 			return _Match;
 		}
 
-		// Changes the newest match of that ID, or with _Which the first of that ID that it picks.
-		static void Change(string _ID, Action<Match> _Change, Func<Match, bool> _Which = null)
+		// Changes the match that _Pick picks from the kept ones.
+		static void Change(Func<List<Match>, Match> _Pick, Action<Match> _Change)
 		{
 			List<Match> matches = GetMatches();
-			Match match = _Which == null ? matches.LastOrDefault(m => m.ID == _ID) : matches.FirstOrDefault(m => m.ID == _ID && _Which(m));
+			Match match = _Pick(matches);
 			if (match == null) return;
 			_Change(match);
 			File.WriteAllLines(MatchesPath, matches.Select(Line));
