@@ -584,6 +584,7 @@ public class CSlotMachineAncientArk : CSlotMachineBase
             m_WinSum = 0;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
 
             m_Audio.PlayOneShot(RiskLost);
         }
@@ -597,6 +598,7 @@ public class CSlotMachineAncientArk : CSlotMachineBase
             m_WinSum = m_WinSum * 2;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
 
             m_Audio.PlayOneShot(RiskWon);
         }
@@ -1341,13 +1343,14 @@ public class CSlotMachineAncientArk : CSlotMachineBase
                 CSymbolAncientArk Icon = m_Symbols[ReelIndex,SymbolIndex];
                 if(Icon.GetSymbolType() != GetBonusIconType())  continue;
                 
-                _SCCoords.Add(new Vector2(ReelIndex,SymbolIndex));
                 _SCSymbols.Add(Icon);
+                if(_SCIndexes.Contains(ReelIndex))  continue;
+                _SCCoords.Add(new Vector2(ReelIndex,SymbolIndex));
                 _SCIndexes.Add(ReelIndex);
             }
         }
 
-        int BonusIconCount = _SCSymbols.Count;
+        int BonusIconCount = _SCIndexes.Count;
         
         if(BonusIconCount == 0 || BonusIconCount < _SCSymbols[0].GetMinSize())
             return 0;
