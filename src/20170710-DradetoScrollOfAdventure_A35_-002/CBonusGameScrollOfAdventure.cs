@@ -378,7 +378,7 @@ public class CBonusGameScrollOfAdventure : MonoBehaviour
 
     private void SetFeatureWinText(float _WinSum)
     {
-        if (_WinSum > m_TotalWinSum)
+        if (_WinSum >= m_TotalWinSum)
             FeatureWinValueText.text = m_TotalWinSum.ToString();
         else
         {
