@@ -165,7 +165,14 @@ public class CLoading : MonoBehaviour
     {
         string AssetBundleStoreURL = ObscuredPrefs.GetString("AssetBundleStore") + "/Android/Android";
         WebClient client = new WebClient();
-        client.DownloadFile(AssetBundleStoreURL, Application.persistentDataPath + "/Android");
+        try
+        {
+            client.DownloadFile(AssetBundleStoreURL, Application.persistentDataPath + "/Android");
+        }
+        catch (WebException e)
+        {
+            Debug.Log("Asset bundle download failed: " + e.Message);
+        }
     }
 
     IEnumerator DelayAction(float _DeltaTime, Action _Callback)
