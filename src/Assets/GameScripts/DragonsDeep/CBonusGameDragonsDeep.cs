@@ -223,7 +223,7 @@ public class CBonusGameDragonsDeep : MonoBehaviour
 
     private void SetFeatureWinText(float _WinSum)
     {
-        if (_WinSum > m_TotalWinSum)
+        if (_WinSum >= m_TotalWinSum)
         {
             FeatureWinValueText.text = m_TotalWinSum.ToString();
         }
