@@ -596,6 +596,7 @@ public class CSlotMachineBookOfRaDeluxe : CSlotMachineBase
             m_WinSum = 0;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskLost);
         }
         else
@@ -609,6 +610,7 @@ public class CSlotMachineBookOfRaDeluxe : CSlotMachineBase
             m_WinSum *= 2;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskWon);
         }
     }
