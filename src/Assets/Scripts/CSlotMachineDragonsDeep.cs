@@ -587,6 +587,7 @@ public class CSlotMachineDragonsDeep : CSlotMachineBase
             m_WinSum = 0;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskLost);
         }
         else
@@ -600,6 +601,7 @@ public class CSlotMachineDragonsDeep : CSlotMachineBase
             m_WinSum = m_WinSum * 2;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskWon);
         }
     }
@@ -1074,15 +1076,10 @@ public class CSlotMachineDragonsDeep : CSlotMachineBase
                 WonSymbolsIndexes.Add(CheckIndex);
                 WonSymbols.Add(CurrSymbol);
 
-                if (FirstSymbolType == ESymbolTypeDragonsDeep.ST_WILD && CurrSymbolType == ESymbolTypeDragonsDeep.ST_WILD)
+                if (FirstSymbolType == ESymbolTypeDragonsDeep.ST_WILD && CurrSymbolType == ESymbolTypeDragonsDeep.ST_WILD && WilfSymbolsIndexes.Count == j)
                 {
                     WilfSymbolsIndexes.Add(CheckIndex);
                     WilfSymbols.Add(CurrSymbol);
-                }
-                else
-                {
-                    WilfSymbolsIndexes.Clear();
-                    WilfSymbols.Clear();
                 }
 
                 FirstSymbolType = CurrSymbolType;
