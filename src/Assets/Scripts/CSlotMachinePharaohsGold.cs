@@ -642,6 +642,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
                 m_Audio.PlayOneShot(RiskWon);
             }
         }
+        SavePlayerStates();
     }
 
     public void OnRiskGameHided()
@@ -1137,15 +1138,10 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
                 SymbolsIdx.Add(CheckIndex);
                 Symbols.Add(Symbol);
 
-                if (BaseSymbolType == ESymbolTypePharaohsGold.ST_WILD && CurrentSymbolType == ESymbolTypePharaohsGold.ST_WILD)
+                if (BaseSymbolType == ESymbolTypePharaohsGold.ST_WILD && CurrentSymbolType == ESymbolTypePharaohsGold.ST_WILD && WildSymbolsIdx.Count == CellIterator)
                 {
                     WildSymbolsIdx.Add(CheckIndex);
                     WildSymbols.Add(Symbol);
-                }
-                else
-                {
-                    WildSymbolsIdx.Clear();
-                    WildSymbols.Clear();
                 }
 
                 BaseSymbolType = CurrentSymbolType;
