@@ -595,6 +595,7 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
             m_WinSum = 0;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskLost);
         }
         else
@@ -607,6 +608,7 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
             m_WinSum *= 2;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskWon);
         }
     }
@@ -939,7 +941,7 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
         if(m_ActivePayLinesCount == UserManager.Instance.MaxLines 
          && !IsExtraBetActive) 
         {
-            lIsCanIncLines=true;
+            lIsCanIncLines = GetBet() * m_ActivePayLinesCount * 2 <= m_Credits;
         }
 
         IncLinesButton.interactable = lIsCanChange && lIsCanIncLines;
