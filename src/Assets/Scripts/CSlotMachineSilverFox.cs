@@ -607,6 +607,8 @@ public class CSlotMachineSilverFox : CSlotMachineBase
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
 
+			SavePlayerStates();
+
 			m_Audio.PlayOneShot(RiskLost);
 		}
 		else
@@ -623,6 +625,8 @@ public class CSlotMachineSilverFox : CSlotMachineBase
 
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+
+			SavePlayerStates();
 
 			m_Audio.PlayOneShot(RiskWon);
 		}
