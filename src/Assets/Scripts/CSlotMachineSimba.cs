@@ -686,6 +686,7 @@ public class CSlotMachineSimba : CSlotMachineBase
 			m_WinSum = 0;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskLost);
 		}
 		else
@@ -699,6 +700,7 @@ public class CSlotMachineSimba : CSlotMachineBase
 			m_WinSum = m_WinSum * 2;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskWon);			
 		}
 	}
@@ -922,7 +924,17 @@ public class CSlotMachineSimba : CSlotMachineBase
 		}
 		bool _CanPlay = false;
 		int _Sum = m_Credits + m_WinSum;
-		_CanPlay = true;
+		while(m_BetLineIndex > 0 && GetBet() * GetLinesLevelCoefValue() > _Sum)
+		{
+			m_BetLineIndex--;
+		}
+		while(LinesLevel > 1 && GetBet() * GetLinesLevelCoefValue() > _Sum)
+		{
+			LinesLevel--;
+			m_ActivePayLinesCount = (int)Mathf.Pow(3, LinesLevel);
+			ShowDisableCells();
+		}
+		_CanPlay = _Sum >= GetBet() * GetLinesLevelCoefValue();
 		UpdateBetLineControls();
 		if(_CanPlay == false)
 		{
