@@ -577,6 +577,7 @@ public class CSlotMachineUnicornMagic : CSlotMachineBase
 			m_WinSum = 0;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			//Lose code
 			m_Audio.PlayOneShot(RiskLost);
 		}
@@ -594,6 +595,7 @@ public class CSlotMachineUnicornMagic : CSlotMachineBase
 			m_WinSum *= 2;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskWon);
 		}
 	}
