@@ -128,6 +128,7 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
     private int m_ScatterCount;
     private bool m_CanContinueSpin;
     private bool m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
     private EEffectType m_CheatEffectType = EEffectType.ET_Grayscale;
     private AudioSource m_Audio;
     private AudioSource m_BonusBackAudio;
@@ -556,6 +557,7 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 			m_WinSum = 0;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskLost);
 		}
 		else
@@ -572,6 +574,7 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 				m_WinSum *= 2;
 				WinText.text = m_WinSum.ToString();
 				SetTournamentsWin(m_WinSum);
+				SavePlayerStates();
 				m_Audio.PlayOneShot(RiskWon);
 			}
 		}
@@ -949,7 +952,7 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 
 		if(m_ActivePayLinesCount == UserManager.Instance.MaxLines && IsExtraBetActive == false)
         {
-			_IsIncLinesEnabled = true;
+			_IsIncLinesEnabled = GetBet() * m_ActivePayLinesCount * 2 <= m_Credits;
         }
 		IncLinesButton.interactable = _IsControlsEnabled && _IsIncLinesEnabled;
 		IncBetLineButton.interactable = _IsControlsEnabled && _IsIncBetLineEnabled;
@@ -1451,6 +1454,10 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 	float CheckBonusGameIcon()
 	{
 		HideAllWonEffects();
+		if (m_BonusGame.IsExtraBetSpinned == false)
+		{
+			BonusSymbolOnReels.Clear();
+		}
 		List<Vector2> _SymbolCells = new List<Vector2>();
 		List<int> _Xs = new List<int>();
 		List<CSymbolBookOfMaya> _Symbols = new List<CSymbolBookOfMaya>();
@@ -1641,6 +1648,10 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 		TakeButton.interactable = true;
 		RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
+		if (m_WaitingCoroutine != null)
+		{
+			StopCoroutine(m_WaitingCoroutine);
+		}
 		PlayWaitingEffect();
 	}
 
@@ -1661,7 +1672,7 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 			}));
 		}
 		m_Audio.PlayOneShot(WaitingTakeWon);
-		StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
+		m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
 		{
 			PlayWaitingEffect();
 		}));
