@@ -215,7 +215,10 @@ public class CSlotMachineCloverOfFortune : CSlotMachineBase
                 StartSpin();
             }
             else
+            {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
+            }
         }
 
         //турнирный
@@ -648,6 +651,7 @@ public class CSlotMachineCloverOfFortune : CSlotMachineBase
             m_WinSum = 0;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskLost);
         }            
         else
@@ -661,6 +665,7 @@ public class CSlotMachineCloverOfFortune : CSlotMachineBase
             m_WinSum *= 2;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum); 
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskWon);          
         }       
     }
