@@ -714,6 +714,7 @@ public class CSlotMachineBookOfEgypt : CSlotMachineBase
 			m_WinSum = 0;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskLost);
 		}
         else
@@ -727,6 +728,7 @@ public class CSlotMachineBookOfEgypt : CSlotMachineBase
 			m_WinSum = (ObscuredInt)(m_WinSum * 2);
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
             m_Audio.PlayOneShot(RiskWon);
         }
     }
