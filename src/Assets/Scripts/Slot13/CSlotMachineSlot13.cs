@@ -717,6 +717,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
             m_WinSum = 0;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskLost);
         }
         else
@@ -728,6 +729,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
             m_WinSum = m_WinSum * 2;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskWon);
         }
     }
@@ -1158,15 +1160,10 @@ public class CSlotMachineSlot13 : CSlotMachineBase
                 SymbolsIndexesList.Add(NextIndex);
                 SymbolsList.Add(NextSymbol);
                 SymbolListForAnimWild.Add(new CSymbolSlot13WithPos(NextSymbol, (int)LineCells[NextIndex].x, (int)LineCells[NextIndex].y));
-                if (SuitableType == ESymbolTypeSlot13.ST_WILD && NextType == ESymbolTypeSlot13.ST_WILD)
+                if (SuitableType == ESymbolTypeSlot13.ST_WILD && NextType == ESymbolTypeSlot13.ST_WILD && WildSymbolsIndexesList.Count == j)
                 {
                     WildSymbolsIndexesList.Add(NextIndex);
                     WildSymbolsList.Add(NextSymbol);
-                }
-                else
-                {
-                    WildSymbolsIndexesList.Clear();
-                    WildSymbolsList.Clear();
                 }
                 SuitableType = NextType;
             }
