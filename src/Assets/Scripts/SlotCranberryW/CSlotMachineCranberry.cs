@@ -671,6 +671,7 @@ public class CSlotMachineWildAfrica : CSlotMachineBase
 			m_WinSum = 0;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskLost);
 		}
 		else
@@ -686,6 +687,7 @@ public class CSlotMachineWildAfrica : CSlotMachineBase
 			m_WinSum = m_WinSum*2;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskWon);
 		}
 	}
