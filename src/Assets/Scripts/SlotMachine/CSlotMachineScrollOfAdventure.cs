@@ -561,6 +561,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
             m_WinSum = 0; 
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskLost);
             return;
         }
@@ -575,6 +576,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
         m_WinSum = (ObscuredInt)(m_WinSum * 2);
         WinText.text = m_WinSum.ToString();
         SetTournamentsWin(m_WinSum);
+        SavePlayerStates();
         m_Audio.PlayOneShot(RiskWon);
     }
 
@@ -1291,13 +1293,14 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
                 CSymbolScrollOfAdventure Icon = m_Symbols[i, j];
                 if (Icon.GetSymbolType() != GetBonusIconType()) continue;
 
-                WonBonusLineCells.Add(new Vector2(i, j));
                 WonBonusIcons.Add(Icon);
+                if (WonBonusMainLineIndexes.Contains(i)) continue;
+                WonBonusLineCells.Add(new Vector2(i, j));
                 WonBonusMainLineIndexes.Add(i);
             }
         }
 
-        int WonSize = WonBonusIcons.Count;
+        int WonSize = WonBonusMainLineIndexes.Count;
         if (WonSize == 0 || WonSize < WonBonusIcons[0].GetMinSize()) return 0f;
 
         CSymbolScrollOfAdventure Icon2;
