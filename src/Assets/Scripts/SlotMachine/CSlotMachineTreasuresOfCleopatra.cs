@@ -530,11 +530,12 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
                     }
                 }
 
-                bool HasPossiblyResult = (IsScatter && (m_ScatterCount + ReelCount - _ReelIndex - 1 >= 3));
+                int RemainingReels = (CheckType == ECheckPayLinesType.LeftToRight) ? ReelCount - _ReelIndex - 1 : _ReelIndex;
+                bool HasPossiblyResult = (IsScatter && (m_ScatterCount + RemainingReels >= 3));
                 AudioClip Sound = HasPossiblyResult ? Scatters[m_ScatterCount - 1] : ReelStop; // 19.07.2022
                 m_Audio.PlayOneShot(Sound);
 
-                if (m_CanContinueSpin && m_ScatterCount >= 2 && _ReelIndex < ReelCount - 1)
+                if (m_CanContinueSpin && m_ScatterCount >= 2 && RemainingReels > 0)
                 {
                     StartCoroutine(DelayAction(Sound.length , () => // Ждем пока доиграет скаттер // 25.07.2022
                     {
@@ -543,9 +544,9 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
                     }));
 
                     float ReelDelayTime = ScatterSpinTime; // 25.07.2022
-                    for (int i = _ReelIndex; i < ReelCount - 1; i++)
+                    for (int i = 1; i <= RemainingReels; i++)
                     {
-                        m_Reels[i + 1].СontinueSpin(ReelDelayTime, ScatterSpinSpeed); // 25.07.2022
+                        m_Reels[(CheckType == ECheckPayLinesType.LeftToRight) ? _ReelIndex + i : _ReelIndex - i].СontinueSpin(ReelDelayTime, ScatterSpinSpeed); // 25.07.2022
                         ReelDelayTime += ScatterSpinTime / 2; // 25.07.2022
                     }
 
@@ -627,6 +628,7 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
 
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskLost);
         }
         else
@@ -640,6 +642,7 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
                 WinText.text = m_WinSum.ToString();
                 SetTournamentsWin(m_WinSum);
 
+                SavePlayerStates();
                 m_Audio.PlayOneShot(RiskWon);
             }
         }
@@ -1163,15 +1166,10 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
                 Symbols.Add(NextIndex);
                 SymbolList.Add(Symbol);
 
-                if (BaseSymbolType == ESymbolTypeTreasuresOfCleopatra.ST_WILD && Type == ESymbolTypeTreasuresOfCleopatra.ST_WILD)
+                if (BaseSymbolType == ESymbolTypeTreasuresOfCleopatra.ST_WILD && Type == ESymbolTypeTreasuresOfCleopatra.ST_WILD && WildSymbols.Count == j)
                 {
                     WildSymbols.Add(NextIndex);
                     WildSymbolList.Add(Symbol);
-                }
-                else
-                {
-                    WildSymbols.Clear();
-                    WildSymbolList.Clear();
                 }
 
                 BaseSymbolType = Type;
