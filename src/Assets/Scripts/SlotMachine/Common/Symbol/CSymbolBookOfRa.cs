@@ -262,13 +262,17 @@ public class CSymbolBookOfRa : CSymbolBase
                         }
                         m_ShiftedDistance	+= dy;
                         // Условие выполняется, когда отображается последний символ на текущем барабане
-                        if(m_CanRandomize && Mathf.CeilToInt(m_ShiftedDistance / m_CellHeight) == m_ShiftedCellsToRamdomized)
+                        if(m_CanRandomize && Mathf.CeilToInt(m_ShiftedDistance / m_CellHeight) >= m_ShiftedCellsToRamdomized)
                         {
                             MoveOn(m_RandomIndex);
                         }
                     }
                     else
                     {
+                        if(m_CanRandomize)
+                        {
+                            MoveOn(m_RandomIndex);
+                        }
                         m_TargetCellPosY = Mathf.CeilToInt(this.transform.position.y / m_CellHeight) * m_CellHeight;
                         m_ScrollType	= ScrollType.SCROLL_UP;
                         int _TargetIndex = Mathf.CeilToInt(m_TargetCellPosY / m_CellHeight) + 1;
