@@ -602,6 +602,7 @@ public class CSlotMachinePoseidonsTreasures : CSlotMachineBase
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
             m_Audio.PlayOneShot(RiskLost);
+            SavePlayerStates();
         }
         else
         {
@@ -614,6 +615,7 @@ public class CSlotMachinePoseidonsTreasures : CSlotMachineBase
                 WinText.text = m_WinSum.ToString();
                 SetTournamentsWin(m_WinSum);
                 m_Audio.PlayOneShot(RiskWon);
+                SavePlayerStates();
             }
         }
     }
