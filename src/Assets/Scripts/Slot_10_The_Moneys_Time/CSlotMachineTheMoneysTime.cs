@@ -659,6 +659,7 @@ public class CSlotMachineTheMoneysTime : CSlotMachineBase {
       m_WinSum = 0;
       WinText.text = m_WinSum.ToString();
       SetTournamentsWin(m_WinSum);
+      SavePlayerStates();
       m_Audio.PlayOneShot(RiskLost);
     }
     else
@@ -671,6 +672,7 @@ public class CSlotMachineTheMoneysTime : CSlotMachineBase {
       m_WinSum = 2*m_WinSum;      
       WinText.text = m_WinSum.ToString();
       SetTournamentsWin(m_WinSum);
+      SavePlayerStates();
       m_Audio.PlayOneShot(RiskWon);
     }    
   }
