@@ -222,6 +222,7 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 												else
 												{
 																m_IsBonusGameActive = false;
+																SetCurrentReel(false);
 												}
 								}
 
@@ -640,6 +641,8 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 
 												SetTournamentsWin(m_WinSum);
 
+												SavePlayerStates();
+
 												m_Audio.PlayOneShot(RiskLost);
 								}
 								else
@@ -659,6 +662,8 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 												WinText.text = m_WinSum.ToString();
 
 												SetTournamentsWin(m_WinSum);
+
+												SavePlayerStates();
 
 												m_Audio.PlayOneShot(RiskWon);
 								}																
