@@ -489,6 +489,7 @@ public class CSlotMachineEgyptianTreasures : CSlotMachineBase {
       WinText.text = m_WinSum.ToString();
 
       SetTournamentsWin(m_WinSum);
+      SavePlayerStates();
       m_Audio.PlayOneShot(RiskLost);
     }
     else {
@@ -499,6 +500,7 @@ public class CSlotMachineEgyptianTreasures : CSlotMachineBase {
         WinText.text = m_WinSum.ToString();
 
         SetTournamentsWin(m_WinSum);
+        SavePlayerStates();
         m_Audio.PlayOneShot(RiskWon);
       }
     }
