@@ -66,7 +66,7 @@ namespace ZalsaNia {
 		}
 
 		void OnDestroy() {
-			Ads.applicationIsQuitting = true;
+			if (instance == this) Ads.applicationIsQuitting = true;
 		}
 
 		public static bool IsSupport => isSupport;
