@@ -80,7 +80,7 @@ namespace ZalsaNia {
 			Log("OnSuccess: Coins=" + response.DeltaOfCoins.ToString() + "; TransId=" + response.LatestTransactionId);
 
 			if (this.latestTransactionId != response.LatestTransactionId) {
-				if (response.DeltaOfCoins > 1) {
+				if (response.DeltaOfCoins > 0) {
 					if (this.rewardNotifyCallback != null) {
 						this.rewardNotifyCallback(response.DeltaOfCoins);
 					}
