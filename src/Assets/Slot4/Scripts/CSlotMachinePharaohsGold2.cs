@@ -592,6 +592,7 @@ public class CSlotMachinePharaohsGold2 : CSlotMachineBase
 			m_WinSum = 0;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskLost);
 		}
 		else
@@ -605,6 +606,7 @@ public class CSlotMachinePharaohsGold2 : CSlotMachineBase
 			m_WinSum *= 2;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskWon);
 		}
 	}
