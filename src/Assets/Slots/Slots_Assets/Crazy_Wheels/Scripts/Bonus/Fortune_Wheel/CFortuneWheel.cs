@@ -213,6 +213,7 @@ public class CFortuneWheel : MonoBehaviour
         m_SpeedMax = SpeedMax;
         m_Acceleration = CalculateAcceleration(m_SpeedMax, AccelerationDistance);
         SpinButton.gameObject.SetActive(false);
+        StopButton.interactable = true;
         m_Audio.PlayOneShot(ButtonStartPressed);
     }
 
@@ -338,7 +339,7 @@ public class CFortuneWheel : MonoBehaviour
         TimeImage.SetActive(!_IsActive);
         SpinButton.gameObject.SetActive(_IsActive);
         SpinButton.interactable = _IsActive;
-        StopButton.interactable = _IsActive;	
+        StopButton.interactable = false;
     }
 
     //------------------------------------------------------------------------
