@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System.IO;
+using System.Globalization;
 
 public class UpdateControllerScript : MonoBehaviour
 {
@@ -26,17 +27,17 @@ public class UpdateControllerScript : MonoBehaviour
 
 		float CurrentVesion = 0;
 
-		if (float.TryParse(Application.version, out CurrentVesion) == false)
+		if (float.TryParse(Application.version, NumberStyles.Float, CultureInfo.InvariantCulture, out CurrentVesion) == false)
 			CurrentVesion = 0;
 
 		float RecommendedMinVersion = 0;
 
-		if (float.TryParse(UserManager.Instance.RecommendedMinVersion, out RecommendedMinVersion) == false)
+		if (float.TryParse(UserManager.Instance.RecommendedMinVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out RecommendedMinVersion) == false)
 			RecommendedMinVersion = 0;
 
 		float RequiredMinVersion = 0;
 
-		if (float.TryParse(UserManager.Instance.RequiredMinVersion, out RequiredMinVersion) == false)
+		if (float.TryParse(UserManager.Instance.RequiredMinVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out RequiredMinVersion) == false)
 			RequiredMinVersion = 0;
 
 		Debug.Log("CurrentVesion=" + CurrentVesion.ToString() + " RecommendedMinVersion=" + RecommendedMinVersion.ToString() + " RequiredMinVersion=" + RequiredMinVersion.ToString());
