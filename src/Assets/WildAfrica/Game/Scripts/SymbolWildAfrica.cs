@@ -273,7 +273,7 @@ public class CSymbolWildAfrica : CSymbolBase
                         }
 
                         m_ShiftedDistance += ShiftDistance;
-                        if (m_CanRandomize && Mathf.CeilToInt(m_ShiftedDistance / m_CellHeight) == m_ShiftedCellsToRamdomized)
+                        if (m_CanRandomize && Mathf.CeilToInt(m_ShiftedDistance / m_CellHeight) >= m_ShiftedCellsToRamdomized)
                         {
                             MoveOn(m_RandomIndex);
                             m_CanRandomize = false;
@@ -281,6 +281,11 @@ public class CSymbolWildAfrica : CSymbolBase
                     }
                     else
                     {
+                        if (m_CanRandomize)
+                        {
+                            MoveOn(m_RandomIndex);
+                            m_CanRandomize = false;
+                        }
                         m_TargetCellPosY        = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
                         m_ScrollType     = ScrollType.SCROLL_UP;
                     
