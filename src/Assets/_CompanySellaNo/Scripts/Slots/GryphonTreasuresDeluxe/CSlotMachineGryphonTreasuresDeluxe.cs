@@ -718,6 +718,7 @@ public class CSlotMachineGryphonTreasuresDeluxe : CSlotMachineBase
     		m_WinSum = 0;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 
     		m_Audio.PlayOneShot(RiskLost);
     	}
@@ -734,6 +735,7 @@ public class CSlotMachineGryphonTreasuresDeluxe : CSlotMachineBase
     		m_WinSum *= 2;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 
     		m_Audio.PlayOneShot(RiskWon);
     	}
@@ -1305,15 +1307,10 @@ public class CSlotMachineGryphonTreasuresDeluxe : CSlotMachineBase
 				Sats.Add(Index);
 				Symbols.Add(NextSymbol);
 
-				if(CurrentIcon == ESymbolTypeGryphonTreasuresDeluxe.ST_WILD && NextIcon == ESymbolTypeGryphonTreasuresDeluxe.ST_WILD)
+				if(CurrentIcon == ESymbolTypeGryphonTreasuresDeluxe.ST_WILD && NextIcon == ESymbolTypeGryphonTreasuresDeluxe.ST_WILD && WildSats.Count == SymbolIndex)
 				{
 					WildSats.Add(Index);
 					WildSymbols.Add(NextSymbol);
-				}
-				else
-				{
-					WildSats.Clear();
-					WildSymbols.Clear();
 				}
 
 
