@@ -626,6 +626,7 @@ public class CSlotMachineEmperorOfChina : CSlotMachineBase
             m_WinSum = 0;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskLost);
         }
         else
@@ -640,6 +641,7 @@ public class CSlotMachineEmperorOfChina : CSlotMachineBase
             m_WinSum *= 2;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskWon);
         }
     }
@@ -1149,15 +1151,10 @@ public class CSlotMachineEmperorOfChina : CSlotMachineBase
                 ChainIndexList.Add(LastIndex);
                 ChainSymbolList.Add(TempSymbol);
 
-                if (PrevSymbolType == ESymbolTypeEmperorOfChina.ST_WILD && Type == ESymbolTypeEmperorOfChina.ST_WILD)
+                if (WildChainIndexList.Count == i && Type == ESymbolTypeEmperorOfChina.ST_WILD)
                 {
                     WildChainIndexList.Add(LastIndex);
                     WildChainSymbolList.Add(TempSymbol);
-                }
-                else
-                {
-                    WildChainIndexList.Clear();
-                    WildChainSymbolList.Clear();
                 }
     
                 PrevSymbolType = Type;
