@@ -592,6 +592,7 @@ public class CSlotMachinePharaohsGold3 : CSlotMachineBase
 			m_WinSum = 0;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskLost);
 		}
 		else
@@ -605,6 +606,7 @@ public class CSlotMachinePharaohsGold3 : CSlotMachineBase
 			m_WinSum *= 2;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskWon);
 		}
 	}
@@ -1048,15 +1050,10 @@ public class CSlotMachinePharaohsGold3 : CSlotMachineBase
 				SymbolIndexes.Add(Index);
 				Symbols.Add(NewSymbol);
 
-				if (CachedType == ESymbolTypePharaohsGold3.ST_WILD && NewType == ESymbolTypePharaohsGold3.ST_WILD)
+				if (NewType == ESymbolTypePharaohsGold3.ST_WILD && CachedWildSymbolIndexes.Count == Symbols.Count - 1)
 				{
 					CachedWildSymbolIndexes.Add(Index);
 					CachedWildSymbols.Add(NewSymbol);
-				}
-				else
-				{
-					CachedWildSymbolIndexes.Clear();
-					CachedWildSymbols.Clear();
 				}
 				CachedType = NewType;
 			}
