@@ -506,6 +506,7 @@ public class CSlotMachineFlamingFruit : CSlotMachineBase
 			m_WinSum = 0;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin (m_WinSum);
+			SavePlayerStates ();
 			m_Audio.PlayOneShot (RiskLost);
 			return;
 		}
@@ -521,6 +522,7 @@ public class CSlotMachineFlamingFruit : CSlotMachineBase
 		m_WinSum *= 2;
 		WinText.text = m_WinSum.ToString();
 		SetTournamentsWin (m_WinSum);
+		SavePlayerStates ();
 		m_Audio.PlayOneShot (RiskWon);
 	}
 
