@@ -266,6 +266,11 @@ public class CSymbolDragonsDeep : CSymbolBase
                     }
                     else
                     {
+                        if (m_CanRandomize == true)
+                        {
+                            MoveOn(m_RandomIndex);
+                            m_CanRandomize = false;
+                        }
                         m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
                         m_ScrollType = ScrollType.SCROLL_UP;
 
