@@ -635,6 +635,8 @@ public class CSlotMachineRamses2 : CSlotMachineBase
                 m_Audio.PlayOneShot(RiskWon);
             }
         }
+
+        SavePlayerStates();
     }
 
     public void OnRiskGameHided()
