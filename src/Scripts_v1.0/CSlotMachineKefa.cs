@@ -1169,6 +1169,7 @@ public class CSlotMachineKefa : CSlotMachineBase
 			m_WinSum = 0;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskLost);
 			return;
 		}
@@ -1182,6 +1183,7 @@ public class CSlotMachineKefa : CSlotMachineBase
 		m_WinSum = m_WinSum * 2;
 		WinText.text = m_WinSum.ToString();
 		SetTournamentsWin(m_WinSum);
+		SavePlayerStates();
 		m_Audio.PlayOneShot(RiskWon);
 	}
 
