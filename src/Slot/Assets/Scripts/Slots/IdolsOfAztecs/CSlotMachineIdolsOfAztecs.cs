@@ -575,6 +575,7 @@ public class CSlotMachineIdolsOfAztecs : CSlotMachineBase
 				m_Audio.PlayOneShot(RiskWon);
 			}
 		}
+		SavePlayerStates();
 	}
 
 	public void OnRiskGameHided()
