@@ -672,6 +672,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 			WinText.text = m_WinSum.ToString();
 		
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskLost);
 		}
 		else
@@ -685,6 +686,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 				m_WinSum *= 2;
 				WinText.text = m_WinSum.ToString();
 				SetTournamentsWin(m_WinSum);
+				SavePlayerStates();
 				m_Audio.PlayOneShot(RiskWon);
 			}
 		}
@@ -1078,7 +1080,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 
 		if (m_ActivePayLinesCount == UserManager.Instance.MaxLines && !IsExtraBetActive)
 		{
-			CanIncLines = true;
+			CanIncLines = GetBet() * m_ActivePayLinesCount * 2 <= m_Credits;
 		}
 
 		IncLinesButton.interactable = IsEnabled && CanIncLines;
