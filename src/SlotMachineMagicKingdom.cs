@@ -652,6 +652,7 @@ public class CSlotMachineMagicKingdom: CSlotMachineBase
             m_WinSum = 0;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
 
             m_Audio.PlayOneShot(RiskLost);
         }
@@ -667,6 +668,7 @@ public class CSlotMachineMagicKingdom: CSlotMachineBase
             m_WinSum = m_WinSum * 2;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
 
             m_Audio.PlayOneShot(RiskWon);
         }
