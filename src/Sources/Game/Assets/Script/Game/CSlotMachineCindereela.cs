@@ -628,6 +628,7 @@ public class CSlotMachineCindereela : CSlotMachineBase
 			m_WinSum = 0;
 			this.WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 
 			m_Audio.PlayOneShot(RiskLost);
 			return;
@@ -643,6 +644,7 @@ public class CSlotMachineCindereela : CSlotMachineBase
 		m_WinSum = m_WinSum * 2;
 		this.WinText.text = m_WinSum.ToString();
 		SetTournamentsWin(m_WinSum);
+		SavePlayerStates();
 
 		m_Audio.PlayOneShot(RiskWon);
 	}
@@ -874,7 +876,7 @@ public class CSlotMachineCindereela : CSlotMachineBase
 		int _CreditsLimit = m_Credits + m_WinSum;
 		for (int i = m_BetLineIndex; i >= 0; i--)
 		{
-			if (GetBetByIndex(i) * m_ActivePayLinesCount <= _CreditsLimit)
+			if (GetBetByIndex(i) * m_ActivePayLinesCount <= _CreditsLimit || i == 0)
 			{
 				m_BetLineIndex = i;
 				break;
@@ -1142,15 +1144,10 @@ public class CSlotMachineCindereela : CSlotMachineBase
 				}
 				_WinCells.Add(_Index);
 				_WinSymbols.Add(_CurSymbol);
-				if (_WinSymbolType == ESymbolTypeCindereela.ST_WILD && _CheckSymbolType == ESymbolTypeCindereela.ST_WILD)
+				if (_CurSymbolType == ESymbolTypeCindereela.ST_INVALID && _CheckSymbolType == ESymbolTypeCindereela.ST_WILD)
 				{
 					_WinWildCells.Add(_Index);
 					_WinWildSymbols.Add(_CurSymbol);
-				}
-				else
-				{
-					_WinWildCells.Clear();
-					_WinWildSymbols.Clear();
 				}
 			    _WinSymbolType = _CheckSymbolType;
             }  
