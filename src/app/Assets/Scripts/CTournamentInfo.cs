@@ -111,12 +111,19 @@ public class CTournamentInfo : MonoBehaviour
     {
         m_Audio.PlayOneShot(ButtonClick);
 
+        if (m_Credits < m_EntryCost)
+        {
+            NotEnoughCreditPanel.SetActive(true);
+            return;
+        }
+
         var _Credits = m_Credits - m_EntryCost;
 
         ObscuredPrefs.SetBool("IsTournamentActive", true);
         ObscuredPrefs.Save();
 
-        UserManager.Instance.SaveUserStates( _Credits);
+        if (UserManager.Instance.GetCurrentTournament().m_ID == null)
+            UserManager.Instance.SaveUserStates( _Credits);
 
         SceneManager.LoadScene("LoadingAssetBundleScene");
     }
@@ -125,12 +132,19 @@ public class CTournamentInfo : MonoBehaviour
     {
         m_Audio.PlayOneShot(ButtonClick);
 
+        if (m_Credits < m_EntryCost)
+        {
+            NotEnoughCreditPanel.SetActive(true);
+            return;
+        }
+
         var _Credits = m_Credits - m_EntryCost;
 
         ObscuredPrefs.SetBool("IsTournamentActive", true);
         ObscuredPrefs.Save();
 
-        UserManager.Instance.SaveUserStates( _Credits);
+        if (UserManager.Instance.GetCurrentTournament().m_ID == null)
+            UserManager.Instance.SaveUserStates( _Credits);
 
         SceneManager.LoadScene("LoadingAssetBundleScene");
     }
