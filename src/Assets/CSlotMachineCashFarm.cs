@@ -605,6 +605,7 @@ public class CSlotMachineCashFarm : CSlotMachineBase
             m_WinSum = 0;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskLost);
         }
         else
@@ -620,6 +621,7 @@ public class CSlotMachineCashFarm : CSlotMachineBase
             m_WinSum *= 2;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskWon);
         }
     }

@@ -623,6 +623,7 @@ public class CSlotMachineTheMoneysTimeDeluxe : CSlotMachineBase
 			m_WinSum = 0;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin( m_WinSum );
+			SavePlayerStates();
 			m_Audio.PlayOneShot( RiskLost );
 		}
 		else
@@ -635,6 +636,7 @@ public class CSlotMachineTheMoneysTimeDeluxe : CSlotMachineBase
 				m_WinSum *= 2;
 				WinText.text = m_WinSum.ToString();
 				SetTournamentsWin( m_WinSum );
+				SavePlayerStates();
 				m_Audio.PlayOneShot( RiskWon );
 			}
 		}

@@ -531,6 +531,7 @@ public class CSlotMachineFruitsAndStars : CSlotMachineBase
 			m_WinSum = 0;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskLost);
 		}
 		else
@@ -545,6 +546,7 @@ public class CSlotMachineFruitsAndStars : CSlotMachineBase
 			m_WinSum *= 2;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 			m_Audio.PlayOneShot(RiskWon);
 		}
 	}

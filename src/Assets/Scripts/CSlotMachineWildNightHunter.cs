@@ -579,6 +579,7 @@ public class CSlotMachineWildNightHunter : CSlotMachineBase
             m_WinSum = 0;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskLost);
            
 
@@ -596,6 +597,7 @@ public class CSlotMachineWildNightHunter : CSlotMachineBase
                 m_WinSum = m_WinSum * 2;
                 WinText.text = m_WinSum.ToString();
                 SetTournamentsWin(m_WinSum);
+                SavePlayerStates();
                 m_Audio.PlayOneShot(RiskWon);
             }
 

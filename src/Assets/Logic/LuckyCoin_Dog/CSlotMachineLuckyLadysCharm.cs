@@ -597,6 +597,7 @@ public class CSlotMachineLuckyLadysCharm : CSlotMachineBase
             m_WinSum = 0;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
 
             m_Audio.PlayOneShot(RiskLost);
         }
@@ -611,6 +612,7 @@ public class CSlotMachineLuckyLadysCharm : CSlotMachineBase
             m_WinSum *= 2;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin(m_WinSum);
+            SavePlayerStates();
 
             m_Audio.PlayOneShot(RiskWon);
         }

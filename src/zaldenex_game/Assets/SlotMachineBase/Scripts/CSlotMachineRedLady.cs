@@ -589,6 +589,7 @@ public class CSlotMachineRedLady : CSlotMachineBase
 			m_WinSum = 0;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin (m_WinSum);
+			SavePlayerStates ();
 
 			m_Audio.PlayOneShot(RiskLost);
 		}
@@ -605,6 +606,7 @@ public class CSlotMachineRedLady : CSlotMachineBase
 			m_WinSum *= 2;
 			WinText.text = m_WinSum.ToString();
 			SetTournamentsWin(m_WinSum);
+			SavePlayerStates();
 
 			m_Audio.PlayOneShot(RiskWon);
 		}

@@ -501,6 +501,7 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
             m_WinSum = (int)0;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin((int)m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskLost);
         }
         else
@@ -514,6 +515,7 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
             m_WinSum *= 2;
             WinText.text = m_WinSum.ToString();
             SetTournamentsWin((int)m_WinSum);
+            SavePlayerStates();
             m_Audio.PlayOneShot(RiskWon);
         }
     }
