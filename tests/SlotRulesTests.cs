@@ -172,6 +172,11 @@ namespace Tests
 			int dealer = (int)risk.DealerCard.GetCardType(), player = (int)risk.PlayerCards[1].GetCardType();
 			int expected = player > dealer ? 1500 : player < dealer ? 0 : 750;
 			Assert.Equal(expected, Number("WinText"));
+
+			// a restart before Take credits the win the risk game left, not the one before it
+			Player.Start("LuckyCoin");
+			Player.Wait(1f);
+			Assert.Equal(985 + expected, Number("CreditsText"));
 		}
 
 		[Fact]
