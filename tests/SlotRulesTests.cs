@@ -197,6 +197,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SimbaLowersItsLinesLevelToTheCreditsLeft()
+		{
+			StartGame("Simba", 30);
+			ForceReels(Losing);
+			Player.Wait(1f);
+
+			// level 5 stakes 25; 5 credits left play level 2 (3), not a spin into negative credits
+			Spin();
+			Assert.Equal(5, Number("CreditsText"));
+			Assert.Equal(3, Number("BetText"));
+
+			Spin();
+			Assert.Equal(2, Number("CreditsText"));
+		}
+
+		[Fact]
 		public void LinesAndBetChangeWithinTheirLimits()
 		{
 			StartGame("LuckyCoin");
