@@ -60,6 +60,9 @@ namespace Tests
 		{
 			StartInLobby();
 			OpenFreeCredits();
+			// Stop before a spin does not use the spin up
+			Player.Execute("press StopButton");
+			Player.Wait(1f);
 			Press("SpinButton");
 			Player.Wait(14f);
 
