@@ -1195,15 +1195,10 @@ public class CSlotMachineMagicKingdom: CSlotMachineBase
                 SymRow.Add(Index2);
                 WonRow.Add(Symbol2);
 
-                if (LastSymType == ESymbolTypeMagicKingdom.ST_WILD && CurrentSymType == ESymbolTypeMagicKingdom.ST_WILD)
+                if (CurrentSymType == ESymbolTypeMagicKingdom.ST_WILD && WildRow.Count == cell)
                 {
                     WildRow.Add(Index2);
                     WildWonRow.Add(Symbol2);
-                }
-                else
-                {
-                    WildRow.Clear();
-                    WildWonRow.Clear();
                 }
                 LastSymType = CurrentSymType;
             }

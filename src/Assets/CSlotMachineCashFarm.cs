@@ -1164,7 +1164,7 @@ public class CSlotMachineCashFarm : CSlotMachineBase
                 reelIndexes.Add(ReelIndex);
                 symbols.Add(rightSymbol);
 
-                if (symbolType == ESymbolTypeCashFarm.ST_WILD && rightSymbolType == ESymbolTypeCashFarm.ST_WILD)
+                if (symbolType == ESymbolTypeCashFarm.ST_WILD && rightSymbolType == ESymbolTypeCashFarm.ST_WILD && reelWildIndexes.Count == j)
                 {
                     reelWildIndexes.Add(ReelIndex);
                     wilds.Add(rightSymbol);

@@ -784,15 +784,10 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
 				PayLineCellIndices.Add(CellIndex);
 				PayLineSymbols.Add(nextSymbol);
 
-				if (currentSymbolType == ESymbolTypeBookOfAztec.ST_WILD && nextSymbolType == ESymbolTypeBookOfAztec.ST_WILD)
+				if (nextSymbolType == ESymbolTypeBookOfAztec.ST_WILD && PayLineWildCellIndices.Count == j)
                 {
 					PayLineWildCellIndices.Add(CellIndex);
 					PayLineWildSymbols.Add(nextSymbol);
-				}
-                else
-                {
-					PayLineWildCellIndices.Clear();
-					PayLineWildSymbols.Clear();
 				}
 			
 				currentSymbolType = nextSymbolType;

@@ -1155,16 +1155,10 @@ public class CSlotMachineTheMoneysTimeDeluxe : CSlotMachineBase
 				WonSymbolIndexList.Add( CurrentIndex );
 				WonSymbolList.Add( Symbol );
 
-				if( CurrentSymbolType == ESymbolTypeTheMoneysTimeDeluxe.ST_WILD && SymbolType == ESymbolTypeTheMoneysTimeDeluxe.ST_WILD )
+				if( SymbolType == ESymbolTypeTheMoneysTimeDeluxe.ST_WILD && WonSymbolIndexListWild.Count == k )
 				{
 					WonSymbolIndexListWild.Add( CurrentIndex );
 					WonSymbolListWild.Add( Symbol );
-				}
-				else
-				{
-					// Очистка для подсчета уникала выигрыша по исходному символу линии
-					WonSymbolListWild.Clear();
-					WonSymbolIndexListWild.Clear();
 				}
 
 				CurrentSymbolType = SymbolType;

@@ -503,15 +503,10 @@ public class CSlotMachineKefa : CSlotMachineBase
 				cellIndexes.Add(index);
 				cellSymbols.Add(cellSymbol);
 
-				if ((firstType == ESymbolTypeKefa.ST_WILD) && (cellType == ESymbolTypeKefa.ST_WILD))
+				if ((cellType == ESymbolTypeKefa.ST_WILD) && (wildIndexes.Count == cellIndex))
 				{
 					wildIndexes.Add(index);
 					wildSymbols.Add(cellSymbol);
-				}
-				else
-				{
-					wildIndexes.Clear();
-					wildSymbols.Clear();
 				}
 				firstType = cellType;
 			}

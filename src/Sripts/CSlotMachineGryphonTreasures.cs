@@ -1070,15 +1070,10 @@ public class CSlotMachineGryphonTreasures : CSlotMachineBase
 				Indexes.Add(ReelIndex);
 				Symbols.Add(CurSymbol);
 
-				if ((FirstSymbolType == ESymbolTypeGryphonTreasures.ST_WILD) && (SymbolType == ESymbolTypeGryphonTreasures.ST_WILD))
+				if ((SymbolType == ESymbolTypeGryphonTreasures.ST_WILD) && (WildIndexes.Count == j))
 				{
 					WildIndexes.Add(ReelIndex);
 					WildSymbols.Add(CurSymbol);
-				}
-				else
-				{
-					WildIndexes.Clear();
-					WildSymbols.Clear();
 				}
 				FirstSymbolType = SymbolType;
 			}

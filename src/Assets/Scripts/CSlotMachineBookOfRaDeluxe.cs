@@ -1073,15 +1073,10 @@ public class CSlotMachineBookOfRaDeluxe : CSlotMachineBase
                 WonIconCellsY.Add(CellIndex);
                 WonIconList.Add(CheckSymbol);
                 //---------------------------------------------
-                if ( (BaseType == ESymbolTypeBookOfRaDeluxe.ST_WILD) && (Type == ESymbolTypeBookOfRaDeluxe.ST_WILD) )
+                if ( (Type == ESymbolTypeBookOfRaDeluxe.ST_WILD) && (ExtraWonIconCellsY.Count == i) )
                 {
                     ExtraWonIconCellsY.Add(CellIndex);
                     ExtraWonIconList.Add(CheckSymbol);
-                }
-                else
-                {
-                    ExtraWonIconCellsY.Clear();
-                    ExtraWonIconList.Clear();
                 }
                 //---------------------------------------------
                 BaseType = Type;

@@ -1011,15 +1011,12 @@ public class CSlotMachineFruitsAndStars : CSlotMachineBase
 				LineIndexes.Add(LineIndex);
 				LastLineSymbols.Add(SymbolNext);
 				//  Temp ignore wilds indexes
-				if (SymbolCurrentType == ESymbolTypeFruitsAndStars.ST_WILD && SymbolNextType == ESymbolTypeFruitsAndStars.ST_WILD)
+				if (SymbolNextType == ESymbolTypeFruitsAndStars.ST_WILD && WildLineIndexes.Count == j)
 				{
 					WildLineIndexes.Add(LineIndex);
 					WildLineSymbols.Add(SymbolNext);
 					continue;
 				}
-				//  Wild symbols chain is finished - replace main chain
-				WildLineIndexes.Clear();
-				WildLineSymbols.Clear();
 				SymbolCurrentType = SymbolNextType;
 			}
 			//  Check only required size

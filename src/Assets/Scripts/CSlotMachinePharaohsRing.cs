@@ -1060,15 +1060,10 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
                 lBaseIconIndexes.Add(lCurIndex);
                 lBaseIcons.Add(lCurIcon);
 
-                if (lFirstIconType == ESymbolTypePharaohsRing.ST_WILD && lCurIconType == ESymbolTypePharaohsRing.ST_WILD)
+                if (lCurIconType == ESymbolTypePharaohsRing.ST_WILD && lScatterIconIndexes.Count == i)
                 {
                     lScatterIconIndexes.Add(lCurIndex);
                     lScatterIcons.Add(lCurIcon);
-                }
-                else
-                {
-                    lScatterIconIndexes.Clear();
-                    lScatterIcons.Clear();
                 }
 
                 lFirstIconType = lCurIconType;

@@ -1135,15 +1135,10 @@ public class CSlotMachineSilverFox : CSlotMachineBase
 				cellSumbols.Add(nextSymbol);
 
 				// Check wild lines
-				if (type == ESymbolTypeSilverFox.ST_WILD && nextType == ESymbolTypeSilverFox.ST_WILD)
+				if (nextType == ESymbolTypeSilverFox.ST_WILD && cellReelsIndexesWild.Count == i)
 				{
 					cellReelsIndexesWild.Add(index);
 					cellSumbolsWild.Add(nextSymbol);
-				}
-				else
-				{
-					cellReelsIndexesWild.Clear();
-					cellSumbolsWild.Clear();
 				}
 
 				type = nextType;

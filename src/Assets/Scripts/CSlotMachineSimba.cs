@@ -1202,15 +1202,10 @@ public class CSlotMachineSimba : CSlotMachineBase
 				}
 				_OutLineCells.Add(_CurrentIndexAdd);
 				_Symbols.Add(_CurrentSymbol);
-				if(_SymbolType == ESymbolTypeSimba.ST_WILD && _CurrentSymbolType == ESymbolTypeSimba.ST_WILD)
+				if(_CurrentSymbolType == ESymbolTypeSimba.ST_WILD && _LineWildCells.Count == j)
 				{
 					_LineWildCells.Add(_CurrentIndexAdd);
 					_LineWildSymbols.Add(_CurrentSymbol);
-				}
-				else
-				{
-					_LineWildCells.Clear();
-					_LineWildSymbols.Clear();
 				}
 			}
 			int _OutLineCount = _OutLineCells.Count;

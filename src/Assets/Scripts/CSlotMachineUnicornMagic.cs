@@ -1057,16 +1057,11 @@ public class CSlotMachineUnicornMagic : CSlotMachineBase
 				}
 				AllLineSymbolIndexes.Add(CurrentY);
 				AllLineSymbols.Add(NextSymbol);
-				if (FirstSymbolType == ESymbolTypeUnicornMagic.ST_WILD &&
-				    NextSymbolType == ESymbolTypeUnicornMagic.ST_WILD)
+				if (NextSymbolType == ESymbolTypeUnicornMagic.ST_WILD &&
+				    SubLineSymbolIndexes.Count == j)
 				{
 					SubLineSymbolIndexes.Add(CurrentY);
 					SubLineSymbols.Add(NextSymbol);
-				}
-				else
-				{
-					SubLineSymbolIndexes.Clear();
-					SubLineSymbols.Clear();
 				}
 				FirstSymbolType = NextSymbolType;
 			}

@@ -1041,15 +1041,10 @@ public class CSlotMachineWildNightHunter : CSlotMachineBase
                 _Indexes.Add(_CheckSymbol);
                 _Symbols.Add(_CheckTarget);
 
-                if (_SymbolType == ESymbolTypeWildNightHunter.ST_WILD && _CheckSymbolType == ESymbolTypeWildNightHunter.ST_WILD)
+                if (_CheckSymbolType == ESymbolTypeWildNightHunter.ST_WILD && _ScatterIndexes.Count == j)
                 {
                     _ScatterIndexes.Add(_CheckSymbol);
                     _ScatterSymbols.Add(_CheckTarget);
-                }
-                else
-                {
-                    _ScatterIndexes.Clear();
-                    _ScatterSymbols.Clear();
                 }
 
                 _SymbolType = _CheckSymbolType;

@@ -1032,15 +1032,10 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
                 PayReelIndexes.Add(CurrentSymbolIndex);
                 PaySimbols.Add(FirstSymbol);
 
-                if (ExtraType == ESymbolTypeBookOfRa.ST_WILD && SymbolType == ESymbolTypeBookOfRa.ST_WILD)
+                if (SymbolType == ESymbolTypeBookOfRa.ST_WILD && PayBonusReelIndexes.Count == SymbolIndex)
                 {
                     PayBonusReelIndexes.Add(CurrentSymbolIndex);
                     PayBonusSimbols.Add(FirstSymbol);
-                }
-                else
-                {
-                    PayBonusReelIndexes.Clear();
-                    PayBonusSimbols.Clear();
                 }
                 ExtraType = SymbolType;
             }

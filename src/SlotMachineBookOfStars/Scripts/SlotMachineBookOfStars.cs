@@ -1217,15 +1217,10 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 				indexes.Add(CellIndex);
 				lineSymbols.Add(sym);
 
-				if (firstType == ESymbolTypeBookOfStars.ST_WILD && sType == ESymbolTypeBookOfStars.ST_WILD)
+				if (sType == ESymbolTypeBookOfStars.ST_WILD && ScatterIndexes.Count == index)
 				{
 					ScatterIndexes.Add(CellIndex);
 					ScatterLineSymbols.Add(sym);
-				}
-				else
-				{
-					ScatterIndexes.Clear();
-					ScatterLineSymbols.Clear();
 				}
 
 				firstType = sType;

@@ -1104,15 +1104,10 @@ public class CSlotMachineLuckyLadysCharm : CSlotMachineBase
 
                 baseIconIndexes.Add(sourceIndex);
                 baseIconList.Add(nextSymbol);
-                if (symbolType == ESymbolTypeLuckyLadysCharm.ST_WILD && nextSymbolType == ESymbolTypeLuckyLadysCharm.ST_WILD)
+                if (nextSymbolType == ESymbolTypeLuckyLadysCharm.ST_WILD && wildIconIndexes.Count == cellIndex)
                 {
                     wildIconIndexes.Add(sourceIndex);
                     wildIconList.Add(nextSymbol);
-                }
-                else 
-                {
-                    wildIconIndexes.Clear();
-                    wildIconList.Clear();
                 }
 
                 symbolType = nextSymbolType;

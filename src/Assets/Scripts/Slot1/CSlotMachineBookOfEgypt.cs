@@ -1202,15 +1202,10 @@ public class CSlotMachineBookOfEgypt : CSlotMachineBase
 				_IconsCount.Add(_OtherCellIndex);
 				_AnimatedIcons.Add(_NextSymbol);
 
-				if (_TestType == ESymbolTypeBookOfEgypt.ST_WILD && _NextType == ESymbolTypeBookOfEgypt.ST_WILD)
+				if (_NextType == ESymbolTypeBookOfEgypt.ST_WILD && _SpecialIconsCount.Count == j)
 				{
 					_SpecialIconsCount.Add(_OtherCellIndex);
 					_SpecialIcons.Add(_NextSymbol);
-				}
-				else
-				{
-					_SpecialIconsCount.Clear();
-					_SpecialIcons.Clear();
 				}
 
 				_TestType = _NextType;

@@ -1195,15 +1195,10 @@ public class CSlotMachineWildAfrica : CSlotMachineBase
 				WonLineIndexList.Add(Index);
 				WonLineSymbolList.Add(Symbol);
 
-				if (lastSymbolType == ESymbolTypeWildAfrica.ST_WILD && SymbolType == ESymbolTypeWildAfrica.ST_WILD)
+				if (SymbolType == ESymbolTypeWildAfrica.ST_WILD && WonLineWildIndexList.Count == j)
 				{
 					WonLineWildIndexList.Add(Index);
 					WonLineWildSymbolList.Add(Symbol);
-				}
-				else
-				{
-					WonLineWildIndexList.Clear();
-					WonLineWildSymbolList.Clear();
 				}
 
 				lastSymbolType = SymbolType;

@@ -993,15 +993,10 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
                 PayLineIndexes.Add(_i);
                 PayLineIcons.Add(_Symbol2);
                 
-                if ((WildCheck == ESymbolTypeScrollOfAdventure.ST_WILD) && (Type2 == ESymbolTypeScrollOfAdventure.ST_WILD))
+                if ((Type2 == ESymbolTypeScrollOfAdventure.ST_WILD) && (WildPayLineIndexes.Count == i))
                 {
                     WildPayLineIndexes.Add(_i);
                     WildPayLineIcons.Add(_Symbol2);
-                }
-                else
-                {
-                    WildPayLineIndexes.Clear();
-                    WildPayLineIcons.Clear();
                 }
 
                 WildCheck = Type2;

@@ -1058,15 +1058,10 @@ public class CSlotMachineDolphinAndPearls : CSlotMachineBase
                 LeftReelIndices.Add(Index);
                 LeftReelSymbols.Add(Symbol);
 
-                if (SymbolType == ESymbolTypeDolphinAndPearls.ST_WILD && Type == ESymbolTypeDolphinAndPearls.ST_WILD)
+                if (Type == ESymbolTypeDolphinAndPearls.ST_WILD && LeftReelWildIndices.Count == j)
                 {
                     LeftReelWildIndices.Add(Index);
                     LeftReelWildSymbols.Add(Symbol);
-                }
-                else
-                {
-                    LeftReelWildIndices.Clear();
-                    LeftReelWildSymbols.Clear();
                 }
 
                 SymbolType = Type;

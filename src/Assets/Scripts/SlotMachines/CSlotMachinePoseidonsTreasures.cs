@@ -1112,15 +1112,10 @@ public class CSlotMachinePoseidonsTreasures : CSlotMachineBase
                 Coords.Add(i2);
                 Symbols.Add(NextSymbol);
 
-                if (StartSymbolType == ESymbolTypePoseidonsTreasures.ST_WILD && SymbolType == ESymbolTypePoseidonsTreasures.ST_WILD)
+                if (SymbolType == ESymbolTypePoseidonsTreasures.ST_WILD && WildCoords.Count == j)
                 {
                     WildCoords.Add(i2);
                     WildSymbols.Add(NextSymbol);
-                }
-                else
-                {
-                    WildCoords.Clear();
-                    WildSymbols.Clear();
                 }
 
                 StartSymbolType = SymbolType;

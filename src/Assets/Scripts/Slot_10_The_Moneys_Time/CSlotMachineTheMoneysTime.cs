@@ -1143,15 +1143,10 @@ public class CSlotMachineTheMoneysTime : CSlotMachineBase {
           SymbolIndex.Add(Index);
           Symbols.Add(Symbol);
 
-          if(DefSymbolType == ESymbolTypeTheMoneysTime.ST_WILD && CurSymbolType == ESymbolTypeTheMoneysTime.ST_WILD)
+          if(CurSymbolType == ESymbolTypeTheMoneysTime.ST_WILD && SymbolIndexWild.Count == i)
           {
             SymbolIndexWild.Add(Index);
             SymbolsWild.Add(Symbol);
-          }
-          else
-          {
-            SymbolIndexWild.Clear();
-            SymbolsWild.Clear();
           }
           DefSymbolType = CurSymbolType;
         }

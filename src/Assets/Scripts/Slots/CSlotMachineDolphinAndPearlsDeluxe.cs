@@ -1173,15 +1173,10 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 																_StartReelIndexes.Add(_CurrentIndex);
 																_StartSymbols.Add(_CurrentSymbol);
 
-																if (_PrevSymbolType == ESymbolTypeDolphinAndPearlsDeluxe.ST_WILD && _CurrentSymbolType == ESymbolTypeDolphinAndPearlsDeluxe.ST_WILD)
+																if (_CurrentSymbolType == ESymbolTypeDolphinAndPearlsDeluxe.ST_WILD && _ExtraReelIndexes.Count == j)
 																{
 																				_ExtraReelIndexes.Add(_CurrentIndex);
 																				_ExtraSymbols.Add(_CurrentSymbol);
-																}
-																else
-																{
-																				_ExtraReelIndexes.Clear();
-																				_ExtraSymbols.Clear();
 																}
 																
 																_PrevSymbolType = _CurrentSymbolType;

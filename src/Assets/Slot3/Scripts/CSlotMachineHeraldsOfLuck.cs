@@ -1267,17 +1267,11 @@ public class CSlotMachineHeraldsOfLuck : CSlotMachineBase
                 Lines.Add(index);
                 Symbols.Add(Symbol);
 
-                if (SymbolType0 == ESymbolTypeHeraldsOfLuck.ST_WILD && SymbolType == ESymbolTypeHeraldsOfLuck.ST_WILD)
+                if (SymbolType == ESymbolTypeHeraldsOfLuck.ST_WILD && Lines0.Count == i)
                 {
                     // Found WILDs.
                     Lines0.Add(index);
                     Symbols0.Add(Symbol);
-                }
-                else
-                {
-                    // Other symbol.
-                    Lines0.Clear();
-                    Symbols0.Clear();
                 }
 
                 SymbolType0 = SymbolType;

@@ -1050,15 +1050,10 @@ public class CSlotMachinePharaohsGold2 : CSlotMachineBase
 				SymbolIndexes.Add(Index);
 				Symbols.Add(NewSymbol);
 
-				if (CachedType == ESymbolTypePharaohsGold2.ST_WILD && NewType == ESymbolTypePharaohsGold2.ST_WILD)
+				if (NewType == ESymbolTypePharaohsGold2.ST_WILD && CachedWildSymbolIndexes.Count == j)
 				{
 					CachedWildSymbolIndexes.Add(Index);
 					CachedWildSymbols.Add(NewSymbol);
-				}
-				else
-				{
-					CachedWildSymbolIndexes.Clear();
-					CachedWildSymbols.Clear();
 				}
 				CachedType = NewType;
 			}

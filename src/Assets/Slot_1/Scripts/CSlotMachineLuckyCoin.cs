@@ -1104,15 +1104,10 @@ public class CSlotMachineLuckyCoin : CSlotMachineBase
 
                 baseIconIndexes.Add(sourceIndex);
                 baseIconList.Add(nextSymbol);
-                if (symbolType == ESymbolTypeLuckyCoin.ST_WILD && nextSymbolType == ESymbolTypeLuckyCoin.ST_WILD)
+                if (nextSymbolType == ESymbolTypeLuckyCoin.ST_WILD && wildIconIndexes.Count == cellIndex)
                 {
                     wildIconIndexes.Add(sourceIndex);
                     wildIconList.Add(nextSymbol);
-                }
-                else 
-                {
-                    wildIconIndexes.Clear();
-                    wildIconList.Clear();
                 }
 
                 symbolType = nextSymbolType;

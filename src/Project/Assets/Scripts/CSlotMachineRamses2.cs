@@ -1134,15 +1134,10 @@ public class CSlotMachineRamses2 : CSlotMachineBase
                 lineIconIndexList.Add(CurrentReelIndex);
                 lineIconList.Add(otherSymbol);
 
-                if(baseSymbol == ESymbolTypeRamses2.ST_WILD && otherSymbolType == ESymbolTypeRamses2.ST_WILD)
+                if(otherSymbolType == ESymbolTypeRamses2.ST_WILD && wildIconIndexList.Count == iReelIndex)
                 {
                     wildIconIndexList.Add(CurrentReelIndex);
                     wildIconList.Add(otherSymbol);
-                }
-                else
-                {
-                    wildIconIndexList.Clear();
-                    wildIconList.Clear();
                 }
                 baseSymbol = otherSymbolType;
             }

@@ -1074,15 +1074,10 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 					}
 					_Ys.Add(SymbolIndex);
 					_Symbols.Add(symbol);
-					if (_SymbolType == ESymbolTypeBookOfMaya.ST_WILD && symbolType == ESymbolTypeBookOfMaya.ST_WILD)
+					if (symbolType == ESymbolTypeBookOfMaya.ST_WILD && _ScatterYs.Count == i)
 					{
 						_ScatterYs.Add(SymbolIndex);
 						_ScatterSymbols.Add(symbol);
-					}
-					else
-					{
-						_ScatterYs.Clear();
-						_ScatterSymbols.Clear();
 					}
 					_SymbolType = symbolType;
 				}

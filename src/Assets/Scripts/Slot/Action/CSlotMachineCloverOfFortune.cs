@@ -1115,16 +1115,11 @@ public class CSlotMachineCloverOfFortune : CSlotMachineBase
                 SymbolIndices.Add(CurrentCellindex);
                 Icons.Add(CurrentSymbol);
 
-                if (PreviousSymbolType == ESymbolTypeCSlotMachineCloverOfFortune.ST_WILD &&
-                    CurrentSymbolType == ESymbolTypeCSlotMachineCloverOfFortune.ST_WILD)
+                if (CurrentSymbolType == ESymbolTypeCSlotMachineCloverOfFortune.ST_WILD &&
+                    WildSymbolIndices.Count == CellIndex)
                 {
                     WildSymbolIndices.Add(CurrentCellindex);
                     WildIcons.Add(CurrentSymbol);
-                }
-                else
-                {
-                    WildSymbolIndices.Clear();
-                    WildIcons.Clear();
                 }
                 PreviousSymbolType = CurrentSymbolType;
             }

@@ -882,13 +882,9 @@ public class CSlotMachineEgyptianTreasures : CSlotMachineBase {
 
         CurrentWonIndexes.Add(CurrentIndex);
         CurrentWonSymbols.Add(Symbol2Instance);
-        if(SymbolType == ESymbolTypeEgyptianTreasures.ST_WILD && Symbol2Type == ESymbolTypeEgyptianTreasures.ST_WILD) {
+        if(Symbol2Type == ESymbolTypeEgyptianTreasures.ST_WILD && CurrentScatterIndexes.Count == j) {
           CurrentScatterIndexes.Add(CurrentIndex);
           CurrentScatterSymbols.Add(Symbol2Instance);
-        }
-        else {
-          CurrentScatterIndexes.Clear();
-          CurrentScatterSymbols.Clear();
         }
         SymbolType = Symbol2Type;
       }

@@ -1076,15 +1076,10 @@ public class CSlotMachineRedLady : CSlotMachineBase
                     indexes.Add(realI);
                     symbols.Add(symbol);
 
-                    if (firstType == ESymbolTypeRedLady.ST_WILD && symbolType == ESymbolTypeRedLady.ST_WILD)
+                    if (symbolType == ESymbolTypeRedLady.ST_WILD && scatterIndexes.Count == j)
                     {
                         scatterIndexes.Add(realI);
                         scatterSymbols.Add(symbol);
-                    }
-                    else
-                    {
-                        scatterIndexes.Clear();
-                        scatterSymbols.Clear();
                     }
                     firstType = symbolType;
                 }

@@ -1185,15 +1185,10 @@ public class CSlotMachineFruitsOfRa : CSlotMachineBase
 
 
                 // Оборачиваем id иконки в массив на тот случай если первой и единственной выигрышной иконкой будет Wild (в случае возврата подоходящей иконки с типом)
-                if (localSymbolType == ESymbolTypeFruitsOfRa.ST_WILD && nextSymbolType == ESymbolTypeFruitsOfRa.ST_WILD)
+                if (nextSymbolType == ESymbolTypeFruitsOfRa.ST_WILD && localIndexesWithWild.Count == j)
                 {
                     localIndexesWithWild.Add(position);
                     localSymbolsWithWild.Add(nextSymbol);
-                }
-                else
-                {
-                    localIndexesWithWild.Clear();
-                    localSymbolsWithWild.Clear();
                 }
 
 

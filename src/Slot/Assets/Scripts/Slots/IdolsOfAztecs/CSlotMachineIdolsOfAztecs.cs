@@ -1011,14 +1011,10 @@ public class CSlotMachineIdolsOfAztecs : CSlotMachineBase
 				WonColumns.Add(CurrentReelIndex);
 				WonIcons.Add(CurrentReelSymbolType);
 
-				if (MainWonSymbolID == ESymbolTypeIdolsOfAztecs.ST_WILD && CurrentReelSymbolID == ESymbolTypeIdolsOfAztecs.ST_WILD)
+				if (CurrentReelSymbolID == ESymbolTypeIdolsOfAztecs.ST_WILD && WildColumns.Count == j)
 				{
 					WildColumns.Add(CurrentReelIndex);
 					WildIcons.Add(CurrentReelSymbolType);
-				}
-				else {
-					WildColumns.Clear();
-					WildIcons.Clear();
 				}
 				MainWonSymbolID = CurrentReelSymbolID;
 			}

@@ -1043,14 +1043,10 @@ public class CSlotMachineAncientArk : CSlotMachineBase
                 _Indexes.Add(LineCellTargetIndex);
                 _Symbols.Add(TargetIcon);
 
-                if(IconType == ESymbolTypeAncientArk.ST_WILD && TargetType == ESymbolTypeAncientArk.ST_WILD)
+                if(TargetType == ESymbolTypeAncientArk.ST_WILD && _ScatterIndexes.Count == j)
                 {
                     _ScatterIndexes.Add(LineCellTargetIndex);
                     _ScatterSymbols.Add(TargetIcon);
-                }else
-                {
-                    _ScatterIndexes.Clear();
-                    _ScatterSymbols.Clear();
                 }
                 IconType = TargetType;
             }

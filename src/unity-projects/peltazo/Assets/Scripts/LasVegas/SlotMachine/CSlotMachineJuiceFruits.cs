@@ -980,15 +980,10 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
                 symbolIndexes.Add(index);
                 symbols.Add(_Symbol);
 
-                if (currentType == ESymbolTypeJuiceFruits.ST_WILD && _Type == ESymbolTypeJuiceFruits.ST_WILD)
+                if (_Type == ESymbolTypeJuiceFruits.ST_WILD && wildIndexes.Count == j)
                 {
                     wildIndexes.Add(index);
                     wilds.Add(_Symbol);
-                }
-                else
-                {
-                    wildIndexes.Clear();
-                    wilds.Clear();
                 }
 
                 currentType = _Type;

@@ -969,16 +969,11 @@ public class CSlotMachineFlamingFruit : CSlotMachineBase
 				}
 				foundReelIndexes.Add(nextPos);
 				foundSymbols.Add(nextSymbol);
-				if (theFirstType == ESymbolTypeFlamingFruit.ST_WILD && symbolType == ESymbolTypeFlamingFruit.ST_WILD) 
+				if (symbolType == ESymbolTypeFlamingFruit.ST_WILD && foundWildReelIndexes.Count == j) 
 				{
 					foundWildReelIndexes.Add (nextPos);
 					foundWildSymbols.Add (nextSymbol);
 				} 
-				else if (foundWildReelIndexes.Count > 0) 
-				{
-					foundWildReelIndexes.Clear ();
-					foundWildSymbols.Clear ();
-				}
 				theFirstType = symbolType;
 			}
 			int reelCount = foundReelIndexes.Count;
