@@ -156,6 +156,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LeadingWildsPayOnTheirOwnWhenThatPaysMore()
+		{
+			StartGame("LuckyCoin");
+			ForceReels((r, i) => r < 3 ? "ST_WILD" : r == 3 ? "ST_5" : "ST_6");
+			Player.Wait(1f);
+
+			Spin();
+
+			// three wilds pay 100, more than four ST_5 with a wild (25 x 2)
+			Assert.Equal(15 * 100, Number("WinText"));
+		}
+
+		[Fact]
 		public void TheRiskGameDoublesOrLosesTheWinByTheCardDrawn()
 		{
 			StartGame("LuckyCoin");
