@@ -917,7 +917,7 @@ public class CSlotMachineMagicKingdom: CSlotMachineBase
 
         for (int i = m_BetLineIndex; i >= 0; i--)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount <= CheckValue)
+            if (GetBetByIndex(i) * m_ActivePayLinesCount <= CheckValue || i == 0)
             {
                 m_BetLineIndex = i;
                 break;

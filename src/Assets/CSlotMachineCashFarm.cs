@@ -880,7 +880,7 @@ public class CSlotMachineCashFarm : CSlotMachineBase
 
         for (int i = m_BetLineIndex; i >= 0; i--)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount <= FullMoney)
+            if (GetBetByIndex(i) * m_ActivePayLinesCount <= FullMoney || i == 0)
             {
                 m_BetLineIndex = i;
                 break;

@@ -1546,7 +1546,7 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
 
 		for (int i = m_BetLineIndex; i >= 0; i--)
 		{
-			if (GetBetByIndex(i) * m_ActivePayLinesCount <= MoneyCount)
+			if (GetBetByIndex(i) * m_ActivePayLinesCount <= MoneyCount || i == 0)
 			{
 				m_BetLineIndex = i;
 				break;

@@ -883,7 +883,7 @@ public class CSlotMachineTheMoneysTimeDeluxe : CSlotMachineBase
 
 		for( int i = m_BetLineIndex; i >= 0; i -- )
 		{
-			if( GetBetByIndex( i ) * m_ActivePayLinesCount <= WinCredit )
+			if( GetBetByIndex( i ) * m_ActivePayLinesCount <= WinCredit || i == 0 )
 			{
 				m_BetLineIndex = i;
 				break;

@@ -1061,7 +1061,7 @@ public class CSlotMachineKefa : CSlotMachineBase
 		int Relance = m_Credits + m_WinSum;
 		for (int BetLinesIndexTmp = m_BetLineIndex; BetLinesIndexTmp >= 0; BetLinesIndexTmp--)
 		{
-			if (BetLineConfig[BetLinesIndexTmp] * m_ActivePayLinesCount <= Relance)
+			if (BetLineConfig[BetLinesIndexTmp] * m_ActivePayLinesCount <= Relance || BetLinesIndexTmp == 0)
 			{
 				m_BetLineIndex = BetLinesIndexTmp;
 				break;

@@ -840,7 +840,7 @@ public class CSlotMachineBookOfRaDeluxe : CSlotMachineBase
 
         for (int i = m_BetLineIndex; i >= 0; --i)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount <= GameCredits)
+            if (GetBetByIndex(i) * m_ActivePayLinesCount <= GameCredits || i == 0)
             {
                 m_BetLineIndex = i;
                 break;

@@ -819,7 +819,7 @@ public class CSlotMachineDragonsDeep : CSlotMachineBase
 
         for (int i = m_BetLineIndex; i >= 0; --i)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount <= MoneyForSpin)
+            if (GetBetByIndex(i) * m_ActivePayLinesCount <= MoneyForSpin || i == 0)
             {
                 m_BetLineIndex = i;
                 break;

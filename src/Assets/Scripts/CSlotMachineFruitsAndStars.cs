@@ -769,7 +769,7 @@ public class CSlotMachineFruitsAndStars : CSlotMachineBase
 		int TotalCredits = m_Credits + m_WinSum;
 		for( int i = m_BetLineIndex; i >= 0;  i-- )
 		{ 
-			if (GetBetByIndex(i) * m_ActivePayLinesCount <= TotalCredits)
+			if (GetBetByIndex(i) * m_ActivePayLinesCount <= TotalCredits || i == 0)
 			{
 				m_BetLineIndex = i;
 				break;

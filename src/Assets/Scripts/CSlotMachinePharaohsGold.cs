@@ -877,7 +877,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
         int AllCredits = m_Credits + m_WinSum;
         for (int BetLineIndexIterator = m_BetLineIndex; BetLineIndexIterator >= 0; --BetLineIndexIterator)
         {
-            if (GetBetByIndex(BetLineIndexIterator) * m_ActivePayLinesCount <= AllCredits)
+            if (GetBetByIndex(BetLineIndexIterator) * m_ActivePayLinesCount <= AllCredits || BetLineIndexIterator == 0)
             {
                 m_BetLineIndex = BetLineIndexIterator;
                 break;

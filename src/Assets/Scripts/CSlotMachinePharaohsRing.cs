@@ -827,7 +827,7 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
         int lTempCredits = m_Credits + m_WinSum;
         for (int i = m_BetLineIndex; i >= 0; --i)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount * (IsExtraBetActive ? 2 : 1) <= lTempCredits)
+            if (GetBetByIndex(i) * m_ActivePayLinesCount * (IsExtraBetActive ? 2 : 1) <= lTempCredits || i == 0)
             {
                 m_BetLineIndex = i;
                 break;

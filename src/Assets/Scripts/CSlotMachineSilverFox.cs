@@ -859,7 +859,7 @@ public class CSlotMachineSilverFox : CSlotMachineBase
 
 		for (int betLine = m_BetLineIndex; betLine >= 0; betLine--)
 		{
-			if (GetBetByIndex(betLine) * m_ActivePayLinesCount <= credits)
+			if (GetBetByIndex(betLine) * m_ActivePayLinesCount <= credits || betLine == 0)
 			{
 				m_BetLineIndex = betLine;
 				break;

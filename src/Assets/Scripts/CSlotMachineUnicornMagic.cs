@@ -801,7 +801,7 @@ public class CSlotMachineUnicornMagic : CSlotMachineBase
 		int MaxBank = m_Credits + m_WinSum;
 		for (int i = m_BetLineIndex; i >= 0; i--)
 		{
-			if (GetBetByIndex(i) * m_ActivePayLinesCount <= MaxBank) 
+			if (GetBetByIndex(i) * m_ActivePayLinesCount <= MaxBank || i == 0) 
 			{
 				m_BetLineIndex = i;
 				break;

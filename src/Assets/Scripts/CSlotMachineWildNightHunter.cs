@@ -810,7 +810,7 @@ public class CSlotMachineWildNightHunter : CSlotMachineBase
         int _CheckSum = m_Credits + m_WinSum;
         for (int i = m_BetLineIndex; i >= 0; i--)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount <= _CheckSum)
+            if (GetBetByIndex(i) * m_ActivePayLinesCount <= _CheckSum || i == 0)
             {
                 m_BetLineIndex = i;
                 break;

@@ -788,7 +788,7 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
         int _Credits = m_Credits + m_WinSum;
         for (int BetIndex = m_BetLineIndex; BetIndex >= 0; --BetIndex)
         {
-            if (GetBetByIndex(BetIndex) * m_ActivePayLinesCount <= _Credits)
+            if (GetBetByIndex(BetIndex) * m_ActivePayLinesCount <= _Credits || BetIndex == 0)
             {
                 m_BetLineIndex = BetIndex;
                 break;

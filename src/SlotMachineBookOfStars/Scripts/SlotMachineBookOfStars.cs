@@ -951,7 +951,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 
 		for (int i = m_BetLineIndex; i >= 0; --i)
 		{
-			if (GetBetByIndex(i) * m_ActivePayLinesCount * (IsExtraBetActive ? 2 : 1) <= PotentialCredits)
+			if (GetBetByIndex(i) * m_ActivePayLinesCount * (IsExtraBetActive ? 2 : 1) <= PotentialCredits || i == 0)
 			{
 				m_BetLineIndex = i;
 				break;

@@ -845,7 +845,7 @@ public class CSlotMachineLuckyLadysCharm : CSlotMachineBase
 
         for (int prevBetIndex = m_BetLineIndex; prevBetIndex >= 0; --prevBetIndex)
         {
-            if (GetBetByIndex(prevBetIndex) * m_ActivePayLinesCount <= totalCredits) 
+            if (GetBetByIndex(prevBetIndex) * m_ActivePayLinesCount <= totalCredits || prevBetIndex == 0) 
             {
                 m_BetLineIndex = prevBetIndex;
                 break;

@@ -953,7 +953,7 @@ public class CSlotMachineBookOfEgypt : CSlotMachineBase
 
 		for (int i = m_BetLineIndex; i >= 0; i--)
 		{
-			if ((GetBetByIndex(i) * m_ActivePayLinesCount) <= _CreditsSum)
+			if ((GetBetByIndex(i) * m_ActivePayLinesCount) <= _CreditsSum || i == 0)
 			{
 				m_BetLineIndex = i;
 				break;

@@ -922,7 +922,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
         int MaxPay = m_Credits + m_WinSum;
         for (int i = m_BetLineIndex; i >= 0; --i)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount <= MaxPay)
+            if (GetBetByIndex(i) * m_ActivePayLinesCount <= MaxPay || i == 0)
             {
                 m_BetLineIndex = i;
                 break;

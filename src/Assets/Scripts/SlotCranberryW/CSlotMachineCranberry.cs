@@ -930,7 +930,7 @@ public class CSlotMachineWildAfrica : CSlotMachineBase
 
 		for (int i = m_BetLineIndex; i >= 0; i--)
 		{
-			if (GetBetByIndex(i) * m_ActivePayLinesCount <= tmpCredits)
+			if (GetBetByIndex(i) * m_ActivePayLinesCount <= tmpCredits || i == 0)
 			{
 				m_BetLineIndex = i;
 				break;

@@ -782,7 +782,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
 
             for (int i = m_BetLineIndex; i >= 0; i--)
             {
-                if (GetBetByIndex(i) * m_ActivePayLinesCount <= TotalCredits)
+                if (GetBetByIndex(i) * m_ActivePayLinesCount <= TotalCredits || i == 0)
                 {
                     m_BetLineIndex = i;
                     break;

@@ -884,7 +884,7 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
         int AvaibleCredits = m_Credits + m_WinSum;
         for (int i = m_BetLineIndex; i >= 0; i--)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount <= AvaibleCredits)  // 15.07.2022
+            if (GetBetByIndex(i) * m_ActivePayLinesCount <= AvaibleCredits || i == 0)  // 15.07.2022
             {
                 m_BetLineIndex = i;
                 break;

@@ -825,7 +825,7 @@ public class CSlotMachineDolphinAndPearls : CSlotMachineBase
 
         for (int i = m_BetLineIndex; i >= 0; i--)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount <= CreditSum)
+            if (GetBetByIndex(i) * m_ActivePayLinesCount <= CreditSum || i == 0)
             {
                 m_BetLineIndex = i;
                 break;

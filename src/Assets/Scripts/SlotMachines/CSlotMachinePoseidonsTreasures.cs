@@ -858,7 +858,7 @@ public class CSlotMachinePoseidonsTreasures : CSlotMachineBase
 
         for (int i = m_BetLineIndex; i >= 0; i--)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount <= Credits)
+            if (GetBetByIndex(i) * m_ActivePayLinesCount <= Credits || i == 0)
             {
                 m_BetLineIndex = i;
                 break;

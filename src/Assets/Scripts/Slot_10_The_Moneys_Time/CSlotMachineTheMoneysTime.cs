@@ -893,7 +893,7 @@ public class CSlotMachineTheMoneysTime : CSlotMachineBase {
     int ActualCredit = m_Credits + m_WinSum;
     for(int i=m_BetLineIndex; i>=0; i--)
     {
-      if(GetBetByIndex(i)*m_ActivePayLinesCount <= ActualCredit) 
+      if(GetBetByIndex(i)*m_ActivePayLinesCount <= ActualCredit || i == 0) 
       {
         m_BetLineIndex = i;
         break;

@@ -912,7 +912,7 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 
 								for (int i = m_BetLineIndex; i >= 0; i--)
 								{
-												if (GetBetByIndex(i) * m_ActivePayLinesCount <= _TakenCredits)
+												if (GetBetByIndex(i) * m_ActivePayLinesCount <= _TakenCredits || i == 0)
 												{
 																m_BetLineIndex = i;
 																break;

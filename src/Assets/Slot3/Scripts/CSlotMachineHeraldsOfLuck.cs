@@ -972,7 +972,7 @@ public class CSlotMachineHeraldsOfLuck : CSlotMachineBase
         int AllCredits = m_Credits + m_WinSum;
         for (int LineIndex = m_BetLineIndex; LineIndex >= 0; LineIndex--)
         {
-            if (GetBetByIndex(LineIndex) * m_ActivePayLinesCount <= AllCredits)
+            if (GetBetByIndex(LineIndex) * m_ActivePayLinesCount <= AllCredits || LineIndex == 0)
             {
                 m_BetLineIndex = LineIndex;
                 break;

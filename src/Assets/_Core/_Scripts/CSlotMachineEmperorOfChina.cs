@@ -883,7 +883,7 @@ public class CSlotMachineEmperorOfChina : CSlotMachineBase
 
         for (int i = m_BetLineIndex; i >= 0; i--)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount <= l_Credits)
+            if (GetBetByIndex(i) * m_ActivePayLinesCount <= l_Credits || i == 0)
             {
                 this.m_BetLineIndex = i;
                 break;

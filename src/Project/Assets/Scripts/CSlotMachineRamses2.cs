@@ -868,7 +868,7 @@ public class CSlotMachineRamses2 : CSlotMachineBase
 
         for (int i = m_BetLineIndex.GetDecrypted() ; i >= 0; i--)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount <= balance)
+            if (GetBetByIndex(i) * m_ActivePayLinesCount <= balance || i == 0)
             {
                 m_BetLineIndex = i;
                 break;

@@ -834,7 +834,7 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 		int CreditsWithWin = m_Credits + m_WinSum;
 		for (int i = m_BetLineIndex; i >= 0; i--)
 		{
-			if (GetBetByIndex(i) * m_ActivePayLinesCount * (IsExtraBetActive ? 2 : 1) <= CreditsWithWin)
+			if (GetBetByIndex(i) * m_ActivePayLinesCount * (IsExtraBetActive ? 2 : 1) <= CreditsWithWin || i == 0)
 			{
 				m_BetLineIndex = i;
 				break;

@@ -877,7 +877,7 @@ public class CSlotMachineCloverOfFortune : CSlotMachineBase
 
         for (int I = m_BetLineIndex; I >= 0; I--)
         {
-            if (GetBetByIndex(I) * m_ActivePayLinesCount <= Money)
+            if (GetBetByIndex(I) * m_ActivePayLinesCount <= Money || I == 0)
             {
                 m_BetLineIndex = I;
                 break;

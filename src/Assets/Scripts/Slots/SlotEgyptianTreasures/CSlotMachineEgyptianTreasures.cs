@@ -680,7 +680,7 @@ public class CSlotMachineEgyptianTreasures : CSlotMachineBase {
     bool IsUserHasCredits = false;
     int AvailableCredits = m_Credits + m_WinSum;
     for(int BetIndex = m_BetLineIndex; BetIndex >= 0; --BetIndex) {
-      if(GetBetByIndex(BetIndex) * m_ActivePayLinesCount <= AvailableCredits) {
+      if(GetBetByIndex(BetIndex) * m_ActivePayLinesCount <= AvailableCredits || BetIndex == 0) {
         m_BetLineIndex = BetIndex;
         break;
       }

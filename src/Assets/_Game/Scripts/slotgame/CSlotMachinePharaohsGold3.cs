@@ -812,7 +812,7 @@ public class CSlotMachinePharaohsGold3 : CSlotMachineBase
 
 		for (int index = m_BetLineIndex; index >= 0; index--)
 		{
-			if (GetBetByIndex(index) * m_ActivePayLinesCount <= MaxMoney)
+			if (GetBetByIndex(index) * m_ActivePayLinesCount <= MaxMoney || index == 0)
 			{
 				m_BetLineIndex = index;
 				break;

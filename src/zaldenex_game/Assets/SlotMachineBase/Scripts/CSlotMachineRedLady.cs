@@ -829,7 +829,7 @@ public class CSlotMachineRedLady : CSlotMachineBase
         int totalSum = m_Credits + m_WinSum;
 		for (int i = m_BetLineIndex; i >= 0; --i)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount <= totalSum)
+            if (GetBetByIndex(i) * m_ActivePayLinesCount <= totalSum || i == 0)
             {
                 m_BetLineIndex = i;
                 break;

@@ -874,7 +874,7 @@ public class CSlotMachineFruitsOfRa : CSlotMachineBase
         // Уменьшение индекса ставки в случае недостатка кредитов для большей ставки
         for (int _BetLineIndex = m_BetLineIndex; _BetLineIndex >= 0; _BetLineIndex--)
         {
-            if (GetBetByIndex(_BetLineIndex) * m_ActivePayLinesCount <= wholePlayerCredits)
+            if (GetBetByIndex(_BetLineIndex) * m_ActivePayLinesCount <= wholePlayerCredits || _BetLineIndex == 0)
             {
                 m_BetLineIndex = _BetLineIndex;
                 break;

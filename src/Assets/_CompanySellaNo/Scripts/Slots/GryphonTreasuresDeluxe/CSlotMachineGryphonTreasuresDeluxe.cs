@@ -1010,7 +1010,7 @@ public class CSlotMachineGryphonTreasuresDeluxe : CSlotMachineBase
 
     	for(int i = m_BetLineIndex; i >= 0; i--)
         {
-            if(GetBetByIndex(i) * m_ActivePayLinesCount <= TotalCredits)
+            if(GetBetByIndex(i) * m_ActivePayLinesCount <= TotalCredits || i == 0)
             {
                 m_BetLineIndex = i;
                 break;

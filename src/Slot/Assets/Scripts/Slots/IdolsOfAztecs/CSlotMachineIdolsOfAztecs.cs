@@ -780,7 +780,7 @@ public class CSlotMachineIdolsOfAztecs : CSlotMachineBase
 		int CurrentWin = m_Credits + m_WinSum;
 		for (int i = m_BetLineIndex; i >= 0; i--)
 		{
-			if (GetBetByIndex(i) * m_ActivePayLinesCount <= CurrentWin)
+			if (GetBetByIndex(i) * m_ActivePayLinesCount <= CurrentWin || i == 0)
 			{
 				m_BetLineIndex = i;
 				break;

@@ -732,7 +732,7 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
 
         for (int i = m_BetLineIndex; i >= 0; i--)
         {
-            if (GetBetByIndex(i) * m_ActivePayLinesCount <= winnedCredits)
+            if (GetBetByIndex(i) * m_ActivePayLinesCount <= winnedCredits || i == 0)
             {
                 m_BetLineIndex = i;
                 break;

@@ -736,7 +736,7 @@ public class CSlotMachineFlamingFruit : CSlotMachineBase
 
 		for (int i = m_BetLineIndex; i >= 0; i--) 
 		{
-			if (GetBetByIndex (i) * m_ActivePayLinesCount <= sum) 
+			if (GetBetByIndex (i) * m_ActivePayLinesCount <= sum || i == 0) 
 			{
 				m_BetLineIndex = i;
 				break;
