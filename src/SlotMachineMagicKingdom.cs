@@ -230,6 +230,7 @@ public class CSlotMachineMagicKingdom: CSlotMachineBase
             else
             {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
             }
         }
 

@@ -199,6 +199,7 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
 			else
 			{
 				m_IsBonusGameActive = false;
+				SetCurrentReel(false);
 			}
 		}
 

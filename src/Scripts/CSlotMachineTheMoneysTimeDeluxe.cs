@@ -211,6 +211,7 @@ public class CSlotMachineTheMoneysTimeDeluxe : CSlotMachineBase
 			else
 			{
 				m_IsBonusGameActive = false;
+				SetCurrentReel(false);
 			}
 		}
 

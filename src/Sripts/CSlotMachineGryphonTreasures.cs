@@ -197,6 +197,7 @@ public class CSlotMachineGryphonTreasures : CSlotMachineBase
 			else
 			{
 				m_IsBonusGameActive = false;
+				SetCurrentReel(false);
 			}
 		}
 

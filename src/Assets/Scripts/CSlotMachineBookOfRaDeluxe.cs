@@ -196,7 +196,10 @@ public class CSlotMachineBookOfRaDeluxe : CSlotMachineBase
                 StartSpin();
             }
             else
+            {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
+            }
         }
 
         if (m_IsTournamentActive)

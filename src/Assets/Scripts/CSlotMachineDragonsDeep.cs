@@ -203,7 +203,10 @@ public class CSlotMachineDragonsDeep : CSlotMachineBase
                 StartSpin();
             }
             else
+            {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
+            }
         }
 
         if (m_IsTournamentActive == true)

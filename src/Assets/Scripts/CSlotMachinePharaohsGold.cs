@@ -214,6 +214,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
             else
             {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
             }
         }
 

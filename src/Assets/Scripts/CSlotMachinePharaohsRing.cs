@@ -208,6 +208,7 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
             else
             {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
             }
         }
 

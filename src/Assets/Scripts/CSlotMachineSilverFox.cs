@@ -190,6 +190,7 @@ public class CSlotMachineSilverFox : CSlotMachineBase
 			{
 				// Some error in save file
 				m_IsBonusGameActive = false;
+				SetCurrentReel(false);
 			}
 		}
 

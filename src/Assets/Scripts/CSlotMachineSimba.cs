@@ -236,6 +236,7 @@ public class CSlotMachineSimba : CSlotMachineBase
 			else
 			{
 				m_IsBonusGameActive = false;
+				SetCurrentReel(false);
 			}
 		}
 		if(m_IsTournamentActive)

@@ -202,6 +202,7 @@ public class CSlotMachineUnicornMagic : CSlotMachineBase
 			else
 			{
 				m_IsBonusGameActive = false;
+				SetCurrentReel(false);
 			}
 		}
 		if (m_IsTournamentActive) {

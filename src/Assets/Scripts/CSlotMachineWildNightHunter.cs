@@ -200,7 +200,11 @@ public class CSlotMachineWildNightHunter : CSlotMachineBase
                 m_BonusGame.LoadGame();
                 StartSpin();
             }
-            else m_IsBonusGameActive = false;
+            else
+            {
+                m_IsBonusGameActive = false;
+                SetCurrentReel(false);
+            }
         }
         
         if (m_IsTournamentActive)

@@ -202,6 +202,7 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
             } else
             {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
             }
         }
         if(m_IsTournamentActive)

@@ -247,6 +247,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 			else
 			{
 				m_IsBonusGameActive = false;
+				SetCurrentReel(false);
 			}
 		}
 

@@ -201,6 +201,7 @@ public class CSlotMachineLuckyLadysCharm : CSlotMachineBase
             else 
             {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
             }
         }
 

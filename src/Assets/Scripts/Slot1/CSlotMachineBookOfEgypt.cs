@@ -295,6 +295,7 @@ public class CSlotMachineBookOfEgypt : CSlotMachineBase
 			else
 			{
 				m_IsBonusGameActive = false;
+				SetCurrentReel(false);
 			}
 		}
 

@@ -348,7 +348,10 @@ public class CSlotMachineSlot13 : CSlotMachineBase
                 StartSpin();
             }
             else
+            {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
+            }
         }
 
         //Tournament

@@ -229,6 +229,7 @@ public class CSlotMachineWildAfrica : CSlotMachineBase
 			else
 			{
 				m_IsBonusGameActive = false;
+				SetCurrentReel(false);
 			}
 		}
 

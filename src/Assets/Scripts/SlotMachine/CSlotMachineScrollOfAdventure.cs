@@ -192,6 +192,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
             else
             {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
             }
         }
 

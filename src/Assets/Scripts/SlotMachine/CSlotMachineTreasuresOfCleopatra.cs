@@ -218,6 +218,7 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
             else
             {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
             }
         }
 

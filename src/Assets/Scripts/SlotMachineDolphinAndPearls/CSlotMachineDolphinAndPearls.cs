@@ -203,6 +203,7 @@ public class CSlotMachineDolphinAndPearls : CSlotMachineBase
             else
             {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
             }
         }
 

@@ -203,6 +203,7 @@ public class CSlotMachinePoseidonsTreasures : CSlotMachineBase
             else
             {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
             }
         }
 

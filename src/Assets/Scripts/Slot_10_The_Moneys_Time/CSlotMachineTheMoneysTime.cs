@@ -233,6 +233,7 @@ public class CSlotMachineTheMoneysTime : CSlotMachineBase {
       else
       {
         m_IsBonusGameActive = false;
+        SetCurrentReel(false);
       }
     }
 

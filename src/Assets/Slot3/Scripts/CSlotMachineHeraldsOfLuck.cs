@@ -233,6 +233,7 @@ public class CSlotMachineHeraldsOfLuck : CSlotMachineBase
             else
             {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
             }
         }
 

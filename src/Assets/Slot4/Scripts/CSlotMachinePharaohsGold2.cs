@@ -201,6 +201,7 @@ public class CSlotMachinePharaohsGold2 : CSlotMachineBase
 			else
 			{
 				m_IsBonusGameActive = false;
+				SetCurrentReel(false);
 			}
 		}
 

@@ -201,6 +201,7 @@ public class CSlotMachineLuckyCoin : CSlotMachineBase
             else 
             {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
             }
         }
 

@@ -211,6 +211,7 @@ public class CSlotMachineEmperorOfChina : CSlotMachineBase
             else
             {
                  m_IsBonusGameActive = false;
+                 SetCurrentReel(false);
             }
         }
 

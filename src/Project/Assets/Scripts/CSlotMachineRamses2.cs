@@ -218,6 +218,7 @@ public class CSlotMachineRamses2 : CSlotMachineBase
             else
             {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
             }
         }
 

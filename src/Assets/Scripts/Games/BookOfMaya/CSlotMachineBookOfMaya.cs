@@ -189,6 +189,7 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
             else
             {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
             }
         }
         if (m_IsTournamentActive)

@@ -176,6 +176,7 @@ public class CSlotMachineEgyptianTreasures : CSlotMachineBase {
       }
       else {
         m_IsBonusGameActive = false;
+        SetCurrentReel(false);
       }
     }
     if(m_IsTournamentActive) {

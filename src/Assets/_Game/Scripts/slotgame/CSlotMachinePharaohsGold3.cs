@@ -201,6 +201,7 @@ public class CSlotMachinePharaohsGold3 : CSlotMachineBase
 			else
 			{
 				m_IsBonusGameActive = false;
+				SetCurrentReel(false);
 			}
 		}
 

@@ -192,6 +192,7 @@ public class CSlotMachineRedLady : CSlotMachineBase
             else
             {
                 m_IsBonusGameActive = false;
+                SetCurrentReel(false);
             }
         }
 

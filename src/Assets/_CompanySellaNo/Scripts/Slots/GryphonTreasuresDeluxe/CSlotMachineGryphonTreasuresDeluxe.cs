@@ -250,6 +250,7 @@ public class CSlotMachineGryphonTreasuresDeluxe : CSlotMachineBase
 			else
 			{
 				m_IsBonusGameActive = false;
+				SetCurrentReel(false);
 			}
 		}
 

@@ -185,6 +185,7 @@ public class CSlotMachineIdolsOfAztecs : CSlotMachineBase
 			else
 			{
 				m_IsBonusGameActive = false;
+				SetCurrentReel(false);
 			}
 		}
 

@@ -226,6 +226,7 @@ public class CSlotMachineCindereela : CSlotMachineBase
 			else
 			{
 				m_IsBonusGameActive = false;
+				SetCurrentReel(false);
 			}
 		}
 

@@ -205,6 +205,7 @@ public class CSlotMachineAncientArk : CSlotMachineBase
             else
             {
                 m_IsBonusGameActive  = false;
+                SetCurrentReel(false);
             }
         }
         if(m_IsTournamentActive)
