@@ -1134,13 +1134,17 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
 					continue;
 				}
 
-				BonusIconCells.Add(new Vector2(i, j));
 				BonusIconSymbols.Add(Symbol);
+				if (BonusIndexes.Contains(i))
+				{
+					continue;
+				}
+				BonusIconCells.Add(new Vector2(i, j));
 				BonusIndexes.Add(i);
 			}
 		}
 
-		int BonusIconCount = BonusIconSymbols.Count;
+		int BonusIconCount = BonusIndexes.Count;
 		if (BonusIconCount == 0 || BonusIconCount < BonusIconSymbols[0].GetMinSize())
 		{
 			return 0.0f;

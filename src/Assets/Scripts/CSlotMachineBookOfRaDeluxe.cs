@@ -1420,13 +1420,15 @@ public class CSlotMachineBookOfRaDeluxe : CSlotMachineBase
                 if(Symbol.GetSymbolType() != GetBonusIconType())
                     continue;
 
-                BonusIconCoordList.Add(new Vector2(x,y));
                 BonusIconList.Add(Symbol);
+                if(BonusIconCoordCount.Contains(x))
+                    continue;
+                BonusIconCoordList.Add(new Vector2(x,y));
                 BonusIconCoordCount.Add(x);
             }
         }
 
-        int BonusIconLifetimeCount = BonusIconList.Count;
+        int BonusIconLifetimeCount = BonusIconCoordCount.Count;
         if (BonusIconLifetimeCount == 0 || BonusIconLifetimeCount < BonusIconList[0].GetMinSize())
             return 0.0f;
 

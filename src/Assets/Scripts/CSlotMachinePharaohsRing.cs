@@ -1402,18 +1402,20 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
                 {
                     continue;
                 }
-                lBonusCoords.Add(new Vector2(ReelIndex, SymbolIndex));
                 lBonusIcons.Add(lCheckIcon);
-                lBonusXs.Add(ReelIndex);
                 if(!lCheckIcon.IsRingType)
                     lWonIcon = lCheckIcon;
+                if(lBonusXs.Contains(ReelIndex))
+                    continue;
+                lBonusCoords.Add(new Vector2(ReelIndex, SymbolIndex));
+                lBonusXs.Add(ReelIndex);
             }
         }
 
         if (lWonIcon == null)
             return 0;
 
-        int lBonusIconColumnIndex = lBonusIcons.Count;
+        int lBonusIconColumnIndex = lBonusXs.Count;
         if (lBonusIconColumnIndex == 0 || lBonusIconColumnIndex < lWonIcon.GetMinSize())
         {
             return 0;

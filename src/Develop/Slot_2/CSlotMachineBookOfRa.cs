@@ -1358,12 +1358,16 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
                 {
                     continue;
                 }
-                BonusPayLinesCells.Add(new Vector2(CurrentReelIndex, CurrentSymbolIndex));
                 BonusPaySimbols.Add(Symbol);
+                if (BonusPayReelIndexes.Contains(CurrentReelIndex))
+                {
+                    continue;
+                }
+                BonusPayLinesCells.Add(new Vector2(CurrentReelIndex, CurrentSymbolIndex));
                 BonusPayReelIndexes.Add(CurrentReelIndex);
             }
         }
-        if (BonusPaySimbols.Count == 0 || BonusPaySimbols.Count < BonusPaySimbols[0].GetMinSize())
+        if (BonusPayReelIndexes.Count == 0 || BonusPayReelIndexes.Count < BonusPaySimbols[0].GetMinSize())
         {
             return 0;
         }
@@ -1422,7 +1426,7 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
         }
 
         List<CWonLineBookOfRa> PayLines = new List<CWonLineBookOfRa>();
-        int BonusIconSum = BonusPaySimbols[0].GetCost(BonusPaySimbols.Count) * GetBet();
+        int BonusIconSum = BonusPaySimbols[0].GetCost(BonusPayReelIndexes.Count) * GetBet();
         List<CSymbolBookOfRa> BonusSymbolList = new List<CSymbolBookOfRa>();
         for (int LineIndex = 0; LineIndex < m_ActivePayLinesCount; ++LineIndex)
         {

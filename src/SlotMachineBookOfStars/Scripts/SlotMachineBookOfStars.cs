@@ -1585,14 +1585,18 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 
 				if (TransferCondition || TransferRingCondition)
 				{
-					indexes.Add(new Vector2(i, j));
 					BonusSymbols.Add(CurrentSymbol);
-					SpecialIndexes.Add(i);
 
 					if (!CurrentSymbol.IsRingType)
 					{
 						SampleSymbol = CurrentSymbol;
 					}
+					if (SpecialIndexes.Contains(i))
+					{
+						continue;
+					}
+					indexes.Add(new Vector2(i, j));
+					SpecialIndexes.Add(i);
 				}
 			}
 		}
@@ -1602,7 +1606,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 			return 0.0f;
         }
 
-		int IndexCount = BonusSymbols.Count;
+		int IndexCount = SpecialIndexes.Count;
 		if (IndexCount == 0 || IndexCount < SampleSymbol.GetMinSize())
 		{
 			return 0.0f;

@@ -1571,13 +1571,17 @@ public class CSlotMachineBookOfEgypt : CSlotMachineBase
                 {
                     continue;
                 }
-				_BonusIconsCoordArr.Add(new Vector2(i, j));
 				_BonusIconsArr.Add(_Symbol);
+				if (_BonusIconsCountArr.Contains(i))
+				{
+					continue;
+				}
+				_BonusIconsCoordArr.Add(new Vector2(i, j));
 				_BonusIconsCountArr.Add(i);
 			}
 		}
 
-		int _BonusIconSum = _BonusIconsArr.Count;
+		int _BonusIconSum = _BonusIconsCountArr.Count;
 		
 		if (_BonusIconSum == 0 || _BonusIconSum < _BonusIconsArr[0].GetMinSize())
         {

@@ -1463,13 +1463,17 @@ public class CSlotMachinePoseidonsTreasures : CSlotMachineBase
                     continue;
                 }
 
-                Coords.Add(new Vector2(i, j));
                 Symbols.Add(Symbol);
+                if (Keys.Contains(i))
+                {
+                    continue;
+                }
+                Coords.Add(new Vector2(i, j));
                 Keys.Add(i);
             }
         }
 
-        int Size = Symbols.Count;
+        int Size = Keys.Count;
         if (Size == 0 || Size < Symbols[0].GetMinSize())
         {
             return 0f;

@@ -1466,12 +1466,16 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 				{
 					continue;
 				}
-				_SymbolCells.Add(new Vector2(r, i));
 				_Symbols.Add(symbol);
+				if (_Xs.Contains(r))
+				{
+					continue;
+				}
+				_SymbolCells.Add(new Vector2(r, i));
 				_Xs.Add(r);
 			}
 		}
-		int _SymbolCount = _Symbols.Count;
+		int _SymbolCount = _Xs.Count;
 		if (_SymbolCount == 0 || _SymbolCount < _Symbols[0].GetMinSize())
 		{
 			return 0;

@@ -1157,12 +1157,15 @@ public class CSlotMachineEgyptianTreasures : CSlotMachineBase {
         if(SymbolInstance.GetSymbolType() != GetBonusIconType()) {
           continue;
         }
-        CurrentIndexes.Add(new Vector2(i, j));
         CurrentSymbols.Add(SymbolInstance);
+        if(CurrentIndexesOnScreen.Contains(i)) {
+          continue;
+        }
+        CurrentIndexes.Add(new Vector2(i, j));
         CurrentIndexesOnScreen.Add(i);
       }
     }
-    int WonSymbolsCount = CurrentSymbols.Count;
+    int WonSymbolsCount = CurrentIndexesOnScreen.Count;
     if(WonSymbolsCount == 0 || WonSymbolsCount < CurrentSymbols[0].GetMinSize()) {
       return 0.0f;
     }

@@ -1411,13 +1411,17 @@ public class CSlotMachineRedLady : CSlotMachineBase
                     continue;
                 }
 
-                bonusIconCoords.Add(new Vector2(i, j));
                 bonusSymbols.Add(symbol);
+                if (bonusIconIndexes.Contains(i))
+                {
+                    continue;
+                }
+                bonusIconCoords.Add(new Vector2(i, j));
                 bonusIconIndexes.Add(i);
             }
         }
 
-        int bonusIconCount = bonusSymbols.Count;
+        int bonusIconCount = bonusIconIndexes.Count;
         if (bonusIconCount == 0 || bonusIconCount < bonusSymbols[0].GetMinSize())
         {
             return 0.0f;
