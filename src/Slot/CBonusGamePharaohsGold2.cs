@@ -198,7 +198,7 @@ public class CBonusGamePharaohsGold2 : MonoBehaviour
 
     void SetFeatureWinText(float _WinSum)
     {
-        if (_WinSum > m_TotalWinSum)
+        if (_WinSum >= m_TotalWinSum)
         {
             FeatureWinValueText.text = m_TotalWinSum.ToString();
         }

@@ -202,7 +202,7 @@ public class CBonusGameEmperorOfChina : MonoBehaviour
 
 	void SetFeatureWinText(float _WinSum)
 	{
-		if (_WinSum > m_TotalWinSum)
+		if (_WinSum >= m_TotalWinSum)
 		{
 			FeatureWinValueText.text = m_TotalWinSum.ToString();
 			return;

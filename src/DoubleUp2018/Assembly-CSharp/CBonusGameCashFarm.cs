@@ -192,7 +192,7 @@ public class CBonusGameCashFarm : MonoBehaviour {
     }
 
     private void SetFeatureWinText(float _WinSum) {
-        if (_WinSum > m_TotalWinSum) {
+        if (_WinSum >= m_TotalWinSum) {
             FeatureWinValueText.text = m_TotalWinSum.ToString();
             return;
         }

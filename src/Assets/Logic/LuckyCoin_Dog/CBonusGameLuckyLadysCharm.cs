@@ -197,7 +197,7 @@ public class CBonusGameLuckyLadysCharm : MonoBehaviour
 
     private void SetFeatureWinText(float _WinSum)
     {
-        if (_WinSum > m_TotalWinSum)
+        if (_WinSum >= m_TotalWinSum)
         {
             FeatureWinValueText.text = m_TotalWinSum.ToString();
             return;

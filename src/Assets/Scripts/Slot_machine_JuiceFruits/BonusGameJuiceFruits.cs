@@ -171,7 +171,7 @@ public class CBonusGameJuiceFruits : MonoBehaviour
 
     void SetFeatureWinText(float _WinSum)
     {
-        if (_WinSum>m_TotalWinSum)
+        if (_WinSum>=m_TotalWinSum)
         {
             FeatureWinValueText.text = m_TotalWinSum.ToString();
             return;

@@ -188,7 +188,7 @@ public class CBonusGameMagicKingdom: MonoBehaviour
 
     private void SetFeatureWinText(float _WinSum)
     {
-        if (_WinSum > m_TotalWinSum)
+        if (_WinSum >= m_TotalWinSum)
         {
             FeatureWinValueText.text = m_TotalWinSum.ToString();
             return;

@@ -222,7 +222,7 @@ public class CBonusGameCloverOfFortune : MonoBehaviour
 
     private void SetFeatureWinText(float _WinSum)
     {
-        if (_WinSum > m_TotalWinSum)
+        if (_WinSum >= m_TotalWinSum)
         {
             FeatureWinValueText.text = m_TotalWinSum.ToString();
             return;

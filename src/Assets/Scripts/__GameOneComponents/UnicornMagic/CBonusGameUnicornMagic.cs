@@ -170,7 +170,7 @@ public class CBonusGameUnicornMagic : MonoBehaviour
 
 	private void SetFeatureWinText(float _WinSum)
 	{
-		if (_WinSum > m_TotalWinSum)
+		if (_WinSum >= m_TotalWinSum)
 		{
 			FeatureWinValueText.text = m_TotalWinSum.ToString();
 		}

@@ -208,7 +208,7 @@ public class CBonusGameFruitsOfRa : MonoBehaviour
 
     private void SetFeatureWinText(float _WinSum)
     {
-        if(_WinSum > m_TotalWinSum)
+        if(_WinSum >= m_TotalWinSum)
         {
             FeatureWinValueText.text = m_TotalWinSum.ToString();
             return;

@@ -212,7 +212,7 @@ public class CBonusGameCindereela : MonoBehaviour
 
 	private void SetFeatureWinText(float _WinSum)
 	{
-		if (_WinSum > m_TotalWinSum)
+		if (_WinSum >= m_TotalWinSum)
 		{
 			FeatureWinValueText.text = m_TotalWinSum.ToString();
 			return;

@@ -315,7 +315,7 @@ public class CBonusGameBookOfEgypt : MonoBehaviour
 
     void SetFeatureWinText(float _WinSum)
     {
-        if(_WinSum > m_TotalWinSum)
+        if(_WinSum >= m_TotalWinSum)
         {
             FeatureWinValueText.text = m_TotalWinSum.ToString();
             return;
