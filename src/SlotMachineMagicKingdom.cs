@@ -167,6 +167,7 @@ public class CSlotMachineMagicKingdom: CSlotMachineBase
 
     private float PlayWaitingEffectTime = 2.0f;
     private bool m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
     private EEffectType m_CheatEffectType = EEffectType.ET_Grayscale;
 
     private AudioSource m_Audio;
@@ -1619,6 +1620,10 @@ public class CSlotMachineMagicKingdom: CSlotMachineBase
         RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
 
+        if (m_WaitingCoroutine != null)
+        {
+            StopCoroutine(m_WaitingCoroutine);
+        }
         PlayWaitingEffect();
     }
 
@@ -1642,7 +1647,7 @@ public class CSlotMachineMagicKingdom: CSlotMachineBase
         }
 
         m_Audio.PlayOneShot(WaitingTakeWon);
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () => { PlayWaitingEffect();}));
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () => { PlayWaitingEffect();}));
     }
 
     private void StopWaitingEfect()

@@ -160,6 +160,7 @@ public class CSlotMachineCashFarm : CSlotMachineBase
 
     private float PlayWaitingEffectTime = 2.0f;
     private bool m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
 
     public GameObject BonusBackgroundGroup;
     public CAdsSystem m_AdsSystem;
@@ -1578,6 +1579,10 @@ public class CSlotMachineCashFarm : CSlotMachineBase
         RiskButton.interactable = true;
 
         m_IsWaitingEnabled = true;
+        if (m_WaitingCoroutine != null)
+        {
+            StopCoroutine(m_WaitingCoroutine);
+        }
         PlayWaitingEffect();
     }
 
@@ -1600,7 +1605,7 @@ public class CSlotMachineCashFarm : CSlotMachineBase
         }
 
         m_Audio.PlayOneShot(WaitingTakeWon);
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () => { PlayWaitingEffect(); }));
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () => { PlayWaitingEffect(); }));
     }
 
     private void StopWaitingEfect()

@@ -98,6 +98,7 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
 	private int m_ScatterCount;
 	private bool m_CanContinueSpin;
 	private bool m_IsWaitingEnabled;
+	private Coroutine m_WaitingCoroutine;
 	private AudioSource m_Audio;
 	private AudioSource m_BonusBackAudio;
 
@@ -1744,6 +1745,7 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
         RiskButton.interactable = true;
 
         m_IsWaitingEnabled = true;
+        if (m_WaitingCoroutine != null) StopCoroutine(m_WaitingCoroutine);
         PlayWaitingEffect();
     }
 
@@ -1765,7 +1767,7 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
 
         }
         m_Audio.PlayOneShot(WaitingTakeWon);
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () => { PlayWaitingEffect(); }));
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () => { PlayWaitingEffect(); }));
     }
 
     private void StopWaitingEfect()

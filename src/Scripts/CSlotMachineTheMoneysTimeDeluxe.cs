@@ -144,6 +144,7 @@ public class CSlotMachineTheMoneysTimeDeluxe : CSlotMachineBase
 	private int					m_ScatterCount;
 	private bool				m_CanContinueSpin;
 	private bool                m_IsWaitingEnabled = false;
+	private Coroutine			m_WaitingCoroutine;
 	private float				PlayWaitingEffectTime = 2.0f;
 	private AudioSource			m_Audio, m_BonusBackAudio;
 
@@ -1565,6 +1566,10 @@ public class CSlotMachineTheMoneysTimeDeluxe : CSlotMachineBase
 		RiskButton.interactable = true;
 		m_IsWaitingEnabled = true;
 
+		if( m_WaitingCoroutine != null )
+		{
+			StopCoroutine( m_WaitingCoroutine );
+		}
 		PlayWaitingEffect();
 	}
 
@@ -1590,7 +1595,7 @@ public class CSlotMachineTheMoneysTimeDeluxe : CSlotMachineBase
 
 		m_Audio.PlayOneShot( WaitingTakeWon );
 
-		StartCoroutine( DelayAction( PlayWaitingEffectTime, delegate {
+		m_WaitingCoroutine = StartCoroutine( DelayAction( PlayWaitingEffectTime, delegate {
 			PlayWaitingEffect();
 		}) );
 	}

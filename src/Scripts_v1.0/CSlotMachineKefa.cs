@@ -127,6 +127,7 @@ public class CSlotMachineKefa : CSlotMachineBase
 	private int m_ScatterCount;
 	private bool m_CanContinueSpin;
 	private bool m_IsWaitingEnabled;
+	private Coroutine m_WaitingCoroutine;
 	private float PlayWaitingEffectTime = 2.0f;
 	private EEffectType m_CheatEffectType = EEffectType.ET_Grayscale;
 	
@@ -902,6 +903,10 @@ public class CSlotMachineKefa : CSlotMachineBase
 		TakeButton.interactable = true;
 		RiskButton.interactable = true;
 		m_IsWaitingEnabled = true;
+		if (m_WaitingCoroutine != null)
+		{
+			StopCoroutine(m_WaitingCoroutine);
+		}
 		PlayWaitingEffect();
 	}
 
@@ -923,7 +928,7 @@ public class CSlotMachineKefa : CSlotMachineBase
 			}));
 		}
 		m_Audio.PlayOneShot(WaitingTakeWon);
-		StartCoroutine(DelayAction(PlayWaitingEffectTime, () => 
+		m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () => 
 		{
 			PlayWaitingEffect();
 		}));

@@ -126,6 +126,7 @@ public class CSlotMachineGryphonTreasures : CSlotMachineBase
 	private int m_ScatterCount;
 	private bool m_CanContinueSpin;
 	private bool m_IsWaitingEnabled;
+	private Coroutine m_WaitingCoroutine;
 
 	private ObscuredInt m_Credits = 0;
 	private ObscuredInt m_BetLineIndex = 0;
@@ -1450,6 +1451,10 @@ public class CSlotMachineGryphonTreasures : CSlotMachineBase
 		TakeButton.interactable = true;
 		RiskButton.interactable = true;
 		m_IsWaitingEnabled = true;
+		if (m_WaitingCoroutine != null)
+		{
+			StopCoroutine(m_WaitingCoroutine);
+		}
 		PlayWaitingEffect();
 	}
 
@@ -1471,7 +1476,7 @@ public class CSlotMachineGryphonTreasures : CSlotMachineBase
 			}));
 		}
 		m_Audio.PlayOneShot(WaitingTakeWon);
-		StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate 
+		m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate 
 		{
 			PlayWaitingEffect();
 		}));

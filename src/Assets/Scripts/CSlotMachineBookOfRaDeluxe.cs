@@ -105,6 +105,7 @@ public class CSlotMachineBookOfRaDeluxe : CSlotMachineBase
     private int m_ScatterCount = 0;
     private bool m_CanContinueSpin = true;
     private bool m_IsWaitingEnabled = false;
+    private Coroutine m_WaitingCoroutine;
 
     private AudioSource m_Audio = null;
     private AudioSource m_BonusBackAudio = null;
@@ -1561,6 +1562,8 @@ public class CSlotMachineBookOfRaDeluxe : CSlotMachineBase
 
         m_IsWaitingEnabled = true;
 
+        if (m_WaitingCoroutine != null)
+            StopCoroutine(m_WaitingCoroutine);
         PlayWaitingEffect();
     }
 
@@ -1584,7 +1587,7 @@ public class CSlotMachineBookOfRaDeluxe : CSlotMachineBase
 
         m_Audio.PlayOneShot(WaitingTakeWon);
 
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate ()
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate ()
         {
             PlayWaitingEffect();
         }));

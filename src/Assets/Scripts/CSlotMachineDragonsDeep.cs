@@ -111,6 +111,7 @@ public class CSlotMachineDragonsDeep : CSlotMachineBase
     private bool m_CanContinueSpin = false;
 
     private bool m_IsWaitingEnabled = false;
+    private Coroutine m_WaitingCoroutine;
     private float PlayWaitingEffectTime = 2;
     private EEffectType m_CheatEffectType = EEffectType.ET_Grayscale;
 
@@ -1481,6 +1482,8 @@ public class CSlotMachineDragonsDeep : CSlotMachineBase
         TakeButton.interactable = true;
         RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
+        if (m_WaitingCoroutine != null)
+            StopCoroutine(m_WaitingCoroutine);
         PlayWaitingEffect();
     }
 
@@ -1503,7 +1506,7 @@ public class CSlotMachineDragonsDeep : CSlotMachineBase
         }
         m_Audio.PlayOneShot(WaitingTakeWon);
 
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
         {
             PlayWaitingEffect();
         }));

@@ -127,6 +127,7 @@ public class CSlotMachineFruitsAndStars : CSlotMachineBase
 	[HideInInspector]
 	public AudioSource					                                m_ButtonsAudio;
 	private bool						                                m_IsWaitingEnabled = false;
+	private Coroutine					                                m_WaitingCoroutine;
 	private float						                                PlayWaitingEffectTime = 2.0f;
 	public float			                                            ExitTimeout = 1.0f;
 	public CTournamentGame				                                m_TournamentGame;
@@ -1391,6 +1392,10 @@ public class CSlotMachineFruitsAndStars : CSlotMachineBase
 		TakeButton.interactable = true;
 		RiskButton.interactable = true;
 		m_IsWaitingEnabled = true;
+		if (m_WaitingCoroutine != null)
+		{
+			StopCoroutine(m_WaitingCoroutine);
+		}
 		PlayWaitingEffect();
 	}
 
@@ -1412,7 +1417,7 @@ public class CSlotMachineFruitsAndStars : CSlotMachineBase
 			}));
 		}
 		m_Audio.PlayOneShot(WaitingTakeWon);
-		StartCoroutine(	DelayAction(PlayWaitingEffectTime, delegate
+		m_WaitingCoroutine = StartCoroutine(	DelayAction(PlayWaitingEffectTime, delegate
 		{
 			PlayWaitingEffect();
 		}));

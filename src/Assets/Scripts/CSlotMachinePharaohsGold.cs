@@ -105,6 +105,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
     int m_ScatterCount;
     bool m_CanContinueSpin;
     bool m_IsWaitingEnabled;
+    Coroutine m_WaitingCoroutine;
     AudioSource m_Audio;
     AudioSource m_BonusBackAudio;
     [HideInInspector]
@@ -1534,6 +1535,10 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
         TakeButton.interactable = true;
         RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
+        if (m_WaitingCoroutine != null)
+        {
+            StopCoroutine(m_WaitingCoroutine);
+        }
         PlayWaitingEffect();
     }
 
@@ -1558,7 +1563,7 @@ public class CSlotMachinePharaohsGold : CSlotMachineBase
         }
         
         m_Audio.PlayOneShot(WaitingTakeWon);
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
         {
             PlayWaitingEffect();
         }));

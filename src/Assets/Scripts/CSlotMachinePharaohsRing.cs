@@ -152,6 +152,7 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
     private int m_ScatterCount;
     private bool m_CanContinueSpin;
     private bool m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
     private EEffectType m_CheatEffectType = EEffectType.ET_Grayscale;
 
     public GameObject DebugPanel=null;
@@ -1591,6 +1592,8 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
         TakeButton.interactable = true;
         RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
+        if (m_WaitingCoroutine != null)
+            StopCoroutine(m_WaitingCoroutine);
         PlayWaitingEffect();
     }
 
@@ -1611,7 +1614,7 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
         }
         m_Audio.PlayOneShot(WaitingTakeWon);
 
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate
         {
             PlayWaitingEffect();
         }));

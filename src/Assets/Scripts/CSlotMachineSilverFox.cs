@@ -122,6 +122,7 @@ public class CSlotMachineSilverFox : CSlotMachineBase
 	private int								m_ScatterCount				= 0;
 	private bool							m_CanContinueSpin			= false;
 	private bool							m_IsWaitingEnabled			= false;
+	private Coroutine						m_WaitingCoroutine;
 	private float							PlayWaitingEffectTime		= 2.0f;
 	private EEffectType						m_CheatEffectType			= EEffectType.ET_Grayscale;
 	public ObscuredBool						m_IsTournamentActive		= false;
@@ -1608,6 +1609,10 @@ public class CSlotMachineSilverFox : CSlotMachineBase
 		RiskButton.interactable = true;
 
 		m_IsWaitingEnabled = true;
+		if (m_WaitingCoroutine != null)
+		{
+			StopCoroutine(m_WaitingCoroutine);
+		}
 		PlayWaitingEffect();
 	}
 
@@ -1633,7 +1638,7 @@ public class CSlotMachineSilverFox : CSlotMachineBase
 
 		m_Audio.PlayOneShot(WaitingTakeWon);
 
-		StartCoroutine(
+		m_WaitingCoroutine = StartCoroutine(
 			DelayAction(PlayWaitingEffectTime, delegate
 			{
 				PlayWaitingEffect();

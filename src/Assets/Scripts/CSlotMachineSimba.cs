@@ -123,6 +123,7 @@ public class CSlotMachineSimba : CSlotMachineBase
 
 	private float PlayWaitingEffectTime = 2f;
 	private bool m_IsWaitingEnabled = false;
+	private Coroutine m_WaitingCoroutine;
 
 	private EEffectType m_CheatEffectType = EEffectType.ET_Grayscale;
 
@@ -1647,6 +1648,10 @@ public class CSlotMachineSimba : CSlotMachineBase
 		TakeButton.interactable = true;
 		RiskButton.interactable = true;
 		m_IsWaitingEnabled = true;
+		if(m_WaitingCoroutine != null)
+		{
+			StopCoroutine(m_WaitingCoroutine);
+		}
 		PlayWaitingEffect();
 	}
 
@@ -1668,7 +1673,7 @@ public class CSlotMachineSimba : CSlotMachineBase
 			}));
 		}
 		m_Audio.PlayOneShot(WaitingTakeWon);
-		StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
+		m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
 		{
 			PlayWaitingEffect();
 		}));

@@ -143,6 +143,7 @@ public class CSlotMachineUnicornMagic : CSlotMachineBase
 	private int m_ScatterCount;
 	private bool m_CanContinueSpin;
 	private bool m_IsWaitingEnabled;
+	private Coroutine m_WaitingCoroutine;
 	private AudioSource m_Audio;
 	private AudioSource m_BonusBackAudio;
 	[HideInInspector]
@@ -1447,6 +1448,9 @@ public class CSlotMachineUnicornMagic : CSlotMachineBase
 		TakeButton.interactable = true;
 		RiskButton.interactable = true;
 		m_IsWaitingEnabled = true;
+		if (m_WaitingCoroutine != null) {
+			StopCoroutine (m_WaitingCoroutine);
+		}
 		PlayWaitingEffect ();
 	}
 
@@ -1466,7 +1470,7 @@ public class CSlotMachineUnicornMagic : CSlotMachineBase
 
 		m_Audio.PlayOneShot (WaitingTakeWon);
 
-		StartCoroutine (DelayAction (PlayWaitingEffectTime, delegate {
+		m_WaitingCoroutine = StartCoroutine (DelayAction (PlayWaitingEffectTime, delegate {
 			PlayWaitingEffect();
 		}));
 	}

@@ -125,6 +125,7 @@ public class CSlotMachineWildNightHunter : CSlotMachineBase
     private int m_ScatterCount;
     private bool m_CanContinueSpin;
     private bool m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
     public float AutoSpinTimeout = 0.5f;
     public float ExitTimeout = 1f;
     private float PlayWaitingEffectTime = 2;
@@ -1393,6 +1394,8 @@ public class CSlotMachineWildNightHunter : CSlotMachineBase
         TakeButton.interactable = true;
         RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
+        if (m_WaitingCoroutine != null)
+            StopCoroutine(m_WaitingCoroutine);
         PlayWaitingEffect();
     }
 
@@ -1411,7 +1414,7 @@ public class CSlotMachineWildNightHunter : CSlotMachineBase
         }
 
         m_Audio.PlayOneShot(WaitingTakeWon);
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate { PlayWaitingEffect(); }));
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate { PlayWaitingEffect(); }));
     }
 
     private void StopWaitingEfect()

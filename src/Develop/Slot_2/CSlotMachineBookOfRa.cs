@@ -149,6 +149,7 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
 
     // Unity Functions
     private bool m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
     private AudioSource m_Audio;
     private AudioSource m_BonusBackAudio;
 
@@ -1507,6 +1508,10 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
         TakeButton.interactable = true;
         RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
+        if(m_WaitingCoroutine != null)
+        {
+            StopCoroutine(m_WaitingCoroutine);
+        }
         PlayWaitingEffect();
     }
 
@@ -1528,7 +1533,7 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
             }));
         }
         m_Audio.PlayOneShot(WaitingTakeWon);
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
         {
             PlayWaitingEffect();
 

@@ -121,6 +121,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
     private bool m_CanContinueSpin;
 
     private bool m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
 
 	private AudioSource m_Audio;
     private AudioSource m_BonusBackAudio;
@@ -1789,6 +1790,10 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 		RiskButton.interactable = true;
 
         m_IsWaitingEnabled = true;
+        if (m_WaitingCoroutine != null)
+        {
+            StopCoroutine(m_WaitingCoroutine);
+        }
         PlayWaitingEffect();
     }
 
@@ -1811,7 +1816,7 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 		}
 
 		m_Audio.PlayOneShot(WaitingTakeWon);
-		StartCoroutine(DelayAction(PlayWaitingEffectTime, () => PlayWaitingEffect()));
+		m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () => PlayWaitingEffect()));
 	}
 
 	private void StopWaitingEfect()

@@ -237,6 +237,7 @@ public class CSlotMachineBookOfEgypt : CSlotMachineBase
 	public ObscuredBool m_IsTournamentActive = false;
 
 	private bool m_IsWaitingEnabled;
+	private Coroutine m_WaitingCoroutine;
 
 	private int m_TournamentBet = 10;
 
@@ -1764,6 +1765,10 @@ public class CSlotMachineBookOfEgypt : CSlotMachineBase
 		RiskButton.interactable = true;
 
 		m_IsWaitingEnabled = true;
+		if (m_WaitingCoroutine != null)
+		{
+			StopCoroutine(m_WaitingCoroutine);
+		}
 		PlayWaitingEffect();
 	}
 	
@@ -1790,7 +1795,7 @@ public class CSlotMachineBookOfEgypt : CSlotMachineBase
 
 		m_Audio.PlayOneShot(WaitingTakeWon);
 
-		StartCoroutine(DelayAction(PlayWaitingEffectTime,
+		m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime,
 			() =>
 			{
 				PlayWaitingEffect();

@@ -275,6 +275,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
 
     private float PlayWaitingEffectTime = 2.0f;
     private bool m_IsWaitingEnabled = false;
+    private Coroutine m_WaitingCoroutine;
 
     EEffectType m_CheatEffectType = EEffectType.ET_Grayscale;
 
@@ -1518,6 +1519,8 @@ public class CSlotMachineSlot13 : CSlotMachineBase
         TakeButton.interactable = true;
         RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
+        if (m_WaitingCoroutine != null)
+            StopCoroutine(m_WaitingCoroutine);
         PlayWaitingEffect();
     }
     private void PlayWaitingEffect()
@@ -1536,7 +1539,7 @@ public class CSlotMachineSlot13 : CSlotMachineBase
             }));
         }
         m_Audio.PlayOneShot(WaitingTakeWon);
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate
         {
             PlayWaitingEffect();
         }));

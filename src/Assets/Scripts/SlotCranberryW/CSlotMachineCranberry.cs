@@ -1629,6 +1629,7 @@ public class CSlotMachineWildAfrica : CSlotMachineBase
 
 	private bool m_CanContinueSpin;
 	private bool m_IsWaitingEnabled;
+	private Coroutine m_WaitingCoroutine;
 	private int m_ScatterCount;
 
 
@@ -1637,6 +1638,10 @@ public class CSlotMachineWildAfrica : CSlotMachineBase
 		TakeButton.interactable = true;
 		RiskButton.interactable = true;
 		m_IsWaitingEnabled = true;
+		if (m_WaitingCoroutine != null)
+		{
+			StopCoroutine(m_WaitingCoroutine);
+		}
 		PlayWaitingEffect();
 	}
 
@@ -1663,7 +1668,7 @@ public class CSlotMachineWildAfrica : CSlotMachineBase
 
 		m_Audio.PlayOneShot(WaitingTakeWon);
 
-		StartCoroutine(DelayAction(PlayWaitingEffectTime, Callback));
+		m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, Callback));
 
 		void Callback()
 		{

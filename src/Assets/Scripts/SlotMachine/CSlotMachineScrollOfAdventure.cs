@@ -133,6 +133,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
     private ObscuredInt m_BonusSpinCount = 0;
     private bool m_CanContinueSpin;
     private bool m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
     private AudioSource m_Audio;
     private AudioSource m_BonusBackAudio;
     private int m_TournamentBet = 10; 
@@ -1441,6 +1442,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
         RiskButton.interactable = true;
 
         m_IsWaitingEnabled = true;
+        if (m_WaitingCoroutine != null) StopCoroutine(m_WaitingCoroutine);
         PlayWaitingEffect();
     }
 
@@ -1460,7 +1462,7 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
         }
 
         m_Audio.PlayOneShot(WaitingTakeWon);
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate()
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate()
         {
             PlayWaitingEffect();
         }));

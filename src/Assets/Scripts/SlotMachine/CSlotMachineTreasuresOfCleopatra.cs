@@ -144,6 +144,7 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
     private int             m_ScatterCount;
     private bool            m_CanContinueSpin;
     private bool            m_IsWaitingEnabled;
+    private Coroutine       m_WaitingCoroutine;
     private EEffectType     m_CheatEffectType = EEffectType.ET_Grayscale;
     private AudioSource     m_Audio;
     private AudioSource     m_BonusBackAudio;
@@ -1584,6 +1585,10 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
         TakeButton.interactable = true;
         RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
+        if (m_WaitingCoroutine != null)
+        {
+            StopCoroutine(m_WaitingCoroutine);
+        }
         PlayWaitingEffect();
     }
 
@@ -1608,7 +1613,7 @@ public class CSlotMachineTreasuresOfCleopatra : CSlotMachineBase
 
         m_Audio.PlayOneShot(WaitingTakeWon);
 
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
             {
                 PlayWaitingEffect();
             }));

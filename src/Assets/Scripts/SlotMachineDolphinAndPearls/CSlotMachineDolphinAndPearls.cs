@@ -141,6 +141,7 @@ public class CSlotMachineDolphinAndPearls : CSlotMachineBase
     private int m_ScatterCount;
     private bool m_CanContinueSpin;
     private bool m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
     //SOUNDS
     private AudioSource m_Audio;
     private AudioSource m_BonusBackAudio;
@@ -1424,6 +1425,7 @@ public class CSlotMachineDolphinAndPearls : CSlotMachineBase
         TakeButton.interactable = true;
         RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
+        if (m_WaitingCoroutine != null) StopCoroutine(m_WaitingCoroutine);
         PlayWaitingEffect();
     }
 
@@ -1447,7 +1449,7 @@ public class CSlotMachineDolphinAndPearls : CSlotMachineBase
 
         m_Audio.PlayOneShot(WaitingTakeWon);
 
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
         {
             PlayWaitingEffect();
         }));

@@ -132,6 +132,7 @@ public class CSlotMachinePoseidonsTreasures : CSlotMachineBase
     private int m_ScatterCount = 0;
     private bool m_CanContinueSpin = false;
     private bool m_IsWaitingEnabled = false;
+    private Coroutine m_WaitingCoroutine;
     private AudioSource m_Audio;
     private AudioSource m_BonusBackAudio;
     [HideInInspector]
@@ -1634,6 +1635,10 @@ public class CSlotMachinePoseidonsTreasures : CSlotMachineBase
         RiskButton.interactable = true;
 
         m_IsWaitingEnabled = true;
+        if (m_WaitingCoroutine != null)
+        {
+            StopCoroutine(m_WaitingCoroutine);
+        }
         PlayWaitingEffect();
     }
 
@@ -1661,7 +1666,7 @@ public class CSlotMachinePoseidonsTreasures : CSlotMachineBase
 
         m_Audio.PlayOneShot(WaitingTakeWon);
 
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
         {
             PlayWaitingEffect();
         }

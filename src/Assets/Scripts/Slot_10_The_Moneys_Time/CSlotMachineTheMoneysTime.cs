@@ -149,6 +149,7 @@ public class CSlotMachineTheMoneysTime : CSlotMachineBase {
   private float PlayWaitingEffectTime = 2.0f;
 
   private bool m_IsWaitingEnabled = false;
+  private Coroutine m_WaitingCoroutine;
   private ObscuredInt m_BonusIconType = (int)ESymbolTypeTheMoneysTime.ST_INVALID;
   private ObscuredInt m_BonusSpinCount = 0;
 
@@ -1479,6 +1480,7 @@ public class CSlotMachineTheMoneysTime : CSlotMachineBase {
     RiskButton.interactable = true;
 
     m_IsWaitingEnabled = true;
+    if(m_WaitingCoroutine != null) { StopCoroutine(m_WaitingCoroutine); }
     PlayWaitingEffect();
   }
 
@@ -1501,7 +1503,7 @@ public class CSlotMachineTheMoneysTime : CSlotMachineBase {
 
     m_Audio.PlayOneShot(WaitingTakeWon);
 
-    StartCoroutine(DelayAction(
+    m_WaitingCoroutine = StartCoroutine(DelayAction(
           PlayWaitingEffectTime,
           () => {
           PlayWaitingEffect();

@@ -146,6 +146,7 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 
 				private AudioSource m_BonusBackAudio;
 				private bool m_IsWaitingEnabled;
+				private Coroutine m_WaitingCoroutine;
 				private float PlayWaitingEffectTime = 2f;
 
 				private EEffectType m_CheatEffectType = EEffectType.ET_Grayscale;
@@ -1596,6 +1597,10 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 								TakeButton.interactable = true;
 								RiskButton.interactable = true;
 								m_IsWaitingEnabled = true;
+								if (m_WaitingCoroutine != null)
+								{
+												StopCoroutine(m_WaitingCoroutine);
+								}
 								PlayWaitingEffect();
 				}
 
@@ -1620,7 +1625,7 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 
 								m_Audio.PlayOneShot(WaitingTakeWon);
 
-								StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
+								m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
 								{
 												PlayWaitingEffect();
 								}));

@@ -115,6 +115,7 @@ public class CSlotMachineHeraldsOfLuck : CSlotMachineBase
     private int     m_ScatterCount;
     private bool    m_CanContinueSpin;
     private bool    m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
 
     private AudioSource m_Audio;
     private AudioSource m_BonusBackAudio;
@@ -1714,6 +1715,10 @@ public class CSlotMachineHeraldsOfLuck : CSlotMachineBase
         RiskButton.interactable = true;
         m_IsWaitingEnabled      = true;
 
+        if (m_WaitingCoroutine != null)
+        {
+            StopCoroutine(m_WaitingCoroutine);
+        }
         PlayWaitingEffect();
     }
 
@@ -1739,7 +1744,7 @@ public class CSlotMachineHeraldsOfLuck : CSlotMachineBase
         }
 
         m_Audio.PlayOneShot(WaitingTakeWon);
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
         {
             PlayWaitingEffect();
         }));

@@ -139,6 +139,7 @@ public class CSlotMachinePharaohsGold2 : CSlotMachineBase
 
 	private float PlayWaitingEffectTime = 2f;
 	private bool m_IsWaitingEnabled;
+	private Coroutine m_WaitingCoroutine;
 
 	public static Vector2 CellSize = new Vector2(1.4f, 1.28f);
 	public static int LabelOnSymbol = 5;
@@ -1429,6 +1430,8 @@ public class CSlotMachinePharaohsGold2 : CSlotMachineBase
 		TakeButton.interactable = true;
 		RiskButton.interactable = true;
 		m_IsWaitingEnabled = true;
+		if(m_WaitingCoroutine != null)
+			StopCoroutine(m_WaitingCoroutine);
 		PlayWaitingEffect();
 	}
 
@@ -1448,7 +1451,7 @@ public class CSlotMachinePharaohsGold2 : CSlotMachineBase
 			}));
 		}
 		m_Audio.PlayOneShot(WaitingTakeWon);
-		StartCoroutine(DelayAction(PlayWaitingEffectTime, () => {
+		m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () => {
 			PlayWaitingEffect();
 		}));
 	}

@@ -119,6 +119,7 @@ public class CSlotMachineLuckyCoin : CSlotMachineBase
     private AudioSource m_BonusBackAudio;
 
     private bool m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
     private float PlayWaitingEffectTime = 2.0f;
 
     private EEffectType m_CheatEffectType = EEffectType.ET_Grayscale;
@@ -1504,6 +1505,8 @@ public class CSlotMachineLuckyCoin : CSlotMachineBase
 
         m_IsWaitingEnabled = true;
 
+        if (m_WaitingCoroutine != null)
+            StopCoroutine(m_WaitingCoroutine);
         PlayWaitingEffect();
     }
 
@@ -1525,7 +1528,7 @@ public class CSlotMachineLuckyCoin : CSlotMachineBase
         }
 
         m_Audio.PlayOneShot(WaitingTakeWon);
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
         {
             PlayWaitingEffect();
         }));

@@ -83,6 +83,7 @@ public class CSlotMachineEmperorOfChina : CSlotMachineBase
     private int m_ScatterCount;
     private bool m_CanContinueSpin;
     private bool m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
 
     public AudioClip ReelSpin;
     public AudioClip ReelSpinBonus;
@@ -1565,6 +1566,10 @@ public class CSlotMachineEmperorOfChina : CSlotMachineBase
         TakeButton.interactable = true;
         RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
+        if(m_WaitingCoroutine != null)
+        {
+            StopCoroutine(m_WaitingCoroutine);
+        }
         PlayWaitingEffect();
     }
 
@@ -1590,7 +1595,7 @@ public class CSlotMachineEmperorOfChina : CSlotMachineBase
 
         m_Audio.PlayOneShot(WaitingTakeWon);
 
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate ()
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate ()
         {
             PlayWaitingEffect();
         }));

@@ -151,6 +151,7 @@ public class CSlotMachineRamses2 : CSlotMachineBase
     private bool m_CanContinueSpin;
     private float PlayWaitingEffectTime = 2.0f;
     private bool m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
 
     private AudioSource m_Audio;
     private AudioSource m_BonusBackAudio;
@@ -1544,6 +1545,10 @@ public class CSlotMachineRamses2 : CSlotMachineBase
         TakeButton.interactable = true;
         RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
+        if(m_WaitingCoroutine != null)
+        {
+            StopCoroutine(m_WaitingCoroutine);
+        }
         PlayWaitingEffect();
     }
 
@@ -1564,7 +1569,7 @@ public class CSlotMachineRamses2 : CSlotMachineBase
         }
 
         m_Audio.PlayOneShot(WaitingTakeWon);
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate () { PlayWaitingEffect(); }));
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate () { PlayWaitingEffect(); }));
     }
 
     private void StopWaitingEfect()

@@ -1487,10 +1487,13 @@ public class CSlotMachineCloverOfFortune : CSlotMachineBase
         RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
 
+        if (m_WaitingCoroutine != null)
+            StopCoroutine(m_WaitingCoroutine);
         PlayWaitingEffect();
 
     }
     private bool m_IsWaitingEnabled = false;
+    private Coroutine m_WaitingCoroutine;
 
     private void PlayWaitingEffect()
     {
@@ -1506,7 +1509,7 @@ public class CSlotMachineCloverOfFortune : CSlotMachineBase
             StartCoroutine(DelayAction(DeltaTime, () => { SetTakeRiskButtonSprite(IsTakeEnabled, !IsTakeEnabled); }));
         }
         m_Audio.PlayOneShot(WaitingTakeWon);
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () => { PlayWaitingEffect(); }));
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () => { PlayWaitingEffect(); }));
     }
 
     private void StopWaitingEfect()

@@ -128,6 +128,7 @@ public class CSlotMachineEgyptianTreasures : CSlotMachineBase {
   private int                           m_ScatterCount;
   private bool                          m_CanContinueSpin;
   private bool                          m_IsWaitingEnabled;
+  private Coroutine                     m_WaitingCoroutine;
   private int                           m_TournamentBet = 10;
   private AudioSource                   m_Audio;
   private AudioSource                   m_BonusBackAudio;
@@ -1279,6 +1280,9 @@ public class CSlotMachineEgyptianTreasures : CSlotMachineBase {
     TakeButton.interactable = true;
     RiskButton.interactable = true;
     m_IsWaitingEnabled = true;
+    if(m_WaitingCoroutine != null) {
+      StopCoroutine(m_WaitingCoroutine);
+    }
     PlayWaitingEffect();
   }
 
@@ -1296,7 +1300,7 @@ public class CSlotMachineEgyptianTreasures : CSlotMachineBase {
       }));
     }
     m_Audio.PlayOneShot(WaitingTakeWon);
-    StartCoroutine(DelayAction(PlayWaitingEffectTime, () => {
+    m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () => {
       PlayWaitingEffect();
     }));
   }

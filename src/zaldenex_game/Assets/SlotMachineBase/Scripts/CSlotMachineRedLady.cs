@@ -89,6 +89,7 @@ public class CSlotMachineRedLady : CSlotMachineBase
     private int                   m_ScatterCount;
 	private bool                  m_CanContinueSpin;
     private bool                  m_IsWaitingEnabled;
+    private Coroutine             m_WaitingCoroutine;
 	private AudioSource           m_Audio;
     private AudioSource           m_BonusBackAudio;
 	[HideInInspector]
@@ -1568,6 +1569,10 @@ public class CSlotMachineRedLady : CSlotMachineBase
         TakeButton.interactable = true;
 		RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
+        if (m_WaitingCoroutine != null)
+        {
+            StopCoroutine(m_WaitingCoroutine);
+        }
         PlayWaitingEffect();
     }
     
@@ -1588,7 +1593,7 @@ public class CSlotMachineRedLady : CSlotMachineBase
         }
         m_Audio.PlayOneShot(WaitingTakeWon);
 
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>{ PlayWaitingEffect(); }));
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>{ PlayWaitingEffect(); }));
     }
 
     private void StopWaitingEfect()

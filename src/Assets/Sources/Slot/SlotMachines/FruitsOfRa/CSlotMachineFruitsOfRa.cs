@@ -89,6 +89,7 @@ public class CSlotMachineFruitsOfRa : CSlotMachineBase
     private ObscuredInt m_BonusIconType = -1;
     private ObscuredInt m_BonusSpinCount = 0;
     private bool m_IsWaitingEnabled = false; // Костыль для кнопок Такеуин и Рискуин
+    private Coroutine m_WaitingCoroutine;
 
 
     public CMenuInfo m_MenuInfo;
@@ -1672,6 +1673,10 @@ public class CSlotMachineFruitsOfRa : CSlotMachineBase
         TakeButton.interactable = true;
         RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
+        if(m_WaitingCoroutine != null)
+        {
+            StopCoroutine(m_WaitingCoroutine);
+        }
         PlayWaitingEffect();
     }
 
@@ -1691,7 +1696,7 @@ public class CSlotMachineFruitsOfRa : CSlotMachineBase
             StartCoroutine(DelayAction(delayTime, () => {SetTakeRiskButtonSprite(isButtonEnabled, !isButtonEnabled);}));
         }
         m_Audio.PlayOneShot(WaitingTakeWon);
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () => { PlayWaitingEffect(); }));
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () => { PlayWaitingEffect(); }));
     }
 
     void StopWaitingEfect()

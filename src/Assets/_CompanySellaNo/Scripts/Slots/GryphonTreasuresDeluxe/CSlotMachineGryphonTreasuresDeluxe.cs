@@ -171,6 +171,7 @@ public class CSlotMachineGryphonTreasuresDeluxe : CSlotMachineBase
 
 	
 	private bool m_IsWaitingEnabled;
+	private Coroutine m_WaitingCoroutine;
 	private float PlayWaitingEffectTime = 2.0f;
 
 	private bool m_IsRiskGameActive;
@@ -1752,6 +1753,10 @@ public class CSlotMachineGryphonTreasuresDeluxe : CSlotMachineBase
     	RiskButton.interactable = true;
 
     	m_IsWaitingEnabled = true;
+    	if(m_WaitingCoroutine != null)
+    	{
+    		StopCoroutine(m_WaitingCoroutine);
+    	}
     	PlayWaitingEffect();
 	}
 
@@ -1781,7 +1786,7 @@ public class CSlotMachineGryphonTreasuresDeluxe : CSlotMachineBase
     	m_Audio.PlayOneShot(WaitingTakeWon);
 
     	//Recursion
-    	StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate{
+    	m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, delegate{
             PlayWaitingEffect();
         }));
 	}

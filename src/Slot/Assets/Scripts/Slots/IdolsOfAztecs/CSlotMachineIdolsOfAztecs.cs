@@ -125,6 +125,7 @@ public class CSlotMachineIdolsOfAztecs : CSlotMachineBase
 	private AudioSource m_Audio;	//Common UI
 	private AudioSource m_BonusBackAudio;   //Common UI
 	private bool m_IsWaitingEnabled;	//Slot settings
+	private Coroutine m_WaitingCoroutine;
 	[HideInInspector]
 	public AudioSource m_ButtonsAudio;  //Common UI
 	private float PlayWaitingEffectTime = 2f;   //Slot settings
@@ -1394,6 +1395,8 @@ public class CSlotMachineIdolsOfAztecs : CSlotMachineBase
 		TakeButton.interactable = true;
 		RiskButton.interactable = true;
 		m_IsWaitingEnabled = true;
+		if (m_WaitingCoroutine != null)
+			StopCoroutine(m_WaitingCoroutine);
 		PlayWaitingEffect();
 	}
 
@@ -1412,7 +1415,7 @@ public class CSlotMachineIdolsOfAztecs : CSlotMachineBase
 	        }));
 		}
 		m_Audio.PlayOneShot(WaitingTakeWon);
-		StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
+		m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
         {
 	        PlayWaitingEffect();
         }));

@@ -148,6 +148,7 @@ public class CSlotMachineCindereela : CSlotMachineBase
 	private bool m_IsWonEffectShowFirstTime = true;
 	private bool m_WasBonusGamePlaing = false;
 	private bool m_IsWaitingEnabled = false;
+	private Coroutine m_WaitingCoroutine;
 	// Проверка результатов спина
 	private bool m_IsRiskGameActive = false;
 	private int m_ScatterCount = 0;
@@ -1529,6 +1530,10 @@ public class CSlotMachineCindereela : CSlotMachineBase
 		TakeButton.interactable = true;
 		RiskButton.interactable = true;
 		m_IsWaitingEnabled = true;
+		if (m_WaitingCoroutine != null)
+		{
+			StopCoroutine(m_WaitingCoroutine);
+		}
 		PlayWaitingEffect();
 	}
 
@@ -1549,7 +1554,7 @@ public class CSlotMachineCindereela : CSlotMachineBase
 		}
 
 		m_Audio.PlayOneShot(WaitingTakeWon);
-		StartCoroutine(DelayAction(PlayWaitingEffectTime, () => PlayWaitingEffect()));
+		m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () => PlayWaitingEffect()));
 	}
 
 	private void StopWaitingEfect()

@@ -136,6 +136,7 @@ public class CSlotMachineAncientArk : CSlotMachineBase
     private bool m_CanContinueSpin;
 
     private bool m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
   
     private AudioSource m_Audio;
     private AudioSource m_BonusBackAudio;
@@ -1475,6 +1476,8 @@ public class CSlotMachineAncientArk : CSlotMachineBase
         TakeButton.interactable  = true;
         RiskButton.interactable  = true;
         m_IsWaitingEnabled = true;
+        if(m_WaitingCoroutine != null)
+            StopCoroutine(m_WaitingCoroutine);
         PlayWaitingEffect();
     }
 
@@ -1494,7 +1497,7 @@ public class CSlotMachineAncientArk : CSlotMachineBase
         }
         m_Audio.PlayOneShot(WaitingTakeWon);
 
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, ()=>{
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, ()=>{
                 PlayWaitingEffect();
             }));
     }

@@ -76,6 +76,7 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
 
     private float PlayWaitingEffectTime = 2f;
     private bool m_IsWaitingEnabled;
+    private Coroutine m_WaitingCoroutine;
     private EEffectType m_CheatEffectType = EEffectType.ET_Grayscale;
 
     // SOUND
@@ -1365,6 +1366,10 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
         TakeButton.interactable = true;
         RiskButton.interactable = true;
         m_IsWaitingEnabled = true;
+        if (m_WaitingCoroutine != null)
+        {
+            StopCoroutine(m_WaitingCoroutine);
+        }
         PlayWaitingEffect();
     }
 
@@ -1386,7 +1391,7 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
             }));
         }
         m_Audio.PlayOneShot(WaitingTakeWon);
-        StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
+        m_WaitingCoroutine = StartCoroutine(DelayAction(PlayWaitingEffectTime, () =>
         {
             PlayWaitingEffect();
         }));

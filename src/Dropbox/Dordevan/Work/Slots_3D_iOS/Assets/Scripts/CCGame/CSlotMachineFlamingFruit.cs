@@ -123,6 +123,7 @@ public class CSlotMachineFlamingFruit : CSlotMachineBase
 
 	private float PlayWaitingEffectTime = 2f;
 	private bool m_IsWaitingEnabled;
+	private Coroutine m_WaitingCoroutine;
 
 	private AudioSource m_Audio;
 	private AudioSource m_BonusBackAudio;
@@ -1327,6 +1328,10 @@ public class CSlotMachineFlamingFruit : CSlotMachineBase
 		TakeButton.interactable = true;
 		RiskButton.interactable = true;
 		m_IsWaitingEnabled = true;
+		if (m_WaitingCoroutine != null)
+		{
+			StopCoroutine (m_WaitingCoroutine);
+		}
 		PlayWaitingEffect ();		
 	}
 
@@ -1348,7 +1353,7 @@ public class CSlotMachineFlamingFruit : CSlotMachineBase
 			}));
 		}
 		m_Audio.PlayOneShot (WaitingTakeWon);
-		StartCoroutine (DelayAction (PlayWaitingEffectTime, () => 
+		m_WaitingCoroutine = StartCoroutine (DelayAction (PlayWaitingEffectTime, () => 
 		{		
 			PlayWaitingEffect ();
 		}));
