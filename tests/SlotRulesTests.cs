@@ -210,6 +210,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TooFewCreditsForAnyBetAtTheLinesFallToTheLowestBet()
+		{
+			StartGame("LuckyCoin", 77);
+			ForceReels(Losing);
+			Player.Wait(1f);
+			Press("IncBetLineButton");
+			Player.Wait(0.5f);
+			Press("IncBetLineButton");
+			Player.Wait(0.5f);
+			Assert.Equal(5, Number("BetLineText"));
+
+			// 2 credits: no bet fits 15 lines, and bet 1 on 2 lines plays on
+			Spin();
+			Assert.Equal(2, Number("CreditsText"));
+			Assert.Equal(1, Number("BetLineText"));
+			Assert.Equal(2, Number("LinesText"));
+		}
+
+		[Fact]
 		public void SimbaLowersItsLinesLevelToTheCreditsLeft()
 		{
 			StartGame("Simba", 30);
