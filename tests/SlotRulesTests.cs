@@ -153,6 +153,14 @@ namespace Tests
 			// the extra bet doubles 20 x 15 lines; 50 x 15 x 2 would pass the 1000 credits
 			Assert.Equal(600, Number("BetText"));
 			Assert.DoesNotContain("IncBetLineButton", Player.Screen());
+
+			// with the extra bet off 50 x 15 fits, and the extra bet does not come back on past the credits
+			Press("DecLinesButton");
+			Player.Wait(0.5f);
+			Press("IncBetLineButton");
+			Player.Wait(0.5f);
+			Assert.Equal(750, Number("BetText"));
+			Assert.DoesNotContain("IncLinesButton", Player.Screen());
 		}
 
 		[Fact]
