@@ -270,6 +270,10 @@ public class CSymbolBookOfRaDeluxe : CSymbolBase
                     }
                     else
                     {
+                        if(m_CanRandomize)
+                        {
+                            MoveOn(m_RandomIndex);
+                        }
                         m_TargetCellPosY = Mathf.CeilToInt(this.transform.position.y / m_CellHeight) * m_CellHeight;
                         m_ScrollType	= ScrollType.SCROLL_UP;
                         int _TargetIndex = Mathf.CeilToInt(m_TargetCellPosY / m_CellHeight) + 1;

@@ -263,6 +263,11 @@ public class CSymbolCloverOfFortune : CSymbolBase
                     }
                     else
                     {
+                        if (m_CanRandomize)
+                        {
+                            MoveOn(m_RandomIndex);
+                            m_CanRandomize = false;
+                        }
                         m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
                         m_ScrollType = ScrollType.SCROLL_UP;
                         int index = Mathf.CeilToInt(m_TargetCellPosY / m_CellHeight) + 1;

@@ -344,6 +344,10 @@ public class CSymbolRedLady : CSymbolBase
                     }
                     else
                     {
+                        if (m_CanRandomize)
+                        {
+                            MoveOn(m_RandomIndex);
+                        }
                         m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
                         m_ScrollType = ScrollType.SCROLL_UP;
 

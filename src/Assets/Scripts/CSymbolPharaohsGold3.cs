@@ -308,6 +308,11 @@ public class CSymbolPharaohsGold3 : CSymbolBase
                             }
                             else
                             {
+                                if (m_CanRandomize)
+                                {
+                                    MoveOn(m_RandomIndex);
+                                    m_CanRandomize = false;
+                                }
                                 // Смена режима скроллинга (+ округление)
                                 m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
                                 m_ScrollType = ScrollType.SCROLL_UP;

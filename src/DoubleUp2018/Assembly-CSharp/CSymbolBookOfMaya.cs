@@ -268,6 +268,10 @@ public class CSymbolBookOfMaya : CSymbolBase {
                         }
                     }
                 } else {
+                    if (m_CanRandomize) {
+                        MoveOn(m_RandomIndex);
+                        m_CanRandomize = false;
+                    }
                     m_TargetCellPosY =
                     Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
                     m_ScrollType = ScrollType.SCROLL_UP;

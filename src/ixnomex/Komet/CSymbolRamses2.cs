@@ -236,6 +236,11 @@ public class CSymbolRamses2 : CSymbolBase
                 // чувствительная точная остановка:
                 else
                 {
+                    if (m_CanRandomize)
+                    {
+                        MoveOn(m_RandomIndex);
+                        m_CanRandomize = false;
+                    }
                     m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
                     m_ScrollType = ScrollType.SCROLL_UP;
                     int StoppedIndex = Mathf.CeilToInt(m_TargetCellPosY / m_CellHeight) + 1;

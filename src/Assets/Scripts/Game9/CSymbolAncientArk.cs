@@ -429,6 +429,10 @@ public class CSymbolAncientArk : CSymbolBase
                     // иначе (прекращаем процесс остановки символа)
                     else
                     {
+                        if (m_CanRandomize)
+                        {
+                            MoveOn(m_RandomIndex);
+                        }
                         // расчитываем величина смещения символа на верх линии (чтобы символ после прыжка попал ровно в ячейку 0)
                         m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
                         // прекращаем остановку символа 

@@ -269,6 +269,11 @@ public class CSymbolFruitsOfRa : CSymbolBase
                     }
                     else
                     {
+                        if (m_CanRandomize)
+                        {
+                            MoveOn(m_RandomIndex);
+                            m_CanRandomize = false;
+                        }
                         m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
                         m_ScrollType = ScrollType.SCROLL_UP;
                         int NewIndexOnReel = Mathf.CeilToInt(m_TargetCellPosY / m_CellHeight) + 1;

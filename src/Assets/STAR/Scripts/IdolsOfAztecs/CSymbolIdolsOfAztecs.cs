@@ -272,6 +272,11 @@ public class CSymbolIdolsOfAztecs : CSymbolBase
 			}
 			else
 			{
+				if( m_CanRandomize )
+				{
+					MoveOn( m_RandomIndex );
+					m_CanRandomize = false;
+				}
 				//  рассчитываем позицию последней ячейки
 				m_TargetCellPosY = Mathf.CeilToInt( transform.position.y / m_CellHeight ) * m_CellHeight;
 				m_ScrollType = ScrollType.SCROLL_UP;

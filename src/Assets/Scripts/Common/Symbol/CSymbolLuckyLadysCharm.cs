@@ -265,6 +265,11 @@ public class CSymbolLuckyLadysCharm: CSymbolBase
                 }
                 else
                 {
+                    if (m_CanRandomize)
+                    {
+                        MoveOn(m_RandomIndex);
+                        m_CanRandomize = false;
+                    }
                     m_TargetCellPosY = Mathf.Ceil(transform.position.y / m_CellHeight) * m_CellHeight;
                     m_ScrollType = ScrollType.SCROLL_UP;
 

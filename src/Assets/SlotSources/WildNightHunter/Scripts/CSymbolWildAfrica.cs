@@ -337,6 +337,11 @@ public class CSymbolWildAfrica : CSymbolBase
                 }
                 else
                 {
+                    if (m_CanRandomize)
+                    {
+                        MoveOn(m_RandomIndex);
+                        m_CanRandomize = false;
+                    }
                     m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
 
                     m_ScrollType = ScrollType.SCROLL_UP;

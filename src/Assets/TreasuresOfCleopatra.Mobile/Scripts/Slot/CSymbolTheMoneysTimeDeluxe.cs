@@ -284,6 +284,11 @@ public class CSymbolTheMoneysTimeDeluxe : CSymbolBase
                 }
                 else
                 {
+                    if(m_CanRandomize)
+                    {
+                        MoveOn(m_RandomIndex);
+                        m_CanRandomize = false;
+                    }
                     m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
                     m_ScrollType = ScrollType.SCROLL_UP;
                     int CurrentIndex = Mathf.CeilToInt(m_TargetCellPosY / m_CellHeight) + 1;

@@ -254,6 +254,11 @@ public class CSymbolPharaohsGold2 : CSymbolBase
 				}
 				else
 				{
+					if (m_CanRandomize)
+					{
+						MoveOn(m_RandomIndex);
+						m_CanRandomize = false;
+					}
 					m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
 					m_ScrollType = ScrollType.SCROLL_UP;
 					int _Index = Mathf.CeilToInt(m_TargetCellPosY / m_CellHeight) + 1;

@@ -323,6 +323,11 @@ public class CSymbolBookOfStars : CSymbolBase
 					}
 					else
 					{
+						if (m_CanRandomize)
+						{
+							MoveOn(m_RandomIndex);
+							m_CanRandomize = false;
+						}
 						m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
 						m_ScrollType = ScrollType.SCROLL_UP;
 

@@ -310,6 +310,10 @@ public class CSymbolBookOfEgypt : CSymbolBase
 			}
  			else 
 			{
+				if(m_CanRandomize)
+				{
+					MoveOn(m_RandomIndex);
+				}
 				m_TargetCellPosY =  Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
 				m_ScrollType = ScrollType.SCROLL_UP;
 				int positionY = Mathf.CeilToInt(m_TargetCellPosY / m_CellHeight) + 1;

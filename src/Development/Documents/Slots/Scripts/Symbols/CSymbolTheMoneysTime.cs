@@ -212,6 +212,10 @@ public class CSymbolTheMoneysTime : CSymbolBase
 							this.m_CanRandomize = false;
 						}
 					} else {
+						if ( this.m_CanRandomize ) {
+							MoveOn( this.m_RandomIndex );
+							this.m_CanRandomize = false;
+						}
 						this.m_TargetCellPosY = Mathf.CeilToInt( this.transform.position.y / this.m_CellHeight ) * this.m_CellHeight;
 						this.m_ScrollType = ScrollType.SCROLL_UP;
 

@@ -273,6 +273,11 @@ public class CSymbolEmperorOfChina : CSymbolBase
                     }
                     else
                     {
+                        if (m_CanRandomize == true)
+                        {
+                            MoveOn(m_RandomIndex);
+                            m_CanRandomize = false;
+                        }
                         m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
                         m_ScrollType = ScrollType.SCROLL_UP;
 

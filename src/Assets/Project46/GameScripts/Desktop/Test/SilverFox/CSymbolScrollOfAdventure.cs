@@ -310,6 +310,10 @@ public class CSymbolScrollOfAdventure : CSymbolBase
 			    }
 			    else
 			    {
+				    if (m_CanRandomize)
+				    {
+					    MoveOn(m_RandomIndex);
+				    }
 				    m_TargetCellPosY = Mathf.CeilToInt(transform.position.y / m_CellHeight) * m_CellHeight;
 
 				    m_ScrollType = ScrollType.SCROLL_UP;
