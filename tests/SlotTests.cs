@@ -47,6 +47,17 @@ namespace Tests
 			Player.Wait(8f);
 
 			Assert.NotEqual(first, string.Join(" ", Player.SymbolGrid().SelectMany(r => r)));
+
+			// a spin stopped as soon as Stop shows still stops each reel on a random result
+			string[][] before = Player.SymbolGrid();
+			Player.Execute("press TakeButton");
+			Player.Wait(6f);
+			Press("SpinButton");
+			Player.Wait(1.65f);
+			Press("StopSpinButton");
+			Player.Wait(6f);
+			for (int reel = 0; reel < 5; reel++)
+				Assert.NotEqual(before.Select(r => r[reel]), Player.SymbolGrid().Select(r => r[reel]));
 		}
 
 		[Fact]
