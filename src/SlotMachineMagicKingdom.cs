@@ -1202,7 +1202,6 @@ public class CSlotMachineMagicKingdom: CSlotMachineBase
                     WildRow.Add(Index2);
                     WildWonRow.Add(Symbol2);
                 }
-                LastSymType = CurrentSymType;
             }
 
             int symCount = SymRow.Count;

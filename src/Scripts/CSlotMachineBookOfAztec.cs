@@ -792,7 +792,6 @@ public class CSlotMachineBookOfAztec : CSlotMachineBase
 					PayLineWildSymbols.Add(nextSymbol);
 				}
 			
-				currentSymbolType = nextSymbolType;
 			}
 
 			int PayLineCount = PayLineCellIndices.Count;

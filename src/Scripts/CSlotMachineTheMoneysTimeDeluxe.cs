@@ -1163,7 +1163,6 @@ public class CSlotMachineTheMoneysTimeDeluxe : CSlotMachineBase
 					WonSymbolListWild.Add( Symbol );
 				}
 
-				CurrentSymbolType = SymbolType;
 			}
 
 			int FinalCount = WonSymbolIndexList.Count;

@@ -509,7 +509,6 @@ public class CSlotMachineKefa : CSlotMachineBase
 					wildIndexes.Add(index);
 					wildSymbols.Add(cellSymbol);
 				}
-				firstType = cellType;
 			}
 			int cellCount = cellIndexes.Count;
 			int minSize = startSymbol.GetMinSize();

@@ -1077,7 +1077,6 @@ public class CSlotMachineGryphonTreasures : CSlotMachineBase
 					WildIndexes.Add(ReelIndex);
 					WildSymbols.Add(CurSymbol);
 				}
-				FirstSymbolType = SymbolType;
 			}
 			int IndexCount = Indexes.Count;
 			int MinSize = FirstSymbol.GetMinSize();

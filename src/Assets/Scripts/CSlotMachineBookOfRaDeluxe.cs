@@ -1083,7 +1083,6 @@ public class CSlotMachineBookOfRaDeluxe : CSlotMachineBase
                     ExtraWonIconList.Add(CheckSymbol);
                 }
                 //---------------------------------------------
-                BaseType = Type;
             }
 
             //---------------------------------------

@@ -1018,7 +1018,6 @@ public class CSlotMachineFruitsAndStars : CSlotMachineBase
 					WildLineSymbols.Add(SymbolNext);
 					continue;
 				}
-				SymbolCurrentType = SymbolNextType;
 			}
 			//  Check only required size
 			int LineSize = LineIndexes.Count;

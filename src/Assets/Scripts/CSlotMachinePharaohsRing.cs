@@ -1068,7 +1068,6 @@ public class CSlotMachinePharaohsRing : CSlotMachineBase
                     lScatterIcons.Add(lCurIcon);
                 }
 
-                lFirstIconType = lCurIconType;
             }
 
             int lFindIconsCount = lBaseIconIndexes.Count;

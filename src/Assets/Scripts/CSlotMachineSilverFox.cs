@@ -1143,7 +1143,6 @@ public class CSlotMachineSilverFox : CSlotMachineBase
 					cellSumbolsWild.Add(nextSymbol);
 				}
 
-				type = nextType;
 			}
 
 			int iconsCount = cellReelsIndexes.Count;

@@ -1065,7 +1065,6 @@ public class CSlotMachineUnicornMagic : CSlotMachineBase
 					SubLineSymbolIndexes.Add(CurrentY);
 					SubLineSymbols.Add(NextSymbol);
 				}
-				FirstSymbolType = NextSymbolType;
 			}
 
 			int AllCount = AllLineSymbolIndexes.Count;

@@ -1052,7 +1052,6 @@ public class CSlotMachineWildNightHunter : CSlotMachineBase
                     _ScatterSymbols.Add(_CheckTarget);
                 }
 
-                _SymbolType = _CheckSymbolType;
             }
 
             int _CountWinSymbols = _Indexes.Count;

@@ -1039,7 +1039,6 @@ public class CSlotMachineBookOfRa : CSlotMachineBase
                     PayBonusReelIndexes.Add(CurrentSymbolIndex);
                     PayBonusSimbols.Add(FirstSymbol);
                 }
-                ExtraType = SymbolType;
             }
             int BaseSymbolSum = PayReelIndexes.Count;
             int MinBaseSymbolSize = Symbol.GetMinSize();

@@ -1225,7 +1225,6 @@ public class CSlotMachineBookOfStars : CSlotMachineBase
 					ScatterLineSymbols.Add(sym);
 				}
 
-				firstType = sType;
 			}
 
 			int idxCount = indexes.Count;

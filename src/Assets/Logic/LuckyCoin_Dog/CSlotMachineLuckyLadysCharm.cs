@@ -1112,7 +1112,6 @@ public class CSlotMachineLuckyLadysCharm : CSlotMachineBase
                     wildIconList.Add(nextSymbol);
                 }
 
-                symbolType = nextSymbolType;
             }
 
             int iconCount = baseIconIndexes.Count;

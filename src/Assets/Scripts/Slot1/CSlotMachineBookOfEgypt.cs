@@ -1210,7 +1210,6 @@ public class CSlotMachineBookOfEgypt : CSlotMachineBase
 					_SpecialIcons.Add(_NextSymbol);
 				}
 
-				_TestType = _NextType;
 			}
 
 			int _IconsSum = _IconsCount.Count;

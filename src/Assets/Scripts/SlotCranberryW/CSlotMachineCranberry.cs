@@ -1202,7 +1202,6 @@ public class CSlotMachineWildAfrica : CSlotMachineBase
 					WonLineWildSymbolList.Add(Symbol);
 				}
 
-				lastSymbolType = SymbolType;
 			}
 
 			int WonLineSymbolListCount = WonLineSymbolList.Count;

@@ -1001,7 +1001,6 @@ public class CSlotMachineScrollOfAdventure : CSlotMachineBase
                     WildPayLineIcons.Add(_Symbol2);
                 }
 
-                WildCheck = Type2;
             }
 
             int WonSize = PayLineIndexes.Count;

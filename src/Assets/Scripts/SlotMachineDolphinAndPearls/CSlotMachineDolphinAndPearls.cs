@@ -1066,7 +1066,6 @@ public class CSlotMachineDolphinAndPearls : CSlotMachineBase
                     LeftReelWildSymbols.Add(Symbol);
                 }
 
-                SymbolType = Type;
             }
 
             int LeftReelCount = LeftReelIndices.Count;

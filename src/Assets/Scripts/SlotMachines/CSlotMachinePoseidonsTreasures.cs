@@ -1120,7 +1120,6 @@ public class CSlotMachinePoseidonsTreasures : CSlotMachineBase
                     WildSymbols.Add(NextSymbol);
                 }
 
-                StartSymbolType = SymbolType;
             }
 
             int Size = Coords.Count;

@@ -1150,7 +1150,6 @@ public class CSlotMachineTheMoneysTime : CSlotMachineBase {
             SymbolIndexWild.Add(Index);
             SymbolsWild.Add(Symbol);
           }
-          DefSymbolType = CurSymbolType;
         }
         int CellCount = SymbolIndex.Count;
         int MinSize = DefSymbol.GetMinSize();

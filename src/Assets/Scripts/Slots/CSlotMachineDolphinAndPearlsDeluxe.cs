@@ -1180,7 +1180,6 @@ public class CSlotMachineDolphinAndPearlsDeluxe : CSlotMachineBase
 																				_ExtraSymbols.Add(_CurrentSymbol);
 																}
 																
-																_PrevSymbolType = _CurrentSymbolType;
 												}
 												int _StartCellCount = _StartReelIndexes.Count;
 												int _MinCellSize = _StartSymbol.GetMinSize();

@@ -1276,7 +1276,6 @@ public class CSlotMachineHeraldsOfLuck : CSlotMachineBase
                     Symbols0.Add(Symbol);
                 }
 
-                SymbolType0 = SymbolType;
             }
 
             int LinesCount = Lines.Count;

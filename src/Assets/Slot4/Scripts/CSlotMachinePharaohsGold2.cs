@@ -1057,7 +1057,6 @@ public class CSlotMachinePharaohsGold2 : CSlotMachineBase
 					CachedWildSymbolIndexes.Add(Index);
 					CachedWildSymbols.Add(NewSymbol);
 				}
-				CachedType = NewType;
 			}
 
 			int SymbolsCount = SymbolIndexes.Count;

@@ -1112,7 +1112,6 @@ public class CSlotMachineLuckyCoin : CSlotMachineBase
                     wildIconList.Add(nextSymbol);
                 }
 
-                symbolType = nextSymbolType;
             }
 
             int iconCount = baseIconIndexes.Count;

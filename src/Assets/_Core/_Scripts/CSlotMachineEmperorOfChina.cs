@@ -1159,7 +1159,6 @@ public class CSlotMachineEmperorOfChina : CSlotMachineBase
                     WildChainSymbolList.Add(TempSymbol);
                 }
     
-                PrevSymbolType = Type;
             }
 
             int SimbolCount = ChainIndexList.Count;

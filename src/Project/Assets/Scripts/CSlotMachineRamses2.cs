@@ -1141,7 +1141,6 @@ public class CSlotMachineRamses2 : CSlotMachineBase
                     wildIconIndexList.Add(CurrentReelIndex);
                     wildIconList.Add(otherSymbol);
                 }
-                baseSymbol = otherSymbolType;
             }
 
             int lineIconCount = lineIconIndexList.Count;                    // реальное количество иконок в линии

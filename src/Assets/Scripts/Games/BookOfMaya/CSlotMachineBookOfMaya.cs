@@ -1080,7 +1080,6 @@ public class CSlotMachineBookOfMaya : CSlotMachineBase
 						_ScatterYs.Add(SymbolIndex);
 						_ScatterSymbols.Add(symbol);
 					}
-					_SymbolType = symbolType;
 				}
 				int _SymbolCount = _Ys.Count;
 				int _SymbolMinSize = _Symbol.GetMinSize();

@@ -1121,7 +1121,6 @@ public class CSlotMachineCloverOfFortune : CSlotMachineBase
                     WildSymbolIndices.Add(CurrentCellindex);
                     WildIcons.Add(CurrentSymbol);
                 }
-                PreviousSymbolType = CurrentSymbolType;
             }
 
             int winLineSize = SymbolIndices.Count;

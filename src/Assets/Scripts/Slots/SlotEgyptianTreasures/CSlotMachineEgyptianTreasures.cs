@@ -888,7 +888,6 @@ public class CSlotMachineEgyptianTreasures : CSlotMachineBase {
           CurrentScatterIndexes.Add(CurrentIndex);
           CurrentScatterSymbols.Add(Symbol2Instance);
         }
-        SymbolType = Symbol2Type;
       }
 
       int WonSymbolsCount = CurrentWonIndexes.Count;

@@ -1083,7 +1083,6 @@ public class CSlotMachineRedLady : CSlotMachineBase
                         scatterIndexes.Add(realI);
                         scatterSymbols.Add(symbol);
                     }
-                    firstType = symbolType;
                 }
 			}
 

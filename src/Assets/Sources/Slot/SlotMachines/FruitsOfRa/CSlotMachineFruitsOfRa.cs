@@ -1193,7 +1193,6 @@ public class CSlotMachineFruitsOfRa : CSlotMachineBase
                 }
 
 
-                localSymbolType = nextSymbolType;
             }
 
 

@@ -1018,7 +1018,6 @@ public class CSlotMachineIdolsOfAztecs : CSlotMachineBase
 					WildColumns.Add(CurrentReelIndex);
 					WildIcons.Add(CurrentReelSymbolType);
 				}
-				MainWonSymbolID = CurrentReelSymbolID;
 			}
 
 			//Check win settings

@@ -1151,7 +1151,6 @@ public class CSlotMachineCindereela : CSlotMachineBase
 					_WinWildCells.Add(_Index);
 					_WinWildSymbols.Add(_CurSymbol);
 				}
-			    _WinSymbolType = _CheckSymbolType;
             }  
 
 			int _WinCellsCount = _WinCells.Count;

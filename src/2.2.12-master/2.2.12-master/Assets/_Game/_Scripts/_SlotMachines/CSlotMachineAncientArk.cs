@@ -1050,7 +1050,6 @@ public class CSlotMachineAncientArk : CSlotMachineBase
                     _ScatterIndexes.Add(LineCellTargetIndex);
                     _ScatterSymbols.Add(TargetIcon);
                 }
-                IconType = TargetType;
             }
 
             int MinSize = Icon.GetMinSize();

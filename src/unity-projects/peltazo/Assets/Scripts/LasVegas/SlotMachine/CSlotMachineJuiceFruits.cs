@@ -987,7 +987,6 @@ public class CSlotMachineJuiceFruits : CSlotMachineBase
                     wilds.Add(_Symbol);
                 }
 
-                currentType = _Type;
             }
 
             int symbolCount = symbolIndexes.Count;

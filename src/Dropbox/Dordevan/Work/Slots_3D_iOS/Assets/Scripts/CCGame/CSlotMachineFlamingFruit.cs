@@ -975,7 +975,6 @@ public class CSlotMachineFlamingFruit : CSlotMachineBase
 					foundWildReelIndexes.Add (nextPos);
 					foundWildSymbols.Add (nextSymbol);
 				} 
-				theFirstType = symbolType;
 			}
 			int reelCount = foundReelIndexes.Count;
 			int minSymbolsCount = symbol.GetMinSize ();
