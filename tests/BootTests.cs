@@ -56,7 +56,7 @@ namespace Tests
 			IWebProxy defaultProxy = WebRequest.DefaultWebProxy;
 			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
 			string version = Application.version;
-			Application.version = "0.9";
+			Application.version = "0.9.1";
 			try
 			{
 				Player.Start();

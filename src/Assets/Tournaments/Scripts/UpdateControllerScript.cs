@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System.IO;
-using System.Globalization;
 
 public class UpdateControllerScript : MonoBehaviour
 {
@@ -25,31 +24,34 @@ public class UpdateControllerScript : MonoBehaviour
 		if (UserManager.Instance.UpdateMessageShowed == true)
 			return;
 
-		float CurrentVesion = 0;
+		System.Version CurrentVesion = ParseVersion(Application.version);
 
-		if (float.TryParse(Application.version, NumberStyles.Float, CultureInfo.InvariantCulture, out CurrentVesion) == false)
-			CurrentVesion = 0;
+		System.Version RecommendedMinVersion = ParseVersion(UserManager.Instance.RecommendedMinVersion);
 
-		float RecommendedMinVersion = 0;
+		System.Version RequiredMinVersion = ParseVersion(UserManager.Instance.RequiredMinVersion);
 
-		if (float.TryParse(UserManager.Instance.RecommendedMinVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out RecommendedMinVersion) == false)
-			RecommendedMinVersion = 0;
-
-		float RequiredMinVersion = 0;
-
-		if (float.TryParse(UserManager.Instance.RequiredMinVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out RequiredMinVersion) == false)
-			RequiredMinVersion = 0;
-
-		Debug.Log("CurrentVesion=" + CurrentVesion.ToString() + " RecommendedMinVersion=" + RecommendedMinVersion.ToString() + " RequiredMinVersion=" + RequiredMinVersion.ToString());
+		Debug.Log("CurrentVesion=" + CurrentVesion + " RecommendedMinVersion=" + RecommendedMinVersion + " RequiredMinVersion=" + RequiredMinVersion);
 
 		ContentParent.gameObject.SetActive(false);
 		MessageRawImage.gameObject.SetActive(false);
 
-		if (CurrentVesion != 0 && RequiredMinVersion != 0 && CurrentVesion < RequiredMinVersion)
+		if (CurrentVesion != null && RequiredMinVersion != null && CurrentVesion < RequiredMinVersion)
 			StartCoroutine(ShowRequiredUpdateDialog());
 
-		else if (CurrentVesion != 0 && RecommendedMinVersion != 0 && CurrentVesion < RecommendedMinVersion)
+		else if (CurrentVesion != null && RecommendedMinVersion != null && CurrentVesion < RecommendedMinVersion)
 			StartCoroutine(ShowRecommendedUpdateDialog());
+	}
+
+	// "1.10" is above "1.9", "1.0" is "1.0.0" and a bare "2" is "2.0"; "0" or no version is null
+	System.Version ParseVersion(string _Version)
+	{
+		System.Version Version;
+		int Major;
+
+		if (System.Version.TryParse(_Version, out Version))
+			return new System.Version(Version.Major, Version.Minor, Mathf.Max(Version.Build, 0), Mathf.Max(Version.Revision, 0));
+
+		return int.TryParse(_Version, out Major) && Major > 0 ? new System.Version(Major, 0, 0, 0) : null;
 	}
 
 	IEnumerator ShowRequiredUpdateDialog()
