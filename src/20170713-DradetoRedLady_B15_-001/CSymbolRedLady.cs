@@ -329,7 +329,7 @@ public class CSymbolRedLady : CSymbolBase
 
                     if (m_ScrollTime < m_MaxScrollTime)
                     {
-                        float offset = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                        float offset = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                         transform.position += Vector3.down * offset;
 
                         float y = transform.position.y - m_FinishPositionY;
