@@ -287,7 +287,7 @@ public class CSymbolCindereela : CSymbolBase
                     m_ScrollTime += Time.deltaTime;
                     if (m_ScrollTime < m_MaxScrollTime)
                     {
-                        float cx = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed;
+                        float cx = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                         transform.position += Vector3.down * cx;
 
                         float cy = transform.position.y - m_FinishPositionY;
