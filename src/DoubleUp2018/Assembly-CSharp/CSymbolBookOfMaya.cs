@@ -252,7 +252,7 @@ public class CSymbolBookOfMaya : CSymbolBase {
                     break;
                 m_ScrollTime += Time.deltaTime;
                 if (m_ScrollTime < m_MaxScrollTime) {
-                    float shiftDistance = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                    float shiftDistance = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                     transform.position += Vector3.down * shiftDistance;
 
                     float offsetY = transform.position.y - m_FinishPositionY;
