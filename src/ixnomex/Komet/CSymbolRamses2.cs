@@ -216,7 +216,7 @@ public class CSymbolRamses2 : CSymbolBase
                 m_ScrollTime += Time.deltaTime;
                 if (m_ScrollTime < m_MaxScrollTime)
                 {
-                    float CurrentSpeed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                    float CurrentSpeed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                     transform.position += Vector3.down * CurrentSpeed;
 
                     // Когда вышел за 0 - переносим в стартовую позицию
