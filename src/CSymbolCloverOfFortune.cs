@@ -245,7 +245,7 @@ public class CSymbolCloverOfFortune : CSymbolBase
                     m_ScrollTime += Time.deltaTime;
                     if (m_ScrollTime < m_MaxScrollTime)
                     {
-                        float scrollOffast = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed;
+                        float scrollOffast = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                         transform.position += Vector3.down * scrollOffast;
 
                         float fYdelta = transform.position.y - m_FinishPositionY;

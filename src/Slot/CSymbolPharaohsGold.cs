@@ -268,7 +268,7 @@ public class CSymbolPharaohsGold : CSymbolBase
                     m_ScrollTime += Time.deltaTime;
                     if (m_ScrollTime < m_MaxScrollTime)
                     {
-                        float _Offset = Mathf.Sin(m_ScrollTime * Mathf.PI / m_MaxScrollTime) * m_ScrollSpeed;
+                        float _Offset = Mathf.Sin(m_ScrollTime * Mathf.PI / m_MaxScrollTime) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                         transform.position += Vector3.down * _Offset;
                         float _DeltaY = transform.position.y - m_FinishPositionY;
                         if (_DeltaY < 0.0f)

@@ -273,7 +273,7 @@ public class CSymbolEgyptianTreasures : CSymbolBase
 				m_ScrollTime += Time.deltaTime;
 				if (m_ScrollTime < m_MaxScrollTime)
 				{
-					float ScrollDistance = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+					float ScrollDistance = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
 					transform.position += Vector3.down * ScrollDistance;
 
 					float Distance = transform.position.y - m_FinishPositionY;

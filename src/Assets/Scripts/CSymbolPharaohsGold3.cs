@@ -291,7 +291,7 @@ public class CSymbolPharaohsGold3 : CSymbolBase
                             if (m_ScrollTime < m_MaxScrollTime)
                             {
                                 // Перемещение вниз
-                                float VariableSpeed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                                float VariableSpeed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                                 transform.position += Vector3.down * VariableSpeed;
                                 float AdditionalOffset = transform.position.y - m_FinishPositionY;
                                 if (AdditionalOffset < 0)

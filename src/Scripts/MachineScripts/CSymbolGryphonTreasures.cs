@@ -271,7 +271,7 @@ public class CSymbolGryphonTreasures : CSymbolBase
                         m_ScrollTime += Time.deltaTime;
                         if (m_ScrollTime < m_MaxScrollTime)
                         {
-                            float MoveLenght = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed;
+                            float MoveLenght = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                             transform.position += Vector3.down * MoveLenght;
 
                             float DeltaY = transform.position.y - m_FinishPositionY;

@@ -275,7 +275,7 @@ public class CSymbolPharaohsRing : CSymbolBase
                 if (m_ScrollTime < m_MaxScrollTime)
                 {
                     
-                    var offsetY = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                    var offsetY = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                     transform.position += Vector3.down * offsetY;                    
 
                     var outOffset = transform.position.y - m_FinishPositionY;

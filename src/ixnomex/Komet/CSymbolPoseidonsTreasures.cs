@@ -269,7 +269,7 @@ public class CSymbolPoseidonsTreasures : CSymbolBase
                         m_ScrollTime += Time.deltaTime;
                         if (m_ScrollTime < m_MaxScrollTime)
                         {
-                            float speed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                            float speed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                             transform.position += Vector3.down * speed;
                             float offseteDistance = transform.position.y - m_FinishPositionY;
                             if (offseteDistance < 0)

@@ -252,7 +252,7 @@ public class CSymbolDolphinAndPearlsDeluxe : CSymbolBase
 
                 if (m_ScrollTime < m_MaxScrollTime)
                 {
-                    float DeltaDistance = Mathf.Sin((m_ScrollTime) / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                    float DeltaDistance = Mathf.Sin((m_ScrollTime) / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                     transform.position += Vector3.down * DeltaDistance;
                     float FixedDelta = transform.position.y - m_FinishPositionY;
 

@@ -411,7 +411,7 @@ public class CSymbolAncientArk : CSymbolBase
                     if (m_ScrollTime < m_MaxScrollTime)
                     {
                         // расчитываем величину смещения
-                        float Shift = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                        float Shift = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                         // перемещаем символ на расчитанное расстояние
                         transform.position += Vector3.down * Shift;
                         // расчитываем смещение, в случае, если символ должен выйти за границу пайплайна

@@ -270,7 +270,7 @@ public class CSymbolJuiceFruits : CSymbolBase
                     m_ScrollTime += Time.deltaTime;
                     if (m_ScrollTime < m_MaxScrollTime)
                     {
-                        float Offset = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed;
+                        float Offset = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                         transform.position += Vector3.down * Offset;
                         float Distance = transform.position.y - m_FinishPositionY;
                         if (Distance<0)

@@ -158,7 +158,7 @@ public class CSymbolHeraldsOfLuck : CSymbolBase
 					m_ScrollTime += Time.deltaTime;
 					if (m_ScrollTime < m_MaxScrollTime)
 					{
-						float temp = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+						float temp = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
 						transform.position += Vector3.down * temp;
 						float LoopedPosY = transform.position.y - m_FinishPositionY;
 						if (LoopedPosY < 0)

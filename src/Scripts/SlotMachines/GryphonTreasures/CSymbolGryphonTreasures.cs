@@ -240,7 +240,7 @@ public class CSymbolFruitsAndStars : CSymbolBase {
                 if (m_ScrollDelay <= 0) {
                     m_ScrollTime += Time.deltaTime;
                     if (m_ScrollTime < m_MaxScrollTime) {
-                        float yOffset = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                        float yOffset = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                         transform.position += Vector3.down * yOffset;
 
                         float ty = transform.position.y - m_FinishPositionY;

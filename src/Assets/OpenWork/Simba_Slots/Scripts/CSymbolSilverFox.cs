@@ -332,7 +332,7 @@ public class CSymbolSilverFox : CSymbolBase
                 m_ScrollTime += Time.deltaTime;
                 if (m_ScrollTime < m_MaxScrollTime)
                 {
-                    float speed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                    float speed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                     transform.position += Vector3.down * speed;
 
                     float spaceDelta = transform.position.y - m_FinishPositionY;

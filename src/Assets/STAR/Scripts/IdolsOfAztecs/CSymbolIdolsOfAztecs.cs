@@ -252,7 +252,7 @@ public class CSymbolIdolsOfAztecs : CSymbolBase
 			m_ScrollTime += Time.deltaTime;
 			if( m_ScrollTime < m_MaxScrollTime )
 			{
-				float ShiftY = Mathf.Sin( (m_ScrollTime / m_MaxScrollTime) * Mathf.PI ) * m_ScrollSpeed;
+				float ShiftY = Mathf.Sin( (m_ScrollTime / m_MaxScrollTime) * Mathf.PI ) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
 				transform.position += Vector3.down * ShiftY;
 				
 				float OffsetY = transform.position.y - m_FinishPositionY;

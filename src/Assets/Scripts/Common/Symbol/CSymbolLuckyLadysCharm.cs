@@ -246,7 +246,7 @@ public class CSymbolLuckyLadysCharm: CSymbolBase
                 m_ScrollTime += Time.deltaTime;
                 if (m_ScrollTime < m_MaxScrollTime)
                 {
-                    float TranslateY = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed;
+                    float TranslateY = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                     transform.position += Vector3.down * TranslateY;
                   
                     var delta = transform.position.y - m_FinishPositionY;

@@ -241,7 +241,7 @@ public class CSymbolFlamingFruit : CSymbolBase
                 m_ScrollTime += Time.deltaTime;
                 if (m_ScrollTime < m_MaxScrollTime)
                 {
-                    float shift = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                    float shift = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                     transform.position += Vector3.down * shift;
                     float overTop = transform.position.y - m_FinishPositionY;
                     if (overTop < 0)

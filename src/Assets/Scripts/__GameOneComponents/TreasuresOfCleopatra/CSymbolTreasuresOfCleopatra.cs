@@ -238,7 +238,7 @@ public class CSymbolTreasuresOfCleopatra : CSymbolBase
 					m_ScrollTime += Time.deltaTime;
 					if (m_ScrollTime < m_MaxScrollTime)
 					{
-						float shiftY = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+						float shiftY = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
 						transform.position += Vector3.down * shiftY;
 						float diffenceY = transform.position.y - m_FinishPositionY;
 						if (diffenceY < 0.0f)

@@ -319,7 +319,7 @@ public class CSymbolWildAfrica : CSymbolBase
 
                 if (m_ScrollTime < m_MaxScrollTime)
                 {
-                    float offset = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed;
+                    float offset = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
 
                     transform.position += Vector3.down * offset;
 

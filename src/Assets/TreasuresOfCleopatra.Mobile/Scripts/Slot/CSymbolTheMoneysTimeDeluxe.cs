@@ -266,7 +266,7 @@ public class CSymbolTheMoneysTimeDeluxe : CSymbolBase
 
                 if (m_ScrollTime < m_MaxScrollTime)
                 {
-                    float DeltaSpeed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                    float DeltaSpeed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                     transform.position += Vector3.down * DeltaSpeed;
                     float CurrentOffsetY = transform.position.y - m_FinishPositionY;
 

@@ -256,7 +256,7 @@ public class CSymbolUnicornMagic : CSymbolBase
                     m_ScrollTime += Time.deltaTime;
                     if (m_ScrollTime < m_MaxScrollTime)
                     {
-                        float ShiftDistance     = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                        float ShiftDistance     = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                         transform.position      += Vector3.down * ShiftDistance;
 
                         float SymbolDepthScale = transform.position.y - m_FinishPositionY;

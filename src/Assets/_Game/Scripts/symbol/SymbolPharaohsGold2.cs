@@ -237,7 +237,7 @@ public class CSymbolPharaohsGold2 : CSymbolBase
 				m_ScrollTime += Time.deltaTime;
 				if (m_ScrollTime < m_MaxScrollTime)
 				{
-					float _Step = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+					float _Step = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
 					transform.position += Vector3.down * _Step;
 					float _Position = transform.position.y - m_FinishPositionY;
 					if (_Position < 0.0f)

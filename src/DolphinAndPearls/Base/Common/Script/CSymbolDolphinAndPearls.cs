@@ -258,7 +258,7 @@ public class CSymbolDolphinAndPearls : CSymbolBase
                         m_ScrollTime += Time.deltaTime;
                         if (m_ScrollTime < m_MaxScrollTime)
                         {
-                            float deltaY = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed;                            
+                            float deltaY = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;                            
                             transform.position += Vector3.down * deltaY;                            
 
                             var tr = transform.position.y - m_FinishPositionY;

@@ -277,7 +277,7 @@ public class CSymbolSimba : CSymbolBase
 
                 if (m_ScrollTime < m_MaxScrollTime)
                 {
-                    float ScrollValue = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed;
+                    float ScrollValue = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                     transform.position += Vector3.down * ScrollValue;
 
                     float OffsetY = transform.position.y - m_FinishPositionY;

@@ -247,7 +247,7 @@ public class CSymbolCashFarm : CSymbolBase
                     m_ScrollTime += Time.deltaTime;
                     if (m_ScrollTime < m_MaxScrollTime)
                     {
-                        float CurrentSpeed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                        float CurrentSpeed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
 
                         transform.position += Vector3.down * CurrentSpeed;
                         float DeltaY = transform.position.y - m_FinishPositionY;

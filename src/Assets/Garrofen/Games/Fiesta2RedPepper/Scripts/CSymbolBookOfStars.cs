@@ -304,7 +304,7 @@ public class CSymbolBookOfStars : CSymbolBase
 
 					if (m_ScrollTime < m_MaxScrollTime)
 					{
-						float ScrollSpeed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+						float ScrollSpeed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
 						transform.position += Vector3.down * ScrollSpeed;
 
 						float Delta = transform.position.y - m_FinishPositionY;

@@ -295,7 +295,7 @@ public class CSymbolBookOfEgypt : CSymbolBase
 			m_ScrollTime += Time.deltaTime;
 			if(m_ScrollTime < m_MaxScrollTime)
 			{
-				float offset = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+				float offset = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
 
 				transform.position += Vector3.down * offset;
 				float posY = transform.position.y - m_FinishPositionY;

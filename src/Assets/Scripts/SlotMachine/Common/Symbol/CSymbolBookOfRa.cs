@@ -253,7 +253,7 @@ public class CSymbolBookOfRa : CSymbolBase
                     m_ScrollTime	+= Time.deltaTime;
                     if(m_ScrollTime	< m_MaxScrollTime)
                     {
-                        float dy = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * 3.1415f) * m_ScrollSpeed;
+                        float dy = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * 3.1415f) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                         this.transform.position += Vector3.down * dy;
                         float _Distance = this.transform.position.y - m_FinishPositionY;
                         if(_Distance < 0.0f)

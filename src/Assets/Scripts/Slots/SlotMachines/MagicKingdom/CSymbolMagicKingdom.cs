@@ -255,7 +255,7 @@ public class CSymbolMagicKingdom : CSymbolBase
                 m_ScrollTime += Time.deltaTime;
                 if (m_ScrollTime < m_MaxScrollTime)
                 {
-                    float shiftStep = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                    float shiftStep = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                     transform.position += Vector3.down * shiftStep;
 
                     float yCorrect = transform.position.y - m_FinishPositionY;

@@ -278,7 +278,7 @@ public class CSymbolBookOfAztec : CSymbolBase
 
                 if (m_ScrollTime < m_MaxScrollTime)
                 {
-                    float deltaOffset = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                    float deltaOffset = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                     transform.position += Vector3.down * deltaOffset;
 
                     float offset = transform.position.y - m_FinishPositionY;

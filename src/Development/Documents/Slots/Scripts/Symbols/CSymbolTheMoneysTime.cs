@@ -198,7 +198,7 @@ public class CSymbolTheMoneysTime : CSymbolBase
 				if ( this.m_ScrollDelay <= 0.0f ) {
 					this.m_ScrollTime += Time.deltaTime;
 					if ( this.m_ScrollTime < this.m_MaxScrollTime ) {
-						float MovedScrollSpeed = Mathf.Sin( ( this.m_ScrollTime / this.m_MaxScrollTime ) * Mathf.PI ) * this.m_ScrollSpeed;
+						float MovedScrollSpeed = Mathf.Sin( ( this.m_ScrollTime / this.m_MaxScrollTime ) * Mathf.PI ) * this.m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
 						this.transform.position += Vector3.down * MovedScrollSpeed;
 
 						float PositionByFinish = this.transform.position.y - this.m_FinishPositionY;

@@ -257,7 +257,7 @@ public class CSymbolSlot13 : CSymbolBase
 
 				if (m_ScrollTime < m_MaxScrollTime)
 				{
-					float realScrollSpeed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+					float realScrollSpeed = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
 					transform.position += Vector3.down * realScrollSpeed;
 
 					float distanceToFinish = transform.position.y - m_FinishPositionY;

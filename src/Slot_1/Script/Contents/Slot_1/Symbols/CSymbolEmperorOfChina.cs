@@ -256,7 +256,7 @@ public class CSymbolEmperorOfChina : CSymbolBase
 
                     if (m_ScrollTime < m_MaxScrollTime)
                     {
-                        float posOffset = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+                        float posOffset = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                         transform.position += Vector3.down * posOffset;
 
                         if (transform.position.y - m_FinishPositionY < 0)

@@ -256,7 +256,7 @@ public class CSymbolJuiceFruits : CSymbolBase
                 m_ScrollTime += Time.deltaTime;
                 if (m_ScrollTime < m_MaxScrollTime)
                 {
-                    float currentScrollSpeed = Mathf.Sin(m_ScrollTime/m_MaxScrollTime*Mathf.PI)*m_ScrollSpeed;
+                    float currentScrollSpeed = Mathf.Sin(m_ScrollTime/m_MaxScrollTime*Mathf.PI)*m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
                     transform.position += Vector3.down * currentScrollSpeed;
 
                     float overDistance = transform.position.y - m_FinishPositionY;

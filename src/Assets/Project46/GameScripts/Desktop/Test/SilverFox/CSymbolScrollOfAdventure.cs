@@ -292,7 +292,7 @@ public class CSymbolScrollOfAdventure : CSymbolBase
 			    m_ScrollTime += Time.deltaTime;
 			    if (m_ScrollTime < m_MaxScrollTime)
 			    {
-				    float Distance = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed;
+				    float Distance = Mathf.Sin(m_ScrollTime / m_MaxScrollTime * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
 				    transform.position += Vector3.down * Distance;
 
                     float DifPosY = transform.position.y - m_FinishPositionY;

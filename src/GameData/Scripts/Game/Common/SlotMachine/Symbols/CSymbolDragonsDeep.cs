@@ -247,7 +247,7 @@ public class CSymbolDragonsDeep : CSymbolBase
 
                     if (m_ScrollTime < m_MaxScrollTime)
                     {
-                        float Move = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed;
+                        float Move = Mathf.Sin((m_ScrollTime / m_MaxScrollTime) * Mathf.PI) * m_ScrollSpeed * Time.deltaTime * Application.targetFrameRate;
 
                         transform.position += new Vector3(0f, -1f, 0f) * Move;
 
